@@ -1,0 +1,15 @@
+namespace IntegracaoB2B.Common.Models.PortalWix
+{
+    public class ResultIntegracaoWix
+    {
+        /// <summary>
+        /// Nullable, so an unset value stays distinct from false.
+        /// </summary>
+        public bool? ExisteProximaPagina { get; set; }
+        public int QuantidadeRegistros { get; set; }
+        public int TotalAtualizados { get; set; }
+        public bool Sucesso { get; set; }
+        public string MensagemRetorno { get; set; }
+    }
+
+}

@@ -1,0 +1,79 @@
+using Dapper;
+using Integracao.B2B.Common.Core;
+using IntegracaoB2B.Common;
+using IntegracaoB2B.Common.Facade;
+using Newtonsoft.Json;
+using Portal.LanriZo.Models;
+using Portal.LanriZo.Models.Dapper;
+using Portal.LanriZo.Models.ErpWeb;
+using System;
+using System.Data.SqlClient;
+using System.Linq;
+using System.Text;
+
+namespace Portal.LanriZo.Services
+{
+    public partial class PedidoService : IPedidoService
+    {
+        private class PedidosPendentesPorIntegracao
+        {
+            public int IntegracaoId { get; set; }
+            public string PedidoId { get; set; }
+        }
+
+        /// <summary>
+        /// Builds the invoice text by hand. Every string field except NumeroDocumento and Status is
+        /// trimmed, so each of those must be non-null or Trim throws.
+        /// </summary>
+        private static string MontarDadosNota(NotaFiscalDTO notaFiscal)
+        {
+            StringBuilder dadosNota = new StringBuilder();
+            dadosNota.Append("{ ");
+            dadosNota.Append("\"rastreio\": " + "\"" + notaFiscal.CodRastreio.Trim() + "\"" + ", ");
+            dadosNota.Append("\"serie\": " + "\"" + notaFiscal.Serie.Trim() + "\"" + ", ");
+            dadosNota.Append("\"nf\": " + "\"" + notaFiscal.NumeroDocumento + "\"" + ", ");
+            dadosNota.Append("\"especie\": " + "\"" + notaFiscal.Especie.Trim() + "\"" + ", ");
+            // ToShortDateString follows the current thread culture, so the date format changes
+            // with the server's locale.
+            dadosNota.Append("\"data\": " + "\"" + notaFiscal.DataEmissao.ToShortDateString() + "\"" + ", ");
+            dadosNota.Append("\"chaveNFE\": " + "\"" + notaFiscal.ChaveDeAcesso.Trim() + "\"" + ", ");
+            // produtoCFOP is always sent as an empty string.
+            dadosNota.Append("\"produtoCFOP\": " + "\"\"" + ", ");
+            dadosNota.Append("\"ie\": " + "\"" + notaFiscal.NumInscricao.Trim() + "\"" + ", ");
+            dadosNota.Append("\"xmlNFE\": " + "\"" + notaFiscal.NFeXml.Trim() + "\"" + ", ");
+            dadosNota.Append("\"transportadora\": " + "\"" + notaFiscal.NomeTransportadora.Trim() + "\"" + ", ");
+            dadosNota.Append("\"formaEnvio\": " + "\"" + notaFiscal.FormaEnvio.Trim() + "\"" + ", ");
+            dadosNota.Append("\"rastreioURL\": " + "\"" + notaFiscal.UrlRastreio.Trim() + "\"" + ", ");
+            // Status is the last field, so it takes no trailing comma.
+            dadosNota.Append("\"status\": " + "\"" + notaFiscal.Status + "\"" + " ");
+            dadosNota.Append("}");
+            string txtDados = dadosNota.ToString();
+            return txtDados;
+        }
+
+        /// <summary>
+        /// Always builds a success entry. IdPedido and IdEmpresa are read from the dynamic object
+        /// at run time.
+        /// </summary>
+        private static LogIntegracao CriarLogIntegracaoPedido(string postString, PedidoDTO pedidoIxvinia, dynamic pedidoCriado)
+        {
+            // If parsing fails, the id stays 0.
+            int.TryParse(pedidoCriado.IdPedido.ToString(), out int idPedido);
+            int.TryParse(pedidoCriado.IdEmpresa.ToString(), out int idEmpresa);
+
+            var logIntegracao = new LogIntegracao();
+
+            logIntegracao.IdLogIntegracao = 0;
+            logIntegracao.IdUsuario = 0;
+            logIntegracao.DataIntegracao = DateTime.Now;
+            logIntegracao.TipoIntegracao = TipoLogIntegracaoEnum.Pedido;
+            logIntegracao.FlagSucesso = true;
+            logIntegracao.MensagemErro = string.Empty;
+            logIntegracao.DadosEntrada = postString;
+            logIntegracao.IdRegistroGerado = idPedido;
+            logIntegracao.CodOrigem = pedidoIxvinia.CodOrigem;
+
+            return logIntegracao;
+        }
+    }
+}

@@ -1,0 +1,77 @@
+using Dapper;
+using FirebirdSql.Data.FirebirdClient;
+using IntegracaoB2B.Common.Helpers;
+using IntegracaoB2B.Common.Models;
+using IntegracaoB2B.Common.Models.PortalCommercePlus.Enums;
+using IntegracaoB2B.Repository.Data;
+using Microsoft.Extensions.Configuration;
+using Newtonsoft.Json;
+using Portal.CommercePlus.Business.Clientes.Interfaces;
+using Portal.CommercePlus.Extension.Auth;
+using Portal.CommercePlus.Models;
+using Portal.CommercePlus.Models.IXVINIA2003;
+using Portal.CommercePlus.Repository.Ixvinia2003.Queries;
+using System.Data.SqlClient;
+using static IntegracaoB2B.Common.Models.PortalCommercePlus.IConfigCommercePlus;
+using Empresa = IntegracaoB2B.Common.Models.PortalCommercePlus.Empresa;
+
+namespace Portal.CommercePlus.Repository.Ixvinia2003
+{
+    public partial class PedidoRepository : IPedidoRepository
+    {
+        /// <summary>
+        /// Maps one dynamic row of an order's invoice data into a DadosFiscais. Members on the
+        /// dynamic row are resolved by name at runtime, so a renamed or missing column is not
+        /// caught at compile time.
+        /// </summary>
+        private DadosFiscais CriarDadosFiscais(dynamic dynDadosFiscais)
+        {
+            // No row yields null, not an empty model.
+            if (dynDadosFiscais == null)
+                return null;
+
+            var dadosFiscais = new DadosFiscais();
+
+            // SQL Server rows are read through upper-case column names and every other engine
+            // through mixed-case names. Each branch must match the names its engine's query
+            // returns, so a new field has to be added to both branches.
+            if (_configCommercePlus.TipoBancoDados == (EnumTipoBancoDados.SQLSERVER))
+            {
+                dadosFiscais.Empresa = DynamicUtil.ToInt(dynDadosFiscais.EMPRESA, true);
+                dadosFiscais.CodPedido = DynamicUtil.ToInt(dynDadosFiscais.CODPEDIDO, true);
+                dadosFiscais.DataCriacao = DynamicUtil.ToDateTime(dynDadosFiscais.DATACRIACAO, true);
+                dadosFiscais.TipoControle = DynamicUtil.ToInt(dynDadosFiscais.TIPOCONTROLE, true);
+                dadosFiscais.CodControle = DynamicUtil.ToInt(dynDadosFiscais.CODCONTROLE, true);
+                dadosFiscais.NumDocumento = DynamicUtil.ToInt(dynDadosFiscais.NUMDOCUMENTO, true);
+                dadosFiscais.Serie = DynamicUtil.ToString(dynDadosFiscais.SERIE, true);
+                dadosFiscais.ChaveAcessoNFe = DynamicUtil.ToString(dynDadosFiscais.CHAVEACESSONFE, true);
+                dadosFiscais.ArquivoXmlNFe = DynamicUtil.ToString(dynDadosFiscais.ARQUIVOXMLNFE, true);
+                dadosFiscais.NumeroPedidoOrigem = DynamicUtil.ToString(dynDadosFiscais.NUMEROPEDIDOORIGEM, true);
+                dadosFiscais.CodStatusPed = DynamicUtil.ToInt(dynDadosFiscais.CODSTATUSPED, true);
+                dadosFiscais.NotaAutorizada = DynamicUtil.ToInt(dynDadosFiscais.NOTAAUTORIZADA, true);
+            }
+
+            else
+            {
+
+                // These names follow the returned columns, not the model properties, and several
+                // differ in spelling or casing.
+                dadosFiscais.Empresa = DynamicUtil.ToInt(dynDadosFiscais.Empresa, true);
+                dadosFiscais.CodPedido = DynamicUtil.ToInt(dynDadosFiscais.CodPedido, true);
+                dadosFiscais.DataCriacao = DynamicUtil.ToDateTime(dynDadosFiscais.DataCriacao, true);
+                dadosFiscais.TipoControle = DynamicUtil.ToInt(dynDadosFiscais.TipoControle, true);
+                dadosFiscais.CodControle = DynamicUtil.ToInt(dynDadosFiscais.CodControle, true);
+                dadosFiscais.NumDocumento = DynamicUtil.ToInt(dynDadosFiscais.NumDocumento, true);
+                dadosFiscais.Serie = DynamicUtil.ToString(dynDadosFiscais.Serie, true);
+                dadosFiscais.ChaveAcessoNFe = DynamicUtil.ToString(dynDadosFiscais.ChaveAcessoNFe, true);
+                dadosFiscais.ArquivoXmlNFe = DynamicUtil.ToString(dynDadosFiscais.ArquivoXMLNFe, true);
+                dadosFiscais.NumeroPedidoOrigem = DynamicUtil.ToString(dynDadosFiscais.NumeroPedidoOrigem, true);
+                dadosFiscais.CodStatusPed = DynamicUtil.ToInt(dynDadosFiscais.CodStatusPed, true);
+                dadosFiscais.NotaAutorizada = DynamicUtil.ToInt(dynDadosFiscais.NoAutorizada, true);
+
+            }
+
+            return dadosFiscais;
+        }
+    }
+}

@@ -1,0 +1,83 @@
+using Dominio.CommercePlus;
+using Dominio.CommercePlus.ModelViewImportarPedido;
+using Dominio.CommercePlus.ModelViewResponse;
+using Microsoft.Extensions.Configuration;
+using Microsoft.Extensions.DependencyInjection;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+using Portal.CommercePlus.Models;
+using Portal.CommercePlus.Models.Banco;
+using Portal.CommercePlus.Models.Coletor;
+using Portal.CommercePlus.Models.DTO;
+using Portal.CommercePlus.Models.Email;
+using Portal.CommercePlus.Models.Ixvinia2003;
+using Portal.CommercePlus.Models.Security;
+using Portal.CommercePlus.Models.IXVINIA2003;
+using Portal.CommercePlus.Models.IXVINIA2003.Nfce.Canonico;
+using Portal.CommercePlus.Repository.Banco;
+using System;
+using System.IO.IsolatedStorage;
+using System.Net.Mail;
+using System.Net.NetworkInformation;
+using static Portal.CommercePlus.ContextoAdm;
+using IPedidoService = Portal.CommercePlus.Services.Interfaces.IPedidoService;
+using PedidoStatus = Portal.CommercePlus.Models.Banco.PedidoStatus;
+
+namespace Portal.CommercePlus.Services
+{
+    public partial class PedidoService : IPedidoService
+    {
+        private int ObterCodigoCidade(string cep)
+        {
+            int retorno = 0;
+
+            try
+            {
+                // Blocks on the async lookup. Any failure here or below, including a wrapped
+                // AggregateException, lands in the catch and returns retorno, which is 0 unless a
+                // code was already found.
+                var result = _utilService.GetDadosCepAsync(cep).Result;
+                if (result.Sucesso)
+                {
+                    // The address payload is JSON carried in IdSite. A missing Cidade or Uf makes
+                    // ToString throw, so the method returns 0.
+                    var resultado = JsonConvert.DeserializeObject<dynamic>(result.IdSite);
+                    // Both values are upper-cased before the name and state lookup, and special
+                    // characters are removed from the city name.
+                    var cidade = Utils.RemoverCaracteresEspeciais(resultado.Cidade.ToString().ToUpper(), false);
+                    var uf = resultado.Uf.ToString().ToUpper();
+                    Models.IXVINIA2003.IBGECidade vwCidade = _entidadeRepository.GetLayoutIbgeCidadePorNome(cidade, uf);
+                    if (vwCidade != null)
+                    {
+                        var c = _entidadeRepository.GetLayoutCidadePorIbge($"{vwCidade.CodigoIBGE}", vwCidade.UFMunicipio);
+                        if (c != null)
+                        {
+                            retorno = c.Codigo;
+                        }
+                    }
+
+                    // A city is created only when the municipality number is known but no local
+                    // row matches it.
+                    if (retorno == 0 && vwCidade != null)
+                    {
+                        // Null names are passed on as empty strings.
+                        string nomeCidade = !string.IsNullOrEmpty(vwCidade.NomeMunicipio) ? $"{vwCidade.NomeMunicipio}" : string.Empty;
+                        string ufCidade = !string.IsNullOrEmpty(vwCidade.UFMunicipio) ? $"{vwCidade.UFMunicipio}" : string.Empty;
+                        string codigoIBGE = $"{vwCidade.CodigoIBGE}";
+                        var c = _entidadeRepository.CriarCidade(nomeCidade, ufCidade, codigoIBGE);
+                        if (c != null)
+                        {
+                            retorno = c.Codigo;
+                        }
+                    }
+                }
+
+                return retorno;
+            }
+            catch
+            {
+                return retorno;
+            }
+        }
+    }
+}
