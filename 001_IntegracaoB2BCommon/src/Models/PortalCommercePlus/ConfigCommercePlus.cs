@@ -34,5 +34,15 @@ namespace IntegracaoB2B.Common.Models.PortalCommercePlus
         public bool? ConsiderarEmpresasEstoqueProdutosPendentes { get; set; }
         public int CodigoSituacao { get; set; }
         public IEnumerable<IConfigCommercePlus.Canal> CanalOrigem { get; set; }
+        public int CodListaPreco { get; set; }
+        public int CodListaPromocao { get; set; }
+        public bool EnviarPrecoPromocional { get; set; }
+        public bool IgnorarFlagPreco { get; set; }
+        public decimal EstoqueMinimoEnvio { get; set; }
+        public bool GerarVenctoPedido { get; set; }
+        public string TagNumPedidoCliente { get; set; }
+        public bool AtualizarDadosEntidade { get; set; }
+        public int CodStatusNFe { get; set; }
+        public string TipoPedido { get; set; }
     }
 }
