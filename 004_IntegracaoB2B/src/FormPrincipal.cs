@@ -1,4 +1,6 @@
+#if !NETFRAMEWORK
 using Microsoft.AspNetCore.Hosting;
+#endif
 using System;
 using System.Diagnostics;
 using System.Linq;
@@ -25,7 +27,9 @@ namespace IntegracaoB2B
         private const string UrlApiBase = "http://127.0.0.1:1250/api/";
         private static System.Threading.Timer _timer;
         private Common.Models.ConfiguracaoApi _configuracaoApi;
+#if !NETFRAMEWORK
         private IWebHost Currenthost;
+#endif
         private Components.ucIntegrador _ucIntegrador;
 
         public FormPrincipal()
@@ -51,11 +55,13 @@ namespace IntegracaoB2B
             // TimerInterval. This must happen before BtnIniciar_Click creates the timer.
             ComboTempoSincronizar.SelectedIndex = 4;
             AjustaTela(false);
+#if !NETFRAMEWORK
             var host = Api.Program.ObterWebhost("Development");
             Currenthost = host;
             // RunAsync is not awaited, so Load continues while the host keeps running in the
             // background.
             _ = Currenthost.RunAsync();
+#endif
             try 
             { 
                 // This must come before CriaControleConfiguracoes, which reads _configuracaoApi.
@@ -83,7 +89,9 @@ namespace IntegracaoB2B
 
         private void FormPrincipal_FormClosing(object sender, FormClosingEventArgs e)
         {
+#if !NETFRAMEWORK
             Currenthost?.StopAsync();
+#endif
         }
 
         private void FormPrincipal_Resize(object sender, EventArgs e)
@@ -132,14 +140,14 @@ namespace IntegracaoB2B
                         panelConfiguracao.Controls.Add(_ucIntegrador);
                         break;
                     }
-                case Common.Models.IConfiguracaoApi.EnumModoFuncionamento.WIX:
+                case Common.Models.IConfiguracaoApi.EnumModoFuncionamento.Wix:
                     {
                         Text = Text + " - Integração WIX";
                         _ucIntegrador = new Components.Wix.UcWix(_configuracaoApi.ConfigWix, UrlApiBase);
                         panelConfiguracao.Controls.Add(_ucIntegrador);
                         break;
                     }
-                case Common.Models.IConfiguracaoApi.EnumModoFuncionamento.JALDAZO:
+                case Common.Models.IConfiguracaoApi.EnumModoFuncionamento.JaldaZo:
                     {
                         Text = Text + " - Integração JaldaZo";
                         _ucIntegrador = new Components.JaldaZo.UcJaldaZo(_configuracaoApi.ConfigJaldaZo, UrlApiBase);

@@ -9,7 +9,9 @@ namespace IntegracaoB2B
         static void Main()
         {
             // DPI and rendering defaults must be set before the first form is created.
+#if !NETFRAMEWORK
             Application.SetHighDpiMode(HighDpiMode.SystemAware);
+#endif
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
             Application.Run(new FormPrincipal());
