@@ -1,7 +1,5 @@
-using IntegracaoB2B.Common.BLL;
 using IntegracaoB2B.Common.Models.PortalJaldaZo;
 using Portal.JaldaZo.Models.Ixvinia2003;
-using Portal.JaldaZo.Models.JaldaZo;
 using Portal.JaldaZo.Repository.Ixvinia2003;
 using System.Dynamic;
 using System.Net.Http.Headers;

@@ -13,7 +13,6 @@ using Newtonsoft.Json;
 using IntegracaoB2B.Common.Models;
 using Portal.JaldaZo.Models.Ixvinia2003;
 using Portal.JaldaZo.Repository.Ixvinia2003;
-using Portal.JaldaZo.Entities.JaldaZo;
 using Portal.JaldaZo.Services;
 
 namespace IntegracaoB2B.Api.Controllers.JaldaZo
