@@ -7,9 +7,7 @@ using System.Threading.Tasks;
 
 using Portal.VelmeNix.Models.Ixvinia2003;
 using Portal.VelmeNix.Repository.Ixvinia2003;
-using Portal.VelmeNix.Interfaces;
 using IntegracaoB2B.Common.Models.PortalVelmeNix;
-using Portal.VelmeNix.Repository.Entity;
 using IntegracaoB2B.Common.Helpers;
 using System.Dynamic;
 using System.Collections.Generic;

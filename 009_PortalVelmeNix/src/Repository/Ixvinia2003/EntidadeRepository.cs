@@ -1,7 +1,6 @@
 using Dapper;
 using IntegracaoB2B.Common.Helpers;
 using IntegracaoB2B.Common.Models.PortalVelmeNix;
-using Portal.VelmeNix.Interfaces.Repository.Ixvinia2003;
 using Portal.VelmeNix.Models.Ixvinia2003;
 using System.Data;
 

@@ -1,0 +1,7 @@
+namespace Portal.VelmeNix.Services
+{
+    public interface IChaveAcessoService
+    {
+        ChaveAcessoWebApi GerarChaveAcessoApi();
+    }
+}
