@@ -186,6 +186,7 @@ public class ProdutoService : IProdutoService
                 log.Chave = $"{produto.IdProduto}|{produto.IdAnuncio}";
                 log.DataLog = DateTime.Now;
                 // Messages are joined with ", ", so the log text ends with a trailing separator.
+                log.Observacoes = string.Empty;
                 if (ret.Mensagens.Count > 0)
                     foreach (string msg in ret.Mensagens)
                         log.Observacoes += msg + ", ";
@@ -200,6 +201,8 @@ public class ProdutoService : IProdutoService
         {
             // This also receives the rethrown errors from CadastrarMarca and CadastrarCategoria.
             // Those already logged once, so they produce a second log entry here.
+            // The product was not flagged, so it is not counted as updated.
+            ret.Sucesso = false;
             ret.Mensagens.Add(ex.Message);
             log.Tabela = "ProdutosAnuncio";
             log.Operacao = string.IsNullOrEmpty(produto.RefProdutoSite) ? (int)OperacaoLog.Insercao : (int)OperacaoLog.Atualizacao;

@@ -120,8 +120,8 @@ namespace Portal.JaldaZo.Repository.Ixvinia2003
                 };
 
                 sql.AppendLine("Select Codigo, ");
-                // Only an empty DescricaoSite falls back to Nome. A null DescricaoSite stays null.
-                sql.AppendLine(" Case when DescricaoSite = '' then Nome else DescricaoSite end as Descricao,");
+                // An empty or null DescricaoSite falls back to Nome.
+                sql.AppendLine(" Case when IsNull(DescricaoSite, '') = '' then Nome else DescricaoSite end as Descricao,");
                 // The platform brand id is kept in the Observacao column. AtualizarMarca writes
                 // back to that same column.
                 sql.AppendLine("  Observacao as IdSite ");
@@ -131,9 +131,8 @@ namespace Portal.JaldaZo.Repository.Ixvinia2003
                 if (_dbConnection.State == ConnectionState.Closed)
                     _dbConnection.Open();
 
-                // QueryFirst throws when no brand matches, so an unknown code ends in the catch
-                // below and is logged and rethrown, not returned as null.
-                var dynMarca = _dbConnection.QueryFirst(sql.ToString(), par);
+                // An unknown code returns null; SincronizarProduto logs it for that product only.
+                var dynMarca = _dbConnection.QueryFirstOrDefault(sql.ToString(), par);
 
                 if (dynMarca != null)
                 {
@@ -189,7 +188,7 @@ namespace Portal.JaldaZo.Repository.Ixvinia2003
                     {
                         Codigo = DynamicUtil.ToInt(dynGrupo.Codigo),
                         Nome = DynamicUtil.ToString(dynGrupo.Nome),
-                        IdSite = DynamicUtil.ToInt(dynGrupo.IdSite)
+                        IdSite = DynamicUtil.ToInt(dynGrupo.IdSite, true)
                     };
 
                     return grupo;
@@ -443,10 +442,10 @@ namespace Portal.JaldaZo.Repository.Ixvinia2003
 
             sql.AppendLine("");
             sql.AppendLine("Select A.CodProduto as IdProduto, A.CodAnuncio as IdAnuncio, A.CodPlataforma as IdPlataforma, A.RefProdutoSite,");
-            sql.AppendLine("       Case when A.Descricao = '' then Prod.Descricao else A.Descricao end Descricao,");
-            sql.AppendLine("       Case when A.RefComercial = '' then Prod.Aplicacao else A.RefComercial end as DescricaoDetalhada,");
+            sql.AppendLine("       Case when IsNull(A.Descricao, '') = '' then Prod.Descricao else A.Descricao end Descricao,");
+            sql.AppendLine("       Case when IsNull(A.RefComercial, '') = '' then Prod.Aplicacao else A.RefComercial end as DescricaoDetalhada,");
             sql.AppendLine("       A.RefTecnica as PalavrasChave, ");
-            sql.AppendLine("       Case when A.NumFabricante = '' then Prod.NumFabricante else A.NumFabricante end NumFabricante,");
+            sql.AppendLine("       Case when IsNull(A.NumFabricante, '') = '' then Prod.NumFabricante else A.NumFabricante end NumFabricante,");
             sql.AppendLine("       Est.DiasEntregaCompra as Disponibilidade, Prod.PrazoGarantia as Garantia,");
             sql.AppendLine("       Prod.CodMarca, Prod.CodGrupo, Est.QuantEstoque, Est.EstoqueMinimo,");
             // With @IgnorarCodBarrasPrincipal = 1, any barcode of the product may be taken. With
@@ -540,13 +539,13 @@ namespace Portal.JaldaZo.Repository.Ixvinia2003
             if (quantEstoque < 0)
                 quantEstoque = 0;
 
-            string aplicacao = DynamicUtil.ToString(dynProduto.Aplicacao);
-            string descricaoCompleta = DynamicUtil.ToString(dynProduto.DescricaoDetalhada);
-            string descricao = DynamicUtil.ToString(dynProduto.Descricao);
-            string palavraChave = DynamicUtil.ToString(dynProduto.PalavrasChave);
-            string codMarca = DynamicUtil.ToString(dynProduto.CodMarca);
-            // A brand lookup failure throws out of GetListProdutos. That fails the whole pending
-            // batch, which is then logged a second time by the caller's catch.
+            string aplicacao = DynamicUtil.ToString(dynProduto.Aplicacao, true);
+            string descricaoCompleta = DynamicUtil.ToString(dynProduto.DescricaoDetalhada, true);
+            string descricao = DynamicUtil.ToString(dynProduto.Descricao, true);
+            string palavraChave = DynamicUtil.ToString(dynProduto.PalavrasChave, true);
+            string codMarca = DynamicUtil.ToString(dynProduto.CodMarca, true);
+            // A database error in the brand lookup throws out of GetListProdutos. That fails the
+            // whole pending batch, which is then logged a second time by the caller's catch.
             var marca = GetMarca(codMarca);
 
             // Backslashes and the platform's exact Environment.NewLine sequence become spaces, so
@@ -570,6 +569,7 @@ namespace Portal.JaldaZo.Repository.Ixvinia2003
                 DescricaoCompleta = descricaoCompleta,
                 PalavrasChaves = palavraChave,
                 NumFabricante = DynamicUtil.ToString(dynProduto.NumFabricante),
+                Disponibilidade = DynamicUtil.ToInt(dynProduto.Disponibilidade, true),
                 Garantia = DynamicUtil.ToInt(dynProduto.Garantia, true),
                 CodMarca = codMarca,
                 Marca = marca,
@@ -608,6 +608,7 @@ namespace Portal.JaldaZo.Repository.Ixvinia2003
             {
                 log.DataLog = DateTime.Now;
                 log.IdLog = 0;
+                log.CodPlataforma = _configJaldaZo.IdPlataforma;
 
                 _logIntegracaoRepository.Salvar(log);
             }
