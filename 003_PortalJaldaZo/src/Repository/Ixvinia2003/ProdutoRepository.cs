@@ -121,7 +121,7 @@ namespace Portal.JaldaZo.Repository.Ixvinia2003
 
                 sql.AppendLine("Select Codigo, ");
                 // An empty or null DescricaoSite falls back to Nome.
-                sql.AppendLine(" Case when IsNull(DescricaoSite, '') = '' then Nome else DescricaoSite end as Descricao,");
+                sql.AppendLine(" Case when DescricaoSite = '' then Nome else DescricaoSite end as Descricao,");
                 // The platform brand id is kept in the Observacao column. AtualizarMarca writes
                 // back to that same column.
                 sql.AppendLine("  Observacao as IdSite ");
@@ -442,10 +442,10 @@ namespace Portal.JaldaZo.Repository.Ixvinia2003
 
             sql.AppendLine("");
             sql.AppendLine("Select A.CodProduto as IdProduto, A.CodAnuncio as IdAnuncio, A.CodPlataforma as IdPlataforma, A.RefProdutoSite,");
-            sql.AppendLine("       Case when IsNull(A.Descricao, '') = '' then Prod.Descricao else A.Descricao end Descricao,");
-            sql.AppendLine("       Case when IsNull(A.RefComercial, '') = '' then Prod.Aplicacao else A.RefComercial end as DescricaoDetalhada,");
+            sql.AppendLine("       Case when A.Descricao = '' then Prod.Descricao else A.Descricao end Descricao,");
+            sql.AppendLine("       Case when A.RefComercial = '' then Prod.Aplicacao else A.RefComercial end as DescricaoDetalhada,");
             sql.AppendLine("       A.RefTecnica as PalavrasChave, ");
-            sql.AppendLine("       Case when IsNull(A.NumFabricante, '') = '' then Prod.NumFabricante else A.NumFabricante end NumFabricante,");
+            sql.AppendLine("       Case when A.NumFabricante = '' then Prod.NumFabricante else A.NumFabricante end NumFabricante,");
             sql.AppendLine("       Est.DiasEntregaCompra as Disponibilidade, Prod.PrazoGarantia as Garantia,");
             sql.AppendLine("       Prod.CodMarca, Prod.CodGrupo, Est.QuantEstoque, Est.EstoqueMinimo,");
             // With @IgnorarCodBarrasPrincipal = 1, any barcode of the product may be taken. With
