@@ -135,7 +135,7 @@ namespace Portal.Wix.Repository.ErpWeb
             // Top 50 applies to the whole union, after the "order by S.IdProduto" appended by the
             // caller, so each call takes the 50 lowest product ids across both pending sets. Union
             // All keeps duplicates, so a product pending in both plSincProduto and plSincEstoque
-            // can come back twice.
+            // can come back twice; GetDadosListaProduto joins such rows into one product.
             sqlSelect.AppendLine("Select Top 50 S.IdProduto, S.IdProdutoAnuncio, S.IdPlataforma,");
             sqlSelect.AppendLine("       S.Titulo, S.Descricao, IsNull(S.PesoBruto, 0) as PesoBruto, S.PrecoVenda,");
             sqlSelect.AppendLine("       S.CustoLiquido, S.NomeMarca, S.QuantEstoque, S.NumFabricante, ");
@@ -213,8 +213,8 @@ namespace Portal.Wix.Repository.ErpWeb
         }
 
         /// <summary>
-        /// Each row of the dynamic result becomes one Produto in query order, so an empty result
-        /// gives an empty list.
+        /// Each product becomes one Produto in query order, so an empty result gives an empty
+        /// list. Rows of the same product keep the latest DataCriacao.
         /// </summary>
         private List<Produto> GetDadosListaProduto(dynamic dynProdutos)
         {
@@ -222,7 +222,12 @@ namespace Portal.Wix.Repository.ErpWeb
 
             foreach (var item in dynProdutos)
             {
-                retorno.Add(GetDadosProdutos(item));
+                Produto produto = GetDadosProdutos(item);
+                var existente = retorno.Find(p => p.IdProduto == produto.IdProduto);
+                if (existente == null)
+                    retorno.Add(produto);
+                else if (produto.DataCriacao > existente.DataCriacao)
+                    existente.DataCriacao = produto.DataCriacao;
             }
 
             return retorno;

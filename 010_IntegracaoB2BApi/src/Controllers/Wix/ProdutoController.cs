@@ -7,7 +7,7 @@ using Microsoft.Extensions.Logging;
 using IntegracaoB2B.Common.Models;
 using Portal.Wix.Services;
 using IntegracaoB2B.Common.Models.PortalWix;
-using Portal.Wix.Models.Wix;
+using Portal.Wix.Models.ErpWeb;
 using Portal.Wix.Repository.ErpWeb;
 
 namespace IntegracaoB2B.Api.Controllers.Wix

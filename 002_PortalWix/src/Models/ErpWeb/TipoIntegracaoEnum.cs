@@ -1,0 +1,8 @@
+namespace Portal.Wix.Models.ErpWeb
+{
+    public enum TipoIntegracaoEnum
+    {
+        Empresa,
+        Produto
+    }
+}
