@@ -52,7 +52,7 @@ namespace Portal.Obdador
             {
                 // Startup stops here, and only the inner message text is carried into the new
                 // exception.
-                throw new Exception("Erro ao descriptografar conexao 'ConfiguracaoApi:DbConnectionString' \n " + ex.Message);
+                throw new Exception("Erro ao descriptografar conexao 'ConfiguracaoApi:Obdador:DbConnectionString' \n " + ex.Message);
             }
             configObdador.LoginUserName = configuration["ConfiguracaoApi:Obdador:LoginUserName"];
             configObdador.LoginPassword = configuration["ConfiguracaoApi:Obdador:LoginPassword"];
@@ -75,11 +75,15 @@ namespace Portal.Obdador
             configObdador.ProductKey = configuration["ConfiguracaoApi:Obdador:ProductKey"];
             configObdador.ClientKey = configuration["ConfiguracaoApi:Obdador:ClientKey"];
             configObdador.ProviderKey = configuration["ConfiguracaoApi:Obdador:ProviderKey"];
+            configObdador.OrderKey = configuration["ConfiguracaoApi:Obdador:OrderKey"];
             // An absent key gives null, but a present non-integer value, even an empty one, throws
             // FormatException instead of falling back to 0.
             configObdador.PrecoVendaSelecionado = configuration["ConfiguracaoApi:Obdador:PrecoVendaSelecionado"] == null
                 ? (int?)null
                 : Convert.ToInt32( configuration["ConfiguracaoApi:Obdador:PrecoVendaSelecionado"] );
+            configObdador.CodStatusPedidoLiberado = configuration["ConfiguracaoApi:Obdador:CodStatusPedidoLiberado"] == null
+                ? (int?)null
+                : Convert.ToInt32( configuration["ConfiguracaoApi:Obdador:CodStatusPedidoLiberado"] );
 
             return configObdador;
         }

@@ -1,0 +1,14 @@
+namespace Portal.Obdador.Models.IXVINIA2003
+{
+    /// <summary>
+    /// Observação do pedido, gravada em ObsPedidos.
+    /// </summary>
+    public class ObsPedido
+    {
+        public int Sequencia { get; set; }
+        public string Observacoes { get; set; }
+        public int Origem { get; set; }
+        public int FlagImpNota { get; set; }
+        public int FlagImpPedido { get; set; }
+    }
+}

@@ -1,0 +1,56 @@
+using System;
+using System.Collections.Generic;
+
+namespace Portal.Obdador.Models.IXVINIA2003
+{
+    /// <summary>
+    /// Cabeçalho da tabela Pedidos, com os itens (MovEstoque) e as observações.
+    /// </summary>
+    public class Pedido
+    {
+        public enum TipoPedidoEnum
+        {
+            Pedido,
+            Cotacao,
+            Pendencia
+        }
+
+        public int Empresa { get; set; }
+        public int CodPedido { get; set; }
+        public TipoPedidoEnum TipoPedido { get; private set; }
+        public DateTime DataMovimento { get; set; }
+        public string CodEntidade { get; set; }
+        public int CodOperacao { get; set; }
+        public string CodCondPagto { get; set; }
+        public int CodVendedorInterno { get; set; }
+        public int CodVendedorExterno { get; set; }
+        public int CodStatusPed { get; set; }
+        public string CodTransp { get; set; }
+        public string NomeTransp { get; set; }
+        public string EnderecoTransp { get; set; }
+        public string DDDTransp { get; set; }
+        public string TelefoneTransp { get; set; }
+        public string CidadeTransp { get; set; }
+        public string EstadoTransp { get; set; }
+        public int TipoModFrete { get; set; }
+        public string CodTranspRedespacho { get; set; }
+        public string NumPedidoCliente { get; set; }
+        public int CodBanco { get; set; }
+        public string Observacoes { get; set; }
+        public decimal ValorFrete { get; set; }
+        public decimal ValorSeguro { get; set; }
+        public decimal ValorDesconto { get; set; }
+        public decimal ValorDespesas { get; set; }
+        public bool FlagBloMargem { get; set; }
+        public int IndDestinoOperacao { get; set; }
+        public int IndPresenca { get; set; }
+        public string CodDepartamento { get; set; }
+        public List<MovEstoque> ListaItens { get; set; }
+        public List<ObsPedido> ListaObservacoes { get; set; }
+
+        public void SetTipoPedido(TipoPedidoEnum tipoPedido)
+        {
+            TipoPedido = tipoPedido;
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Portal.Obdador.Services
+{
+    public interface IPedidoService
+    {
+        Task<dynamic> GerarPedidoIxvinia(dynamic jsonPedido);
+    }
+}
