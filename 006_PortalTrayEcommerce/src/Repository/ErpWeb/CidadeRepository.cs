@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Dapper;
-using Portal.TrayEcommerce.Interfaces.ErpWeb;
 using Portal.TrayEcommerce.Models.ErpWeb;
 
 namespace Portal.TrayEcommerce.Repository.ErpWeb

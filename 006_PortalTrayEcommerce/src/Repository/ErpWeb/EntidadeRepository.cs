@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using Dapper;
 using IntegracaoB2B.Common.Models.PortalTrayEcommerce;
-using Portal.TrayEcommerce.Interfaces.ErpWeb;
 using Portal.TrayEcommerce.Models.ErpWeb;
 
 namespace Portal.TrayEcommerce.Repository.ErpWeb

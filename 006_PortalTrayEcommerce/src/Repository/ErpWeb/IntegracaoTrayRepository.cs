@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Text;
 using Dapper;
-using Portal.TrayEcommerce.Interfaces.ErpWeb;
 using Portal.TrayEcommerce.Models.ErpWeb;
 
 namespace Portal.TrayEcommerce.Repository.ErpWeb

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using Dapper;
 using IntegracaoB2B.Common.Models.PortalTrayEcommerce;
-using Portal.TrayEcommerce.Interfaces.ErpWeb;
 using Portal.TrayEcommerce.Models.ErpWeb;
 
 namespace Portal.TrayEcommerce.Repository.ErpWeb

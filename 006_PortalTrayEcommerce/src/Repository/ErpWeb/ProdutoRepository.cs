@@ -1,6 +1,5 @@
 using Dapper;
 using IntegracaoB2B.Common.Models.PortalTrayEcommerce;
-using Portal.TrayEcommerce.Errors;
 using Portal.TrayEcommerce.Helpers;
 using Portal.TrayEcommerce.Models.ErpWeb;
 using System;

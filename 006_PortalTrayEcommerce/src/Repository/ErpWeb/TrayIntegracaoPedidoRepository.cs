@@ -4,7 +4,6 @@ using System.Data;
 using System.Linq;
 using System.Text;
 using Dapper;
-using IntegracaoB2B.Common.Extensions;
 using IntegracaoB2B.Common.Models.PortalTrayEcommerce;
 using Portal.TrayEcommerce.Models.ErpWeb;
 

@@ -11,7 +11,6 @@ using Portal.TrayEcommerce.Services;
 using Portal.TrayEcommerce.Models.ErpWeb;
 using Portal.TrayEcommerce.Models.ClassesTray;
 using Portal.TrayEcommerce.Helpers;
-using X.PagedList;
 using Newtonsoft.Json.Linq;
 using IntegracaoB2B.Common.Models.PortalTrayEcommerce;
 

@@ -1,4 +1,3 @@
-using Portal.TrayEcommerce.HttpServices;
 using Portal.TrayEcommerce.Models.ErpWeb;
 using Portal.TrayEcommerce.Repository.ErpWeb;
 using Portal.TrayEcommerce.Services;
