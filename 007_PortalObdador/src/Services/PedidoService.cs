@@ -136,8 +136,7 @@ namespace Portal.Obdador.Services
                     pedidoIxvinia.ListaItens = GerarItensPedido(itensPedido, valorProdutos, pedidoIxvinia, jsonPedido);
                 }
 
-                // Execution carries on after this block. Status and Mensagem keep the 204 values
-                // unless a later step throws.
+                // With no items the order is not created, and the 204 answer returns here.
                 if (pedidoIxvinia.ListaItens == null || pedidoIxvinia.ListaItens.Count == 0)
                 {
                     LogIntegracao log = new LogIntegracao();
@@ -152,6 +151,7 @@ namespace Portal.Obdador.Services
                     retorno.Mensagem = log.Observacoes;
                     retorno.NumeroPedido = 0;
 
+                    return Task.FromResult<dynamic>(retorno);
                 }
 
                 if (!string.IsNullOrEmpty(observacoes))
@@ -162,7 +162,7 @@ namespace Portal.Obdador.Services
                     // gives a single part.
                     while (observacoes.Length > 600)
                     {
-                        listaObs.Add(observacoes.Trim().Substring(0, 600));
+                        listaObs.Add(observacoes.Substring(0, 600).Trim());
                         observacoes = observacoes.Remove(0, 600);
                     }
                     if (!string.IsNullOrEmpty(observacoes))
@@ -192,6 +192,7 @@ namespace Portal.Obdador.Services
                 }
 
                 pedidoIxvinia.CodPedido = _pedidoRepository.GravarPedido(pedidoIxvinia);
+                retorno.NumeroPedido = pedidoIxvinia.CodPedido;
 
             }
             catch (Exception ex)
@@ -266,6 +267,7 @@ namespace Portal.Obdador.Services
                     MovEstoque iten = GerarItensPedido((ItemPedidoDto)produtoIxvinia, (decimal)quantPed, (decimal)valor, jsonPedido);
                     if (iten != null)
                     {
+                        iten.NumSeqItem = numSeqItemOri.ToString();
                         // indMaior tracks the item with the highest ValorBruto (unit price, not
                         // line total). On a tie the first item keeps it. seqItem counts only
                         // products that were found, so seqItem - 1 is the index this item is about
@@ -401,6 +403,7 @@ namespace Portal.Obdador.Services
             itemPedido.ValorCustoFor = itemDto.ValorCustoFor;
             itemPedido.ValorCustoMed = itemDto.ValorCustoMed;
             itemPedido.ValorCustoUlt = itemDto.ValorCustoUlt;
+            itemPedido.ValorCustoUltReal = itemDto.ValorCustoUltReal;
             itemPedido.AliqIPI = itemDto.AliqIPI;
             itemPedido.IpiSobreVenda = itemDto.IpiSobreVenda;
 

@@ -89,6 +89,7 @@ namespace Portal.Obdador.Services
                             resultIntegracao.Sucesso = true;
                             var registros = ObterRegistros(retornoJson.registros);
                             var erros = ObterErros(retornoJson.erros);
+                            RegistrarErros(erros);
 
                             foreach (var itemRet in registros)
                             {
@@ -97,7 +98,7 @@ namespace Portal.Obdador.Services
                                 {
                                     int codProduto = 0;
                                     // A non-numeric idErp in the reply is skipped without error.
-                                    if(int.TryParse(itemRet.idErp, out codProduto))
+                                    if(int.TryParse(itemRet.idErp.ToString(), out codProduto))
                                     {
                                         // The reply's idErp is matched back to Codigo, and only
                                         // the entry with CodAnuncio 1 is updated, so a valid
@@ -127,7 +128,7 @@ namespace Portal.Obdador.Services
                         {
                             resultIntegracao.Sucesso = false;
                             var erros = ObterErros(retornoJson.erros);
-
+                            RegistrarErros(erros);
 
                         }
                     }
@@ -203,7 +204,7 @@ namespace Portal.Obdador.Services
             objProd.status = 1;
             // A product without DataCadastro throws here, and the outer catch aborts the whole
             // batch.
-            objProd.datahora = produto.DataCadastro.Value.ToString("yyyy-MM-dd HH:mm:ss.nnn");
+            objProd.datahora = produto.DataCadastro.Value.ToString("yyyy-MM-dd HH:mm:ss.fff");
             return objProd;
         }
 
@@ -234,6 +235,30 @@ namespace Portal.Obdador.Services
             }
 
             return retorno;
+        }
+
+        /// <summary>
+        /// Grava no log cada erro que a plataforma devolveu, com o objeto do erro como texto.
+        /// </summary>
+        private void RegistrarErros(List<ExpandoObject> erros)
+        {
+            foreach (var erro in erros)
+            {
+                var logInt = new LogIntegracao()
+                {
+                    Operacao = (int)LogIntegracao.eTipoOperacaoIntegracao.Envio,
+                    Observacoes = JsonConvert.SerializeObject(erro),
+                    Chave = string.Empty,
+                    DataLog = DateTime.Now,
+                    Tabela = "Produtos",
+                    CodPlataforma = _configObdador.CodigoPlataforma
+                };
+                try
+                {
+                    _logIntegracaoRepository.Salvar(logInt);
+                }
+                catch { }
+            }
         }
     }
 }

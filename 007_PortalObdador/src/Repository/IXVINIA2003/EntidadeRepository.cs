@@ -192,7 +192,7 @@ namespace Portal.Obdador.Repository.IXVINIA2003
                 sqlComando.AppendLine("       C.Nome as CidadeTransp, C.CodEstado as EstadoTransp");
                 sqlComando.AppendLine("from Entidades E ");
                 sqlComando.AppendLine("left join Cidades C on C.Codigo = E.CodCidade ");
-                sqlComando.AppendLine("where E.CodEntidade = @CodEntidade");
+                sqlComando.AppendLine("where E.Codigo = @CodEntidade");
 
                 parametros.Add("@CodEntidade", codEntidade);
 

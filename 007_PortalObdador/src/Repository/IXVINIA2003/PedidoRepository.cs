@@ -123,6 +123,25 @@ namespace Portal.Obdador.Repository.IXVINIA2003
 
             void IncluirObservacoes(Pedido pedidoObs)
             {
+                var sqlObs = new System.Text.StringBuilder();
+                var paramObs = new Dictionary<string, object>();
+                sqlObs.AppendLine("Insert into ObsPedidos(Empresa, CodPedido, Sequencia, Observacao,");
+                sqlObs.AppendLine("                       FlagImpPedido, FlagImpNota, Origem)");
+                sqlObs.AppendLine("                values(@Empresa, @CodPedido, @Sequencia, @Obs,");
+                sqlObs.AppendLine("                       @ImpPedido, @ImpNota, @Origem)");
+
+                foreach (var obs in pedidoObs.ListaObservacoes)
+                {
+                    paramObs.Clear();
+                    paramObs.Add("@Empresa", pedidoObs.Empresa);
+                    paramObs.Add("@CodPedido", pedidoObs.CodPedido);
+                    paramObs.Add("@Sequencia", obs.Sequencia);
+                    paramObs.Add("@Obs", obs.Observacoes.Trim());
+                    paramObs.Add("@ImpPedido", obs.FlagImpPedido);
+                    paramObs.Add("@ImpNota", obs.FlagImpNota);
+                    paramObs.Add("@Origem", obs.Origem);
+                    _dbConnection.Execute(sqlObs.ToString(), paramObs);
+                }
             }
         }
 
@@ -235,7 +254,7 @@ namespace Portal.Obdador.Repository.IXVINIA2003
                 // regular order gets flag 1.
                 try
                 {
-                    sql.AppendLine("Select TipoBaixaEstoque from Operacoes where Codigo = @CodOperacao");
+                    sql.AppendLine("Select TipoBaixaEstoquePedido from Operacoes where Codigo = @CodOperacao");
                     dynamic oper = _dbConnection.Query<dynamic>(sql.ToString(), new { CodOperacao = pedido.CodOperacao }, buffered: true);
                     if (oper != null && oper?.Count > 0)
                         tipoBaixaEstoquePedido = DynamicUtil.ToInt(oper?[0].TipoBaixaEstoquePedido, true);
@@ -358,12 +377,31 @@ namespace Portal.Obdador.Repository.IXVINIA2003
                 var sqlAux = new System.Text.StringBuilder();
                 var paramAux = new Dictionary<string, object>();
                 sqlAux.AppendLine("Insert into MovEstoqueAux(NumLancamento, Sequencia, Empresa, CodProduto,");
-                sqlAux.AppendLine("   TipoMovimento, FlagMovEstoque, EsmpresaEstoque, CodLote, Localizacao,");
+                sqlAux.AppendLine("   TipoMovimento, FlagMovEstoque, EmpresaEstoque, CodLote, Localizacao,");
                 sqlAux.AppendLine("  QuantAtendida, QuantMovimentada, CodTipoEstoque, CodTipoEstoqueContra,");
                 sqlAux.AppendLine("  NumLancamentoPrinAgru, StatusTransacao, TransacaoEmpresa, DataMovimento)");
                 sqlAux.AppendLine("     Select @NumLancto, @Sequencia, Emp.Codigo, @CodProduto, @TipoMov,");
                 sqlAux.AppendLine("  @FlagMov, Emp.EmpresaEstoque, @Lote, @Local, @Quant, @Quant, ");
                 sqlAux.AppendLine("  Opr.CodTipoEstoque, Opr.CodTipoEstoqueContra, 0, 0, '', GetDate()");
+                sqlAux.AppendLine("     from Empresas Emp");
+                sqlAux.AppendLine("  left join Operacoes Opr on Opr.Codigo = @CodOperacao");
+                sqlAux.AppendLine("  where Emp.Codigo = @Empresa");
+
+                foreach (var aux in itemAux.EstoqueAux)
+                {
+                    paramAux.Clear();
+                    paramAux.Add("@NumLancto", numLancto);
+                    paramAux.Add("@Sequencia", aux.Sequencia);
+                    paramAux.Add("@CodProduto", itemAux.CodProduto);
+                    paramAux.Add("@TipoMov", tipoMovimento);
+                    paramAux.Add("@FlagMov", flagMovEstoque);
+                    paramAux.Add("@Lote", aux.CodLote);
+                    paramAux.Add("@Local", aux.Localizacao);
+                    paramAux.Add("@Quant", aux.QuantAtendida);
+                    paramAux.Add("@CodOperacao", pedido.CodOperacao);
+                    paramAux.Add("@Empresa", _configObdador.IdEmpresa);
+                    _dbConnection.Execute(sqlAux.ToString(), paramAux);
+                }
             }
         }
 

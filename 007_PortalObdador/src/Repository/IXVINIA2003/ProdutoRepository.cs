@@ -328,8 +328,8 @@ namespace Portal.Obdador.Repository.IXVINIA2003
             sbSql.AppendLine(" Case when Anuncio.Descricao <> '' then Anuncio.Descricao ");
             sbSql.AppendLine("   else P.Descricao end as Descricao,");
             sbSql.AppendLine(" Anuncio.RefComercial, CF.NumClassificacao,");
-            // An unpublished listing reads as 0 here, never null.
-            sbSql.AppendLine(" Coalesce(Anuncio.RefProdutoSite, 0) as RefProdutoSite,");
+            // An unpublished listing reads as empty text here, never null.
+            sbSql.AppendLine(" Coalesce(Anuncio.RefProdutoSite, '') as RefProdutoSite,");
             sbSql.AppendLine("       Coalesce(Custos.ValorCustoMedio, 0) as CustoProduto,");
             sbSql.AppendLine($"      Coalesce(ListaPreco.{sPrecoVenda}, 0) as PrecoVenda, ");
             sbSql.AppendLine(" P.DataCadastro, S.DataCriacao ");
