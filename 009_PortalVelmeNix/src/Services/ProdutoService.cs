@@ -143,7 +143,7 @@ namespace Portal.VelmeNix.Services
             {
 				// Any exception that escapes the loop ends the whole run and returns only the
 				// error, dropping the codes already collected.
-				return new ResultIntegracaoPRITAVIK() { MensagemErro = "Erro ao integrar Produtos! " + ex.Message };
+				return new ResultIntegracaoPRITAVIK() { ExisteProximaPagina = false, MensagemErro = "Erro ao integrar Produtos! " + ex.Message };
 			}
 		}
 
@@ -439,8 +439,9 @@ namespace Portal.VelmeNix.Services
 		}
 
 		/// <summary>
-		/// A failed lookup throws with all messages, one per line. The exception is not caught in
-		/// the loop, so it ends the whole run.
+		/// A 404 means the product has no stock yet and returns an empty string, so the caller
+		/// creates one. Any other failed lookup throws with all messages, one per line. The
+		/// exception is not caught in the loop, so it ends the whole run.
 		/// </summary>
 		private string BuscarIdEstoque(string productId)
         {
@@ -451,6 +452,9 @@ namespace Portal.VelmeNix.Services
 				var url = string.Format("{0}/stocks/find/{1}", _configVelmeNix.UrlApiVelmeNix, itemProduto.ProductId);
 
 				var response = _utilService.GetAsync(url).Result;
+
+				if (response.Status == 404)
+					return string.Empty;
 
                 if (!response.Sucesso)
                 {

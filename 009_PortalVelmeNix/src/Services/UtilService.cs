@@ -240,7 +240,7 @@ namespace Portal.VelmeNix.Services
 
         /// <summary>
         /// Returns the raw body as the only message, whatever the status. Only 200 counts as
-        /// success with Status 100; any other status gets 900.
+        /// success with Status 100; 404 keeps Status 404 and any other status gets 900.
         /// </summary>
         public async Task<RetornosApiIXVINIA> GetAsync(string url)
         {
@@ -259,7 +259,7 @@ namespace Portal.VelmeNix.Services
 
                 if (response.StatusCode != System.Net.HttpStatusCode.OK)
                 {
-                    ret.Status = 900;
+                    ret.Status = response.StatusCode == System.Net.HttpStatusCode.NotFound ? 404 : 900;
                     ret.Sucesso = false;
                 }
                 else
