@@ -220,8 +220,8 @@ namespace IntegracaoB2B
             BtnIniciar.Enabled = !iniciar;
             BtnFinalizar.Enabled = iniciar;
             ComboTempoSincronizar.Enabled = !iniciar;
-            // The flag is reset on both start and stop, so a new start never waits on a cycle left
-            // over from before.
+            // The flag is reset on both start and stop. A cycle left over from before is still
+            // waited on, because Callback checks IsBusy.
             Interlocked.Exchange(ref running, 0);
             if (iniciar)
             {
@@ -236,12 +236,13 @@ namespace IntegracaoB2B
 
         /// <summary>
         /// Runs on a thread-pool thread. Ticks that arrive while a cycle is still running return at
-        /// once.
+        /// once, also when Finalizar released the flag and the cancelled cycle has not ended yet
+        /// (its WorkCompleted releases it again).
         /// </summary>
         public void Callback(Object state)
         {
             //Interlocked só deixa executar o Callback se a variavel estiver em 0, passando-a para 1
-            if (Interlocked.CompareExchange(ref running, 1, 0) != 0) { return; }
+            if (Interlocked.CompareExchange(ref running, 1, 0) != 0 || _ucIntegrador.IsBusy()) { return; }
 
             LbxLog.BeginInvoke(new MethodInvoker(() =>
             {

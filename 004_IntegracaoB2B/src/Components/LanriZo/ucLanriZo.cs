@@ -55,12 +55,13 @@ namespace IntegracaoB2B.Components.LanriZo
                 e.Cancel = true;
                 SendLogEvent("Sincronização Cancelada", false);
                 CancelWork();
+                return;
             }
 
             try
             {
                 // Stages always run in this order: products, stock, orders, invoices. Between
-                // stages, a pending cancel is logged and flagged on e.
+                // stages, a pending cancel is logged, flagged on e and ends the run.
                 SincronizarProdutos(e);
 
                 if (BWLanriZo.CancellationPending)
@@ -68,6 +69,7 @@ namespace IntegracaoB2B.Components.LanriZo
                     e.Cancel = true;
                     SendLogEvent("Sincronização Cancelada", false);
                     CancelWork();
+                    return;
                 }
 
                 SincronizarEstoque(e);
@@ -77,6 +79,7 @@ namespace IntegracaoB2B.Components.LanriZo
                     e.Cancel = true;
                     SendLogEvent("Sincronização Cancelada", false);
                     CancelWork();
+                    return;
                 }
 
                 SincronizarPedidos(e);
@@ -85,6 +88,7 @@ namespace IntegracaoB2B.Components.LanriZo
                     e.Cancel = true;
                     SendLogEvent("Sincronizacao Cancelada", false);
                     CancelWork();
+                    return;
                 }
 
                 SincronizarNotas(e);
@@ -94,6 +98,7 @@ namespace IntegracaoB2B.Components.LanriZo
                     e.Cancel = true;
                     SendLogEvent("Sincronização Cancelada", false);
                     CancelWork();
+                    return;
                 }
 
                 Thread.Sleep(1000);
@@ -150,6 +155,7 @@ namespace IntegracaoB2B.Components.LanriZo
                         e.Cancel = true;
                         SendLogEvent("Sincronização de Produtos Cancelada", false);
                         CancelWork();
+                        break;
                     }
 
                     try
@@ -232,6 +238,7 @@ namespace IntegracaoB2B.Components.LanriZo
                         e.Cancel = true;
                         SendLogEvent("Sincronização de Estoque Cancelada", false);
                         CancelWork();
+                        break;
                     }
 
                     try
@@ -297,6 +304,7 @@ namespace IntegracaoB2B.Components.LanriZo
                     e.Cancel = true;
                     SendLogEvent($"Sincronização de Pedidos cancelada", false);
                     CancelWork();
+                    return resultado;
                 }
 
                 try
@@ -311,7 +319,6 @@ namespace IntegracaoB2B.Components.LanriZo
 
                             totalErros = resultado.QuantidadeRegistros - resultado.TotalAtualizados;
                             EnviarMensagem("Pedidos", pagina, resultado.QuantidadeRegistros, resultado.TotalAtualizados, totalErros, inicio, resultado.MensagemRetorno);
-                            if (totalErros > 0) errosConsecutivos++;
                         }
                         else
                         {
@@ -322,8 +329,8 @@ namespace IntegracaoB2B.Components.LanriZo
                 catch (Exception ex)
                 {
                     SendLogEvent($"Erro na sincronização de Pedido. Início: {inicio.ToLongTimeString()} - Mensagem: {ex.Message}", false);
-                    totalErros++;
-                    if (totalErros >= 3)
+                    errosConsecutivos++;
+                    if (errosConsecutivos >= 3)
                     {
                         SendLogEvent("Operação Abortada por excesso de erros", false);
                         e.Cancel = true;
@@ -357,6 +364,7 @@ namespace IntegracaoB2B.Components.LanriZo
                     e.Cancel = true;
                     SendLogEvent($"Sincronização de Notas cancelada", false);
                     CancelWork();
+                    return resultado;
                 }
 
                 try
@@ -371,7 +379,6 @@ namespace IntegracaoB2B.Components.LanriZo
 
                             totalErros = resultado.QuantidadeRegistros - resultado.TotalAtualizados;
                             EnviarMensagem("Notas", pagina, resultado.QuantidadeRegistros, resultado.TotalAtualizados, totalErros, inicio, resultado.MensagemRetorno);
-                            if (totalErros > 0) errosConsecutivos++;
                         }
                         else
                         {
@@ -382,8 +389,8 @@ namespace IntegracaoB2B.Components.LanriZo
                 catch (Exception ex)
                 {
                     SendLogEvent($"Erro na sincronização de Notas. Início: {inicio.ToLongTimeString()} - Mensagem: {ex.Message}", false);
-                    totalErros++;
-                    if (totalErros >= 3)
+                    errosConsecutivos++;
+                    if (errosConsecutivos >= 3)
                     {
                         SendLogEvent("Operação Abortada por excesso de erros", false);
                         e.Cancel = true;

@@ -174,7 +174,7 @@ namespace IntegracaoB2B.Components.Obdador
                         var totReg = result.QuantidadeRegistros;
                         var totAtu = result.TotalAtualizados;
 
-                        EnviarMensagem("Produtos", pagina, totReg, totAtu, totErr, inicio);
+                        EnviarMensagem("Produtos", pagina, totReg, totAtu, totReg - totAtu, inicio);
                     }
                     else
                     {

@@ -171,8 +171,7 @@ namespace IntegracaoB2B.Components.TrayEcommerce
                             var quantidadeRegistros = result.QuantidadeRegistros;
                             var CodigosAtualizadosQuantidade = result.CodigosAtualizados.Count;
 
-                            // Inicio and Término show the long date of the client step.
-                            var logMessage = $"Inicio: { startTimeCliente.ToLongDateString()} Término: {DateTime.Now.ToLongDateString()} -> ";
+                            var logMessage = $"Inicio: { startTimeCliente.ToLongTimeString()} Término: {DateTime.Now.ToLongTimeString()} -> ";
                             logMessage += result.CodigosAtualizados.Count > 0 ?
                                 $"{result.CodigosAtualizados.Count} Clientes processados, Códigos: {string.Join(",",result.CodigosAtualizados)}" :
                                  "Nenhum cliente processado";
@@ -213,11 +212,11 @@ namespace IntegracaoB2B.Components.TrayEcommerce
                         {
                             var result = ProcessarProdutosOrigemWeb();
 
-                            // In this mode a message from the service is only logged. It does not
-                            // count as a failure, and the sleep and next-page check still run.
+                            // A message from the service counts toward the three-failure limit, as
+                            // in the other mode.
                             if (!string.IsNullOrEmpty(result.MensagemErro))
                             {
-                                SendLogEvent(result.MensagemErro, true);
+                                throw new Exception(result.MensagemErro);
                             }
                             else
                             {

@@ -88,6 +88,10 @@ namespace IntegracaoB2B.Components.VelmeNix
                     try
                     {
                         var result = ProcessarIntegracaoVelmeNix();
+                        if (!string.IsNullOrEmpty(result.MensagemErro))
+                        {
+                            throw new Exception(result.MensagemErro);
+                        }
                         totalRegistros += result.QuantidadeRegistros;                        
                         totalProdutosAtualizados += result.CodigosAtualizados.Count;
                         // Inicio is the run's start time, repeated on every page. Termino is this

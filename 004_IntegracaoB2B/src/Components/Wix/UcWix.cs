@@ -115,11 +115,11 @@ namespace IntegracaoB2B.Components.Wix
                     if (response.IsSuccessStatusCode)
                     {
                         ret = System.Text.Json.JsonSerializer.Deserialize<ResultIntegracaoWix>(content);
-                        // The counter is overwritten with this page's records that were not
-                        // updated, for example 100 records with 97 updated gives 3.
-                        totalErrosPagina = ret.QuantidadeRegistros - ret.TotalAtualizados;
+                        // This page's records that were not updated, for example 100 records
+                        // with 97 updated gives 3. Failed pages are counted apart.
+                        var totalErros = ret.QuantidadeRegistros - ret.TotalAtualizados;
 
-                        EnviarMensagem("Produtos", pagina, ret.QuantidadeRegistros, ret.TotalAtualizados, totalErrosPagina, iniciaro);
+                        EnviarMensagem("Produtos", pagina, ret.QuantidadeRegistros, ret.TotalAtualizados, totalErros, iniciaro);
                     }
                     else
                     {
