@@ -8,6 +8,7 @@ namespace Portal.TrayEcommerce
         public int Status { get; set; }
         public List<string> Mensagens { get; set; }
         public string IdSite { get; set; }
+        public int QuantidadeRegistros { get; set; }
         public RetornosApiIXVINIA()
         {
             // Starts empty so callers can add messages without a null check.

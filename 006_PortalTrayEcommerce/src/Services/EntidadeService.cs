@@ -301,13 +301,14 @@ namespace Portal.TrayEcommerce.Services
                     //salvar log
                     IntegracaoTray log = new IntegracaoTray
                     {
+                        DataHora = DateTime.Now,
                         IdRegistroTray = customer.id,
                         IdRegistroIxvinia = entidade.IdEntidade,
                         Mensagem = ret.Mensagens[0],
                         TipoIntegracao = "Entidade"
                     };
-                    // This save is called directly rather than through RegistrarLog, so DataHora
-                    // is not set here and a save error reaches the caller.
+                    // This save is called directly rather than through RegistrarLog, so a save
+                    // error reaches the caller.
                     _integracaoTrayRepository.Salvar(log);
 
                     return ret;
@@ -326,6 +327,7 @@ namespace Portal.TrayEcommerce.Services
                 //salvar log
                 IntegracaoTray log = new IntegracaoTray
                 {
+                    DataHora = DateTime.Now,
                     IdRegistroTray = customer.id,
                     IdRegistroIxvinia = string.Empty,
                     Mensagem = ret.Mensagens[0],

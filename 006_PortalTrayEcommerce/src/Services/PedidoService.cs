@@ -340,7 +340,8 @@ namespace Portal.TrayEcommerce.Services
             {
                 Sucesso = false,
                 IdSite = string.Empty,
-                Mensagens = new List<string>()
+                Mensagens = new List<string>(),
+                QuantidadeRegistros = ordersNovas.Length
             };
             var totalPedidos = 0;
             var totalErros = 0;
@@ -446,6 +447,8 @@ namespace Portal.TrayEcommerce.Services
             if (ids != null && ids.Count > 0)
             {
                 retorno.Mensagens.Add("Pedidos Gerados: " + string.Join(",", ids.ToArray()));
+                // The ERP ids of the orders created go back in IdSite, comma-separated.
+                retorno.IdSite = string.Join(",", ids.ToArray());
             }
 
 
@@ -464,15 +467,15 @@ namespace Portal.TrayEcommerce.Services
 
                 var retornoGet = _utilService.GetAsync(urlApi, "Orders").Result;
 
-                // On 401 the access key is refreshed and the request repeated. Setting loop to 3
-                // ends the retries once one succeeds.
+                // On 401 the access key is refreshed and the request repeated, at most three times.
+                // Setting loop to 3 ends the retries once one succeeds.
                 if (!retornoGet.Sucesso && retornoGet.Status == 401)
                 {
                     while (loop < 3)
                     {
                         loop++;
                         Utils.AtualizarChaveAcesso(_chaveAcessoService);
-                        retornoGet = GetDadosPedido(id);
+                        retornoGet = _utilService.GetAsync($"{_configTrayEcommerce.UrlApiTray}/orders/{id}/complete?{Utils.ChecarValidadeChaveAcesso(_chaveAcessoService)[0]}", "Orders").Result;
                         if (retornoGet.Sucesso)
                         {
                             loop = 3;
@@ -612,8 +615,8 @@ namespace Portal.TrayEcommerce.Services
                     ValorDespesas = impostos,
                     ValorOutrasDespesas = 0,
                     NumPedCliente = order.Id,
-                    IdVendedorExterno = _configTrayEcommerce.CodVendInterno != 0 ? _configTrayEcommerce.CodVendInterno : new int?(),
-                    IdVendedorInterno = _configTrayEcommerce.CodVendExterno != 0 ? _configTrayEcommerce.CodVendExterno : new int?(),
+                    IdVendedorExterno = _configTrayEcommerce.CodVendExterno != 0 ? _configTrayEcommerce.CodVendExterno : new int?(),
+                    IdVendedorInterno = _configTrayEcommerce.CodVendInterno != 0 ? _configTrayEcommerce.CodVendInterno : new int?(),
                     CodOrigem = order.Id,
                     Observacoes = observacao,
                     Itens = new List<PedidoIntegracaoItemDto>()
@@ -635,7 +638,7 @@ namespace Portal.TrayEcommerce.Services
                     {
                         var idProdutoTray = _produtoRepository.GetIdProdutoByIdTray(productSold.ProductId);
 
-                        if (idProdutoTray == null)
+                        if (idProdutoTray == null || idProdutoTray == 0)
                             continue;
 
                         pedidoItem.IdProduto = idProdutoTray;

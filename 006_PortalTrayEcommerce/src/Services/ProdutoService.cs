@@ -140,7 +140,7 @@ public class ProdutoService : IProdutoService
             if (ex01.Response != null)
             {
                 retornosApiIXVINIA.Status = (int)HttpStatusCode.InternalServerError;
-                Utils.TratarWebException(ex01);
+                retornosApiIXVINIA.Mensagens.Add(Utils.TratarWebException(ex01));
             }
             else
             {
@@ -276,7 +276,6 @@ public class ProdutoService : IProdutoService
                 _integracaoTrayRepository.Salvar(integracaoTray);
             }
 
-            retorno.Sucesso = true;
             return retorno;
         }
 
@@ -364,7 +363,7 @@ public class ProdutoService : IProdutoService
             if (ex01.Response != null)
             {
                 retornosApiIXVINIA.Status = (int)HttpStatusCode.InternalServerError;
-                Utils.TratarWebException(ex01);
+                retornosApiIXVINIA.Mensagens.Add(Utils.TratarWebException(ex01));
             }
             else
             {
@@ -468,7 +467,7 @@ public class ProdutoService : IProdutoService
             if (ex01.Response != null)
             {
                 retornosApiIXVINIA.Status = (int)HttpStatusCode.InternalServerError;
-                Utils.TratarWebException(ex01);
+                retornosApiIXVINIA.Mensagens.Add(Utils.TratarWebException(ex01));
             }
             else
             {

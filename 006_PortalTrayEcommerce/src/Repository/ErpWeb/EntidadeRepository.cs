@@ -64,7 +64,7 @@ namespace Portal.TrayEcommerce.Repository.ErpWeb
         {
             try
             {
-                string sql = $@"Select * from tbEntidade where NumCNPJ = @NumCnpj and IdTipoEntidade = 'C'";
+                string sql = $@"Select *, IdTipoContribuinte as TipoContribuinte from tbEntidade where NumCNPJ = @NumCnpj and IdTipoEntidade = 'C'";
                 var parameters = new Dictionary<string, object>()
                 {
                     {"@NumCnpj", numCnpj.Trim()}

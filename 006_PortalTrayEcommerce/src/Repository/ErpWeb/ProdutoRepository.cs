@@ -475,7 +475,7 @@ namespace Portal.TrayEcommerce.Repository.ErpWeb
             sbProduto.AppendLine("  Case When Max(Prom.PrecoPromocao) is not null Then 1 else 0 End as FlagPromocao,");
             sbProduto.AppendLine("  Max(IsNull(Est.ValorCustomed, 0)) as CustoMedio, Max(IsNull(Est.ValorCustoUlt, 0)) as CustoUltCompra,");
             sbProduto.AppendLine("  Max(IsNull(Pre.ValorCustoLiquido, 0)) as CustoLiquido, Max(Anuncio.RefProdutoSite) as RefSiteIntegracao,");
-            if (_configTrayEcommerce.ModoFuncionamento == IConfigTrayEcommerce.EnumModoFuncionamento.Acelerado)
+            if (_configTrayEcommerce.ModoFuncionamento == IConfigTrayEcommerce.EnumModoFuncionamento.Acelerado || idProdutoEspecificio.HasValue)
                 sbProduto.AppendLine("  GetDate() as DataCriacao,");
             else
                 sbProduto.AppendLine("  Max(Sinc.DataCriacao) as DataCriacao,");
@@ -499,7 +499,7 @@ namespace Portal.TrayEcommerce.Repository.ErpWeb
             sbProduto.AppendLine("  IsNull(Max(P.Altura), 0) as Altura, IsNull(Max(P.Largura), 0) as Largura, ");
             sbProduto.AppendLine("  IsNull(Max(P.Comprimento), 0) as Comprimento ");
 
-            if (_configTrayEcommerce.ModoFuncionamento == IConfigTrayEcommerce.EnumModoFuncionamento.Acelerado)
+            if (_configTrayEcommerce.ModoFuncionamento == IConfigTrayEcommerce.EnumModoFuncionamento.Acelerado || idProdutoEspecificio.HasValue)
                 sbProduto.AppendLine("from prProduto P ");
             else
             {
@@ -542,9 +542,9 @@ namespace Portal.TrayEcommerce.Repository.ErpWeb
 
             sbProduto.AppendLine("Left join ceEstoqueProduto Est on Est.IdProduto = p.IdProduto");
             sbProduto.AppendLine("                              and Est.IdEmpresaEstoque = emp.IdEmpresaEstoque ");
-            // In Acelerado mode the query is narrowed to one product, and idProdutoEspecificio
-            // must have a value or .Value throws.
-            if (_configTrayEcommerce.ModoFuncionamento == IConfigTrayEcommerce.EnumModoFuncionamento.Acelerado)
+            // A given product (and Acelerado mode) narrows the query to that product read straight
+            // from prProduto; in Acelerado mode idProdutoEspecificio must have a value or .Value throws.
+            if (_configTrayEcommerce.ModoFuncionamento == IConfigTrayEcommerce.EnumModoFuncionamento.Acelerado || idProdutoEspecificio.HasValue)
                 sbProduto.AppendLine("Where P.IdProduto = " + idProdutoEspecificio.Value.ToString());
             else
             {

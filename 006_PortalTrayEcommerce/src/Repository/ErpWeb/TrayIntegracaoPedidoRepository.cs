@@ -176,7 +176,8 @@ namespace Portal.TrayEcommerce.Repository.ErpWeb
                 dictParameters.Add("@DataColeta", integracaoPedido.DataColeta.Date);
                 dictParameters.Add("@IdEmpresaPedidoGerado", integracaoPedido.IdEmpresaPedidoGerado);
                 dictParameters.Add("@IdPedidoGerado", integracaoPedido.IdPedidoGerado);
-                // The model's ValorProdutos is written to the column TotalProduto.
+                // The model's ValorProdutos is written to the column TotalProduto and read back from
+                // it by GetSelectPadrao.
                 dictParameters.Add("@TotalProduto", integracaoPedido.ValorProdutos);
                 dictParameters.Add("@ValorFrete", integracaoPedido.ValorFrete);
                 dictParameters.Add("@ValorDesconto", integracaoPedido.ValorDesconto);
@@ -283,7 +284,7 @@ namespace Portal.TrayEcommerce.Repository.ErpWeb
         {
             try
             {
-                var query = "Select * from Cli_TrayIntegracaoPedidoItem with(nolock) where IdRegistroPedido = @Id";
+                var query = "Select *, IdProdutoIXVINIA as IdProduto from Cli_TrayIntegracaoPedidoItem with(nolock) where IdRegistroPedido = @Id";
                 var dictParameters = new Dictionary<string, object>
                 {
                     { "@Id", idRegistro },
@@ -311,7 +312,7 @@ namespace Portal.TrayEcommerce.Repository.ErpWeb
         {
             var sbQuery = new StringBuilder();
 
-            sbQuery.AppendLine("Select Ip.*, P.IdEntidade, P.DataFaturamento,");
+            sbQuery.AppendLine("Select Ip.*, Ip.TotalProduto as ValorProdutos, P.IdEntidade, P.DataFaturamento,");
             sbQuery.AppendLine(" IsNull(NFP.IdNotaFiscal, 0) as CodControle, ");
             sbQuery.AppendLine(" P.IdEmpresa as EmpresaControle ");
             sbQuery.AppendLine("from Cli_TrayIntegracaoPedido IP ");

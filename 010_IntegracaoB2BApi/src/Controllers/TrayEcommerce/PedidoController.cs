@@ -28,6 +28,9 @@ namespace IntegracaoB2B.Api.Controllers.TrayEcommerce
                 ret.MensagemErro = string.Empty;
                 ret.QuantidadeRegistros = 0;                
                 var result = await _pedidoService.SincronizarPedidosTray();
+                ret.QuantidadeRegistros = result.QuantidadeRegistros;
+                if (!string.IsNullOrEmpty(result.IdSite))
+                    ret.CodigosAtualizados.AddRange(result.IdSite.Split(','));
                 if (result.Mensagens.Count > 0)
                 {
                     if (result.Mensagens.Count == 1)
