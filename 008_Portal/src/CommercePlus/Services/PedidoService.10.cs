@@ -1,27 +1,9 @@
 using System;
-using Portal.CommercePlus.Helpers;
-using Portal.CommercePlus.Helpers.Configuration.Options;
-using Portal.CommercePlus.Helpers.Parameters;
 using Portal.CommercePlus.Models.IXVINIA2003;
-using Portal.CommercePlus.Models.Commerceplus;
 using System.Xml;
 using Newtonsoft.Json;
-using System.Security.Cryptography;
-using IntegracaoB2B.Common.Model;
-using Portal.CommercePlus.Entities.Commerceplus;
-using IntegracaoB2B.Common.Htpps;
-using StandardHelpers;
-using StandardHelpers.Extensions;
 using IntegracaoB2B.Common.Helpers;
-using System.Data.Common;
-using Portal.CommercePlus.Helpers.Data;
-using Portal.CommercePlus.Enums;
-using StandardHelpers.Exceptions;
 using Newtonsoft.Json.Linq;
-using Db = Portal.CommercePlus.Helpers.Data.DbManager;
-using Portal.CommercePlus.Helpers.Anymarket.Interface;
-using Portal.CommercePlus.Helpers.Mail.Interface;
-using Portal.CommercePlus.Helpers.Mail;
 
 namespace Portal.CommercePlus.Services;
 

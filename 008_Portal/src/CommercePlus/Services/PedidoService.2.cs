@@ -2,16 +2,11 @@ using System;
 using System.IO;
 using Dapper;
 using FirebirdSql.Data.FirebirdClient;
-using IntegracaoB2B.Common.Extensions;
 using IntegracaoB2B.Common.Models.PortalCommercePlus;
-using IntegracaoB2B.Common.Models.SankhyaW;
 using Newtonsoft.Json;
 using Portal.CommercePlus.Repository;
 using System.Text.Json;
 using System.Net.Http;
-using SkyHub.Api;
-using SkyHub.Api.Helpers;
-using IntegracaoB2B.Common.Models.Ixvinia;
 
 namespace Portal.CommercePlus.Services
 {

@@ -1,11 +1,7 @@
 using FirebirdSql.Data.FirebirdClient;
 using IntegracaoB2B.Common.Helpers;
-using Portal.CommercePlus.Models.Interfaces;
-using Portal.CommercePlus.Models.IXVINIA.Auxiliares;
 using Portal.CommercePlus.Models.IXVINIA2003;
-using Portal.CommercePlus.Repository.Ixvinia.Auxiliares;
 using Portal.CommercePlus.Repository.Ixvinia2003;
-using Portal.CommercePlus.Services.Interfaces;
 using System;
 using System.Data.SqlClient;
 using System.Text.Json;

@@ -1,5 +1,4 @@
 using IntegracaoB2B.Common.Helpers;
-using IntegracaoB2B.Common.Models.Configuracoes;
 using IntegracaoB2B.Common.Models.PortalCommercePlus;
 using Portal.CommercePlus.Models;
 using Portal.CommercePlus.Models.IXVINIA2003;

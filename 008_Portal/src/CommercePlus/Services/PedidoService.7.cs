@@ -1,18 +1,7 @@
-using IntegracaoB2B.Common.Util;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using Portal.CommercePlus.Interfaces;
-using Portal.CommercePlus.Interfaces.Service;
-using Portal.CommercePlus.Models.AppCommerce;
-using Portal.CommercePlus.Models.Commerce;
-using Portal.CommercePlus.Models.Commerce.MembershipRule;
-using Portal.CommercePlus.Models.EventoIntegracao;
 using Portal.CommercePlus.Models.IXVINIA2003;
-using Portal.CommercePlus.Models.IXVINIA2003.Commerce;
-using Portal.CommercePlus.Models.Tina;
 using Portal.CommercePlus.Repository;
-using Portal.CommercePlus.Repository.AppCommerce;
-using Portal.CommercePlus.Repository.Interfaces;
 using Portal.CommercePlus.Repository.Ixvinia2003;
 using System;
 

@@ -1,27 +1,13 @@
-using Dominio.CommercePlus;
-using Dominio.CommercePlus.ModelViewImportarPedido;
-using Dominio.CommercePlus.ModelViewResponse;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Portal.CommercePlus.Models;
-using Portal.CommercePlus.Models.Banco;
-using Portal.CommercePlus.Models.Coletor;
-using Portal.CommercePlus.Models.DTO;
-using Portal.CommercePlus.Models.Email;
-using Portal.CommercePlus.Models.Ixvinia2003;
-using Portal.CommercePlus.Models.Security;
 using Portal.CommercePlus.Models.IXVINIA2003;
-using Portal.CommercePlus.Models.IXVINIA2003.Nfce.Canonico;
-using Portal.CommercePlus.Repository.Banco;
 using System;
 using System.IO.IsolatedStorage;
 using System.Net.Mail;
 using System.Net.NetworkInformation;
-using static Portal.CommercePlus.ContextoAdm;
-using IPedidoService = Portal.CommercePlus.Services.Interfaces.IPedidoService;
-using PedidoStatus = Portal.CommercePlus.Models.Banco.PedidoStatus;
 
 namespace Portal.CommercePlus.Services
 {

@@ -4,12 +4,10 @@ using IntegracaoB2B.Common.Models.PortalCommercePlus;
 using Newtonsoft.Json;
 using Portal.CommercePlus.Models.IXVINIA2003;
 using Portal.CommercePlus.Repository.Ixvinia2003;
-using Portal.CommercePlus.Services.Ixvinia2003;
 using System.Collections.Specialized;
 using System.Data.SqlClient;
 using System.Text.Json;
 using System.Web;
-using static IntegracaoB2B.Common.Models.PortalCommercePlus.Enums;
 
 namespace Portal.CommercePlus.Services
 {

@@ -2,12 +2,9 @@ using IntegracaoB2B.Common.Models.PortalCommercePlus;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Serialization;
-using Portal.CommercePlus.Services.Interfaces;
-using Portal.CommercePlus.VO;
 using System.Linq;
 using System.Net;
 using System.Text;
-using static Portal.CommercePlus.VO.Usuario;
 
 namespace Portal.CommercePlus.Services
 {

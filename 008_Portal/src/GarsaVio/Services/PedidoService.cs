@@ -1,30 +1,30 @@
 using Dapper;
-using IntegracaoB2B.Common.Models.PortalGarsaVio;
+using IntegracaoB2B.Common.Models.PortalCommercePlus;
 using Newtonsoft.Json;
-using Portal.GarsaVio.Models.IXVINIA2003;
-using Portal.GarsaVio.Repository.Ixvinia2003;
+using Portal.CommercePlus.Models.IXVINIA2003;
+using Portal.CommercePlus.Repository.Ixvinia2003;
 using System;
 using System.Dynamic;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 
-namespace Portal.GarsaVio.Services
+namespace Portal.CommercePlus.Services
 {
     public partial class PedidoService : IPedidoService
     {
         /// <summary>
         /// Stamps the current local time and the integration type before saving.
         /// </summary>
-        private void RegistrarLog(LogIntegracaoGarsaVio log, string tipoIntegracao)
+        private void RegistrarLog(LogIntegracaoCommercePlus log, string tipoIntegracao)
         {
             log.DataHora = DateTime.Now;
             log.TipoIntegracao = tipoIntegracao;
-            _logIntegracaoGarsaVioRepository.Salvar(log);
+            _logIntegracaoCommercePlusRepository.Salvar(log);
         }
 
-        public async Task<ResultIntegracaoGarsaVio> AlterarStatusFaturadoExportaXmlNFe(int pagina)
+        public async Task<ResultIntegracaoCommercePlus> AlterarStatusFaturadoExportaXmlNFe(int pagina)
         {
-            ResultIntegracaoGarsaVio resultIntegracaoGarsaVio = new ResultIntegracaoGarsaVio
+            ResultIntegracaoCommercePlus resultIntegracaoGarsaVio = new ResultIntegracaoCommercePlus
             {
                 ExisteProximaPagina = false,
                 QuantidadeRegistros = 0,
@@ -53,7 +53,7 @@ namespace Portal.GarsaVio.Services
                 {
                     // Only orders with an origin number, a nonzero control code and the configured
                     // invoice status are sent; all others are just marked synchronized.
-                    if (!string.IsNullOrEmpty(item.NumeroPedidoOrigem) && item.CodControle != 0 && item.NotaAutorizada == _configGarsaVio.CodStatusNFe)
+                    if (!string.IsNullOrEmpty(item.NumeroPedidoOrigem) && item.CodControle != 0 && item.NotaAutorizada == _configCommercePlus.CodStatusNFe)
                     {
                         pedidoSite.situacao = "faturado";
                         pedidoSite.chavenfe = item.ChaveAcessoNFe;
@@ -63,15 +63,15 @@ namespace Portal.GarsaVio.Services
 
                         var requestBody = JsonConvert.SerializeObject(pedidoSite);
 
-                        string urlUtil = _configGarsaVio.UrlApiGarsaVio + "/pedidos/" + item.NumeroPedidoOrigem;
+                        string urlUtil = _configCommercePlus.UrlApiCommercePlus + "/pedidos/" + item.NumeroPedidoOrigem;
 
                         var responseApiGarsaVio = await _utilService.PutAsync(urlUtil, requestBody, "NotasFiscais");
 
-                        var cricaoLogIntegracaoGarsaVio = new LogIntegracaoGarsaVio
+                        var cricaoLogIntegracaoGarsaVio = new LogIntegracaoCommercePlus
                         {
                             DataHora = DateTime.Now,
                             TipoIntegracao = "NotasFiscais",
-                            IdRegistroGarsaVio = item.NumeroPedidoOrigem!,
+                            IdRegistroCommercePlus = item.NumeroPedidoOrigem!,
                             IdRegistroIxvinia = item.CodControle.ToString()
                         };
 
@@ -101,7 +101,7 @@ namespace Portal.GarsaVio.Services
                                 resultIntegracaoGarsaVio.TotalAtualizados++;
                             }
 
-                            _logIntegracaoGarsaVioRepository.Salvar(cricaoLogIntegracaoGarsaVio);
+                            _logIntegracaoCommercePlusRepository.Salvar(cricaoLogIntegracaoGarsaVio);
                         }
                     }
                     else
@@ -115,9 +115,9 @@ namespace Portal.GarsaVio.Services
                         }
                         catch (Exception ex)
                         {
-                            LogIntegracaoGarsaVio log = new LogIntegracaoGarsaVio
+                            LogIntegracaoCommercePlus log = new LogIntegracaoCommercePlus
                             {
-                                IdRegistroGarsaVio = "",
+                                IdRegistroCommercePlus = "",
                                 IdRegistroIxvinia = item.CodPedido.ToString(),
                                 Mensagem = ex.Message,
                             };

@@ -1,6 +1,4 @@
 using Dapper;
-using IntegracaoB2B.Common.DataBases;
-using IntegracaoB2B.Common.DataBases.FactoryMethod;
 using IntegracaoB2B.Common.Helpers;
 using IntegracaoB2B.Common.Models.PortalCommercePlus;
 using Portal.CommercePlus.Models.IXVINIA2003;
@@ -21,10 +19,10 @@ namespace Portal.CommercePlus.Repository.Ixvinia2003
             var integracaopedido = new IntegracaoPedido();
 
             #region Monta Json
-            // IXVINIA2003 rows are read by upper-case column names, and every other database type
+            // Firebird rows are read by upper-case column names, and every other database type
             // goes to the else branch. The #endregion between the blocks does not split the
             // if/else.
-            if (_configCommercePlus.TipoBancoDados == EnumTipoBancoDados.IXVINIA2003)
+            if (_configCommercePlus.TipoBancoDados == EnumTipoBancoDados.Firebird)
             {
                 integracaopedido.IdRegistro = DynamicUtil.ToInt(dynIntegracao?.IDREGISTRO);
                 // Convert.ToInt16 throws OverflowException for a platform code outside

@@ -6,7 +6,6 @@ using FirebirdSql.Data.FirebirdClient;
 using IntegracaoB2B.Common.Models;
 using IntegracaoB2B.Common.Helpers;
 using IntegracaoB2B.Common.Models.PortalCommercePlus;
-using Portal.CommercePlus.Const;
 using Portal.CommercePlus.Models.IXVINIA2003;
 using System.Net.Http;
 
@@ -27,10 +26,10 @@ namespace Portal.CommercePlus.Repository.Ixvinia2003
             {
                 var item = new IntegracaoPedidoItem();
 
-                // Each engine returns these columns under its own spelling. SQL Server rows are
+                // Each engine returns these columns under its own spelling. Firebird rows are
                 // read by the upper-case names, so renaming a column in either query means
                 // changing the matching branch here.
-                if (_configCommercePlus.TipoBancoDados == IConfigCommercePlus.EnumTipoBancoDados.SqlServer)
+                if (_configCommercePlus.TipoBancoDados == IConfigCommercePlus.EnumTipoBancoDados.Firebird)
                 {
                     item.IdRegistroItem = DynamicUtil.ToInt(dynItem.IDREGISTROITEM);
                     item.IdRegistroPedido = DynamicUtil.ToInt(dynItem.IDREGISTROPEDIDO);
@@ -42,7 +41,7 @@ namespace Portal.CommercePlus.Repository.Ixvinia2003
                 }
                 else
                 {
-                    // Every engine other than SQL Server goes through this mixed-case branch.
+                    // Every engine other than Firebird goes through this mixed-case branch.
                     item.IdRegistroItem = DynamicUtil.ToInt(dynItem.IdRegistroItem);
                     item.IdRegistroPedido = DynamicUtil.ToInt(dynItem.IdRegistroPedido);
                     item.IdProdutoIxvinia = DynamicUtil.ToInt(dynItem.CodProdutoIXVINIA);

@@ -1,7 +1,6 @@
 using Dapper;
 using IntegracaoB2B.Common.Helpers;
 using IntegracaoB2B.Common.Models.PortalCommercePlus;
-using Portal.CommercePlus.Helpers;
 using Portal.CommercePlus.Models;
 using Portal.CommercePlus.Models.IXVINIA2003;
 using System.Data;

@@ -17,7 +17,7 @@ namespace Portal.CommercePlus.Repository.Ixvinia2003
         {
             var s = new StringBuilder();
 
-            if (_configCommercePlus.TipoBancoDados == IConfigCommercePlus.EnumTipoBancoDados.FireBird)
+            if (_configCommercePlus.TipoBancoDados == IConfigCommercePlus.EnumTipoBancoDados.Firebird)
             {
                 s.AppendLine("Select SequenciaGerada as SEQ ");
                 s.AppendLine($"from ProximaSequencia('PEDIDOS', {_configCommercePlus.IdEmpresa}, 1)");
@@ -52,7 +52,7 @@ namespace Portal.CommercePlus.Repository.Ixvinia2003
             if (_dbConnection.State == ConnectionState.Closed)
                 _dbConnection.Open();
 
-            if (_configCommercePlus.TipoBancoDados == IConfigCommercePlus.EnumTipoBancoDados.FireBird)
+            if (_configCommercePlus.TipoBancoDados == IConfigCommercePlus.EnumTipoBancoDados.Firebird)
             {
                 int empEstoque = _configCommercePlus.IdEmpresa;
 

@@ -2,18 +2,12 @@ using Dapper;
 using FirebirdSql.Data.FirebirdClient;
 using IntegracaoB2B.Common.Helpers;
 using IntegracaoB2B.Common.Models;
-using IntegracaoB2B.Common.Models.PortalCommercePlus.Enums;
-using IntegracaoB2B.Repository.Data;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
-using Portal.CommercePlus.Business.Clientes.Interfaces;
-using Portal.CommercePlus.Extension.Auth;
 using Portal.CommercePlus.Models;
 using Portal.CommercePlus.Models.IXVINIA2003;
-using Portal.CommercePlus.Repository.Ixvinia2003.Queries;
 using System.Data.SqlClient;
 using static IntegracaoB2B.Common.Models.PortalCommercePlus.IConfigCommercePlus;
-using Empresa = IntegracaoB2B.Common.Models.PortalCommercePlus.Empresa;
 
 namespace Portal.CommercePlus.Repository.Ixvinia2003
 {
@@ -32,10 +26,10 @@ namespace Portal.CommercePlus.Repository.Ixvinia2003
 
             var dadosFiscais = new DadosFiscais();
 
-            // SQL Server rows are read through upper-case column names and every other engine
+            // Firebird rows are read through upper-case column names and every other engine
             // through mixed-case names. Each branch must match the names its engine's query
             // returns, so a new field has to be added to both branches.
-            if (_configCommercePlus.TipoBancoDados == (EnumTipoBancoDados.SQLSERVER))
+            if (_configCommercePlus.TipoBancoDados == (EnumTipoBancoDados.Firebird))
             {
                 dadosFiscais.Empresa = DynamicUtil.ToInt(dynDadosFiscais.EMPRESA, true);
                 dadosFiscais.CodPedido = DynamicUtil.ToInt(dynDadosFiscais.CODPEDIDO, true);
@@ -72,6 +66,24 @@ namespace Portal.CommercePlus.Repository.Ixvinia2003
             }
 
             return dadosFiscais;
+        }
+
+        /// <summary>
+        /// Maps every row of the invoice query through CriarDadosFiscais, keeping the query order.
+        /// </summary>
+        private List<DadosFiscais> ObterDadosFiscais(IEnumerable<dynamic> listaDadosFiscais)
+        {
+            var lista = new List<DadosFiscais>();
+
+            foreach (var dynDadosFiscais in listaDadosFiscais)
+            {
+                var dadosFiscais = CriarDadosFiscais(dynDadosFiscais);
+
+                if (dadosFiscais != null)
+                    lista.Add(dadosFiscais);
+            }
+
+            return lista;
         }
     }
 }

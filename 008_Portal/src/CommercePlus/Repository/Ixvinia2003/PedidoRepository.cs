@@ -111,7 +111,7 @@ namespace Portal.CommercePlus.Repository.Ixvinia2003
                     return null;
 
                 // Only the first row is mapped.
-                return MapearItemPedidoFromDynamic(resultAux[0], codLista);
+                return TratarProduto(resultAux[0], codLista);
             }
             catch(Exception e)
             {

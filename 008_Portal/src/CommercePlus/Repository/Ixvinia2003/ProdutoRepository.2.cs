@@ -1,6 +1,5 @@
 using Dapper;
 using System.Text;
-using IntegracaoB2B.Common.Models.PortalCommercePlus.Produto;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
 using IntegracaoB2B.Common.Models.PortalCommercePlus;

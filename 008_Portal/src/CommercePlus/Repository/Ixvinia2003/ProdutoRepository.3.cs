@@ -1,15 +1,11 @@
-using Portal.CommercePlus.Repository.Ixvinia2003.Interface;
 using Dapper;
 using System.Text;
 using Portal.CommercePlus.Models.IXVINIA2003;
 using Microsoft.Extensions.Configuration;
 using Portal.CommercePlus.Models;
-using Portal.CommercePlus.Models.ECommerce;
-using Portal.CommercePlus.Upload.Interface;
 
 using FirebirdSql.Data.FirebirdClient;
 using IntegracaoB2B.Common.Models.PortalCommercePlus;
-using IntegracaoB2B.Common.Util.Criptografia;
 
 namespace Portal.CommercePlus.Repository.Ixvinia2003
 {

@@ -158,7 +158,7 @@ public partial class ProdutoRepository : IProdutoRepository
             var dictionary = new Dictionary<string, object>
             {
                 { "@IdEmpresa", _configCommercePlus.IdEmpresa },
-                { "@IdPlaforma", _configCommercePlus.CodigoPlataforma },
+                { "@IdPlataforma", _configCommercePlus.CodigoPlataforma },
                 { "@IgnorarCodBarrasPrincipal", _configCommercePlus.IgnorarCodigoBarrasPrincipal },
                 { "@IdProduto", idProduto },
                 { "@EnviarPrecoPromocional", _configCommercePlus.EnviarPrecoPromocional },
@@ -173,7 +173,7 @@ public partial class ProdutoRepository : IProdutoRepository
             var query = _dbConnection.QueryAsync<dynamic>(
                 sql.ToString(), dictionary).Result;
 
-            return ObterProdutoIxvinia(query);
+            return ObterProdutoIxvinia(query.FirstOrDefault());
         }
         catch (Exception ex)
         {
@@ -262,7 +262,7 @@ public partial class ProdutoRepository : IProdutoRepository
                 sql.ToString(), dictionary);
 
             // The list is built synchronously and only wrapped to fit the async signature.
-            return await Task.FromResult(ObterListaProdutosIxvinia(produtos));
+            return await Task.FromResult(RetornarProdutosSimples(produtos));
         }
         catch (Exception ex)
         {

@@ -5,10 +5,10 @@ using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
 using Dapper;
-using IntegracaoB2B.Common.Models.PortalGarsaVio;
-using Portal.GarsaVio.Models.IXVINIA2003;
+using IntegracaoB2B.Common.Models.PortalCommercePlus;
+using Portal.CommercePlus.Models.IXVINIA2003;
 
-namespace Portal.GarsaVio.Repository.Ixvinia2003
+namespace Portal.CommercePlus.Repository.Ixvinia2003
 {
     public partial class PedidoRepository : IPedidoRepository
     {
@@ -68,26 +68,26 @@ namespace Portal.GarsaVio.Repository.Ixvinia2003
             // Built as a comma-separated list of the positive list codes.
             var listaPreco = string.Empty;
 
-            if (_configGarsaVio.CodListaPreco > 0)
+            if (_configCommercePlus.CodListaPreco > 0)
             {
-                listaPreco = _configGarsaVio.CodListaPreco.ToString();
+                listaPreco = _configCommercePlus.CodListaPreco.ToString();
             }
 
-            if (_configGarsaVio.CodListaPromocao > 0)
+            if (_configCommercePlus.CodListaPromocao > 0)
             {
                 if (string.IsNullOrEmpty(listaPreco))
                 {
-                    listaPreco = _configGarsaVio.CodListaPromocao.ToString();
+                    listaPreco = _configCommercePlus.CodListaPromocao.ToString();
                 }
                 else
                 {
-                    listaPreco += $", {_configGarsaVio.CodListaPromocao}";
+                    listaPreco += $", {_configCommercePlus.CodListaPromocao}";
                 }
             }
 
             // The entity's promotion list is added only when it is positive and differs from the
             // configured promotion list, so the same code is not listed twice.
-            if (codListaPromocaoEntidade > 0 && codListaPromocaoEntidade != _configGarsaVio.CodListaPromocao)
+            if (codListaPromocaoEntidade > 0 && codListaPromocaoEntidade != _configCommercePlus.CodListaPromocao)
             {
                 if (string.IsNullOrEmpty(listaPreco))
                 {
@@ -145,11 +145,11 @@ namespace Portal.GarsaVio.Repository.Ixvinia2003
 
                     if (parametros.ContainsKey("@Empresa"))
                     {
-                        parametros["@Empresa"] = _configGarsaVio.IdEmpresa;
+                        parametros["@Empresa"] = _configCommercePlus.IdEmpresa;
                     }
                     else
                     {
-                        parametros.Add("@Empresa", _configGarsaVio.IdEmpresa);
+                        parametros.Add("@Empresa", _configCommercePlus.IdEmpresa);
                     }
 
                     if (parametros.ContainsKey("@QuantVendida"))
@@ -170,16 +170,16 @@ namespace Portal.GarsaVio.Repository.Ixvinia2003
 
                 // The failure is written to the integration log before it is rethrown. The
                 // platform order number is trimmed, and is empty when missing.
-                var integracao = new LogIntegracaoGarsaVio()
+                var integracao = new LogIntegracaoCommercePlus()
                 {
-                    IdRegistroGarsaVio = !string.IsNullOrEmpty(pedidoIxvinia.NumPedidoCliente) ? pedidoIxvinia.NumPedidoCliente.Trim() : string.Empty,
+                    IdRegistroCommercePlus = !string.IsNullOrEmpty(pedidoIxvinia.NumPedidoCliente) ? pedidoIxvinia.NumPedidoCliente.Trim() : string.Empty,
                     IdRegistroIxvinia = pedidoIxvinia.CodPedido.ToString(),
                     Mensagem = msg,
                     DataHora = DateTime.Now,
                     TipoIntegracao = "ItemListaPreco"
                 };
 
-                _logintegracaoGarsaVioRepository.Salvar(integracao);
+                _logintegracaoCommercePlusRepository.Salvar(integracao);
 
                 throw new Exception(msg);
             }
@@ -193,9 +193,9 @@ namespace Portal.GarsaVio.Repository.Ixvinia2003
                 // The catalog table, name filter and call keyword differ between Firebird and SQL
                 // Server. Firebird stores procedure names in upper case, so the name is compared
                 // upper-cased.
-                var schemaName = _configGarsaVio.TipoBancoDados == IConfigGarsaVio.EnumTipoBancoDados.Firebird ? "rdb$procedures" : "sys.objects";
-                var columnSpName = _configGarsaVio.TipoBancoDados == IConfigGarsaVio.EnumTipoBancoDados.Firebird ? "where upper(rdb$procedure_name) = 'CLI_INTEGRACAOPEDGARSAVIO'" : "where Type = 'P' and Object_Id = Object_Id('dbo.Cli_IntegracaoPedGarsaVio')";
-                var execStaText = _configGarsaVio.TipoBancoDados == IConfigGarsaVio.EnumTipoBancoDados.Firebird ? "execute procedure" : "exec";
+                var schemaName = _configCommercePlus.TipoBancoDados == IConfigCommercePlus.EnumTipoBancoDados.Firebird ? "rdb$procedures" : "sys.objects";
+                var columnSpName = _configCommercePlus.TipoBancoDados == IConfigCommercePlus.EnumTipoBancoDados.Firebird ? "where upper(rdb$procedure_name) = 'CLI_INTEGRACAOPEDGARSAVIO'" : "where Type = 'P' and Object_Id = Object_Id('dbo.Cli_IntegracaoPedGarsaVio')";
+                var execStaText = _configCommercePlus.TipoBancoDados == IConfigCommercePlus.EnumTipoBancoDados.Firebird ? "execute procedure" : "exec";
 
                 textSql.AppendLine($"Select * ");
                 textSql.AppendLine($"from {schemaName} ");
@@ -231,9 +231,9 @@ namespace Portal.GarsaVio.Repository.Ixvinia2003
             {
                 var textSql = new StringBuilder();
                 var parametros = new Dictionary<string, object>();
-                var schemaName = _configGarsaVio.TipoBancoDados == IConfigGarsaVio.EnumTipoBancoDados.Firebird ? "rdb$procedures" : "sys.objects";
-                var columnSpName = _configGarsaVio.TipoBancoDados == IConfigGarsaVio.EnumTipoBancoDados.Firebird ? "where upper(rdb$procedure_name) = 'STOREDTOTALIZAPEDIDO'" : "where Type = 'P' and Object_Id = Object_Id('dbo.StoredTotalizaPedido')";
-                var execStaText = _configGarsaVio.TipoBancoDados == IConfigGarsaVio.EnumTipoBancoDados.Firebird ? "execute procedure" : "exec";
+                var schemaName = _configCommercePlus.TipoBancoDados == IConfigCommercePlus.EnumTipoBancoDados.Firebird ? "rdb$procedures" : "sys.objects";
+                var columnSpName = _configCommercePlus.TipoBancoDados == IConfigCommercePlus.EnumTipoBancoDados.Firebird ? "where upper(rdb$procedure_name) = 'STOREDTOTALIZAPEDIDO'" : "where Type = 'P' and Object_Id = Object_Id('dbo.StoredTotalizaPedido')";
+                var execStaText = _configCommercePlus.TipoBancoDados == IConfigCommercePlus.EnumTipoBancoDados.Firebird ? "execute procedure" : "exec";
 
                 textSql.AppendLine($"Select * ");
                 textSql.AppendLine($"from {schemaName} ");
@@ -269,10 +269,10 @@ namespace Portal.GarsaVio.Repository.Ixvinia2003
             {
                 var textSql = new StringBuilder();
                 var parametros = new Dictionary<string, object>();
-                var top = _configGarsaVio.TipoBancoDados == IConfigGarsaVio.EnumTipoBancoDados.Firebird ? "First" : "Top";
+                var top = _configCommercePlus.TipoBancoDados == IConfigCommercePlus.EnumTipoBancoDados.Firebird ? "First" : "Top";
                 // Coalesce and IsNull both replace null with the given default. This lets every
                 // row carry 0 or empty text instead of null.
-                var fn = _configGarsaVio.TipoBancoDados == IConfigGarsaVio.EnumTipoBancoDados.Firebird ? "Coalesce" : "IsNull";
+                var fn = _configCommercePlus.TipoBancoDados == IConfigCommercePlus.EnumTipoBancoDados.Firebird ? "Coalesce" : "IsNull";
 
                 // Each call returns at most 50 unsynced orders. Firebird uses First and SQL Server
                 // uses Top.
@@ -301,8 +301,8 @@ namespace Portal.GarsaVio.Repository.Ixvinia2003
                 // invoice are returned.
                 textSql.AppendLine($"  and NF.CodControle <> 0");
 
-                parametros.Add("@CodPlataforma", _configGarsaVio.CodigoPlataforma);
-                parametros.Add("@Empresa", _configGarsaVio.IdEmpresa);
+                parametros.Add("@CodPlataforma", _configCommercePlus.CodigoPlataforma);
+                parametros.Add("@Empresa", _configCommercePlus.IdEmpresa);
 
                 if (_dbConnection.State == ConnectionState.Closed)
                     _dbConnection.Open();
@@ -323,7 +323,7 @@ namespace Portal.GarsaVio.Repository.Ixvinia2003
         {
             // If the configured text is not an enum member name or number, the order type falls
             // back to Pedido.
-            if (!Enum.TryParse(_configGarsaVio.TipoPedido, out Pedido.TipoPedidoEnum tipoPedido))
+            if (!Enum.TryParse(_configCommercePlus.TipoPedido, out Pedido.TipoPedidoEnum tipoPedido))
             {
                 tipoPedido = Pedido.TipoPedidoEnum.Pedido;
             }

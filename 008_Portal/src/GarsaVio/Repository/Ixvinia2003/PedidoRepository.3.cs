@@ -1,13 +1,10 @@
-using Portal.GarsaVio.Models.IXVINIA2003;
-using Portal.GarsaVio.Services.Utils;
+using Portal.CommercePlus.Models.IXVINIA2003;
 using IntegracaoB2B.Common.Helpers;
-using IntegracaoB2B.Common.Models.Request;
-using IntegracaoB2B.Common.Models.Request.Enums;
 using Dapper;
 using Microsoft.Extensions.Configuration;
-using IntegracaoB2B.Common.Models.PortalGarsaVio;
+using IntegracaoB2B.Common.Models.PortalCommercePlus;
 
-namespace Portal.GarsaVio.Repository.Ixvinia2003
+namespace Portal.CommercePlus.Repository.Ixvinia2003
 {
     public partial class PedidoRepository : IPedidoRepository
     {
@@ -25,9 +22,9 @@ namespace Portal.GarsaVio.Repository.Ixvinia2003
 
             var itemPedidoDto = new ItemPedidoDto();
 
-            // The MySql query returns upper-case column names, so the dynamic members are read
+            // Firebird returns upper-case column names, so the dynamic members are read
             // under those names here.
-            if (_configGarsaVio.TipoBancoDados == IConfigGarsaVio.EnumTipoBancoDados.MySql)
+            if (_configCommercePlus.TipoBancoDados == IConfigCommercePlus.EnumTipoBancoDados.Firebird)
             {
                 itemPedidoDto.CodProduto = DynamicUtil.ToInt(dynProd.CODIGO, true);
                 itemPedidoDto.CodListaPreco = codLista;

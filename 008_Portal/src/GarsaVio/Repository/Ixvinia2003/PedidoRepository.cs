@@ -1,9 +1,9 @@
 using Dapper;
 using IntegracaoB2B.Common.Helpers;
-using IntegracaoB2B.Common.Models.PortalGarsaVio;
-using Portal.GarsaVio.Models.IXVINIA2003;
+using IntegracaoB2B.Common.Models.PortalCommercePlus;
+using Portal.CommercePlus.Models.IXVINIA2003;
 using System.Text;
-namespace Portal.GarsaVio.Repository.Ixvinia2003
+namespace Portal.CommercePlus.Repository.Ixvinia2003
 {
     public partial class PedidoRepository : IPedidoRepository
     {
@@ -18,7 +18,7 @@ namespace Portal.GarsaVio.Repository.Ixvinia2003
             var parametros = new Dictionary<string, object>();
             // Today's date with the time removed, written into the SQL text itself. SQL Server
             // style 103 is dd/mm/yyyy, so converting to that text and back drops the time.
-            var pegaData = _configGarsaVio.TipoBancoDados == IConfigGarsaVio.EnumTipoBancoDados.Firebird ? "Cast('Now' as Date)" : "Convert(datetime, (Convert(Char(10), GetDate(), 103)), 103)";
+            var pegaData = _configCommercePlus.TipoBancoDados == IConfigCommercePlus.EnumTipoBancoDados.Firebird ? "Cast('Now' as Date)" : "Convert(datetime, (Convert(Char(10), GetDate(), 103)), 103)";
             // These defaults stay in effect when TipoPedido matches no case. The local function
             // captures the variables themselves, so it reads the values the switch sets later.
             int tipoMovimento = 2;
@@ -65,8 +65,8 @@ namespace Portal.GarsaVio.Repository.Ixvinia2003
                     parametros.Add("@Lote", smov.CodLote);
                     parametros.Add("@Local", smov.Localizacao);
                     parametros.Add("@Quant", smov.QuantAtendida);
-                    parametros.Add("@OprCodigo", _configGarsaVio.CodOperacao);
-                    parametros.Add("@EmpCodigo", _configGarsaVio.IdEmpresa);
+                    parametros.Add("@OprCodigo", _configCommercePlus.CodOperacao);
+                    parametros.Add("@EmpCodigo", _configCommercePlus.IdEmpresa);
 
                     _dbConnection.Execute(strSql.ToString(), parametros);
                     // Dictionary.Add throws on a duplicate key, so the dictionary must be emptied
@@ -175,7 +175,7 @@ namespace Portal.GarsaVio.Repository.Ixvinia2003
                     seqItem = seqItem == 0 ? 1 : seqItem;
                     parametros.Clear();
 
-                    parametros.Add("@Empresa", _configGarsaVio.IdEmpresa);
+                    parametros.Add("@Empresa", _configCommercePlus.IdEmpresa);
                     parametros.Add("@NumLancamento", seqItem);
                     parametros.Add("@CodProduto", item.CodProduto);
                     // Dates are sent as year-first text, and the database converts them.
@@ -197,7 +197,7 @@ namespace Portal.GarsaVio.Repository.Ixvinia2003
                     parametros.Add("@CustoUlt", item.ValorCustoUlt);
                     parametros.Add("@CustoUltReal", item.ValorCustoUltReal);
                     // Price type 1 is used when none is configured.
-                    parametros.Add("@TipoPreco", _configGarsaVio.PrecoVendaSelecionado ?? 1);
+                    parametros.Add("@TipoPreco", _configCommercePlus.PrecoVendaSelecionado ?? 1);
                     parametros.Add("@AliqIpi", item.AliqIPI);
 
                     var intRetorno = _dbConnection.Execute(strSql.ToString(), parametros);

@@ -1,13 +1,10 @@
 using Dapper;
 using IntegracaoB2B.Common.Helpers;
-using IntegracaoB2B.Common.Models.PortalGarsaVio;
-using Portal.GarsaVio.Interfaces.Ixvinia2003.Repositories;
-using Portal.GarsaVio.ModelsRequest;
-using Portal.GarsaVio.Utils;
+using IntegracaoB2B.Common.Models.PortalCommercePlus;
 using System;
 using System.Data.Common;
 
-namespace Portal.GarsaVio.Repository.Ixvinia2003
+namespace Portal.CommercePlus.Repository.Ixvinia2003
 {
     public partial class ProdutoRepository : IProdutoRepository
     {
@@ -22,10 +19,10 @@ namespace Portal.GarsaVio.Repository.Ixvinia2003
 
             Models.IXVINIA2003.Produto produto = new Models.IXVINIA2003.Produto();
 
-            // SQL Server rows use upper-case column names and the other layout uses mixed-case
+            // Firebird rows use upper-case column names and the other layout uses mixed-case
             // names. Both branches map the same fields with the same conversions, so a change to
             // one must be copied to the other.
-            if (_configGarsaVio.TipoBancoDados == IConfigGarsaVio.EnumTipoBancoDados.SqlServer)
+            if (_configCommercePlus.TipoBancoDados == IConfigCommercePlus.EnumTipoBancoDados.Firebird)
             {
                 produto.Codigo = DynamicUtil.ToInt(dynProduto.CODIGO);
                 produto.CodAnuncio = DynamicUtil.ToInt(dynProduto.CODANUNCIO);
@@ -75,14 +72,14 @@ namespace Portal.GarsaVio.Repository.Ixvinia2003
             }
 
             // Without a configured image location, UrlsImagem is never assigned.
-            if (!string.IsNullOrEmpty(_configGarsaVio.UrlImagensProduto))
+            if (!string.IsNullOrEmpty(_configCommercePlus.UrlImagensProduto))
             {
-                produto.UrlsImagem = ObterImagensDoDiretorio(produto.Codigo, produto.CodAnuncio);
+                produto.UrlsImagem = ObterImagensProdutoAnuncio(produto.Codigo, produto.CodAnuncio);
 
                 // The fallback runs only when the directory lookup returns null. An empty result
                 // is kept as it is.
                 if (produto.UrlsImagem == null)
-                    produto.UrlsImagem = ObterImagemPrevista01(produto.Codigo);
+                    produto.UrlsImagem = ObterImagensProduto(produto.Codigo);
             }
 
             return produto;

@@ -1,0 +1,7 @@
+namespace Portal.CommercePlus.Models.IXVINIA2003
+{
+    public class Cidade
+    {
+        public int Codigo { get; set; }
+    }
+}
