@@ -8,6 +8,8 @@ namespace Portal.LanriZo
         public int Status { get; set; }
         public string JsonRetorno { get; set; }
         public List<string> Mensagens { get; set; }
+        public int Id { get; set; }
+        public string Chave { get; set; }
 
         public RetornoApiLanriZo()
         {

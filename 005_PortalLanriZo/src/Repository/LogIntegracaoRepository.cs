@@ -47,7 +47,7 @@ namespace Portal.LanriZo.Repository
                 // numbers.
                 cols.Add("@Tipo", (int)logIntegracao.TipoIntegracao);
                 cols.Add("@Sucesso", logIntegracao.FlagSucesso);
-                cols.Add("@mensagem", logIntegracao.MensagemErro);
+                cols.Add("@Mensagem", logIntegracao.MensagemErro);
                 cols.Add("@Dados", logIntegracao.DadosEntrada);
                 cols.Add("@IdGerado", logIntegracao.IdRegistroGerado);
                 cols.Add("@CodOrigem", logIntegracao.CodOrigem);
@@ -89,7 +89,7 @@ namespace Portal.LanriZo.Repository
                 cols.Add("@IdUsuario", logIntegracao.IdLogIntegracao);
                 cols.Add("@Data", logIntegracao.DataIntegracao);
                 cols.Add("@Sucesso", logIntegracao.FlagSucesso);
-                cols.Add("@mensagem", logIntegracao.MensagemErro);
+                cols.Add("@Mensagem", logIntegracao.MensagemErro);
                 cols.Add("@IdGerado", logIntegracao.IdRegistroGerado);
                 cols.Add("@Id", logIntegracao.IdLogIntegracao);
 

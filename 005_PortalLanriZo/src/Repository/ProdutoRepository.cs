@@ -4,7 +4,6 @@ using System.Data;
 using System.Data.SqlClient;
 using System.Text;
 using IntegracaoB2B.Common.Helpers;
-using IntegracaoB2B.Common.Models.PortalServiceMatriz;
 using IntegracaoB2B.Common.Models.PortalLanriZo;
 using System.Reflection.Metadata;
 

@@ -48,6 +48,7 @@ namespace Portal.LanriZo.Services
                         logIntLanriZo.JsonRecebido = retornoPlanilhaPedido.JsonRetorno;
                         logIntLanriZo.IdRegistroGerado = string.Empty;
                         logIntLanriZo.IdRegistroEnviado = itemPed.PedidoId;
+                        logIntLanriZo.MensagemErro = string.Empty;
                         foreach (var m in retornoPlanilhaPedido.Mensagens)
                             logIntLanriZo.MensagemErro += m + ",";
                         logIntegracaoLanriZoRepository.Salvar(logIntLanriZo);
@@ -57,7 +58,7 @@ namespace Portal.LanriZo.Services
                     // Only the first entry of "registros" is used; if it is missing, the exception
                     // goes to the catch below.
                     result_obj = ((dynamic)JsonConvert.DeserializeObject<ExpandoObject>(retornoPlanilhaPedido.JsonRetorno)).registros[0];
-                    log = logIntegracaoRepository.GetLogIntegracao(TipoLogIntegracaoEnum.Pedido, (result_obj.pedido_id).ToString(), itemPed.IntegracaoId);
+                    log = logIntegracaoRepository.GetLogIntegracao((int)TipoLogIntegracaoEnum.Pedido, (result_obj.pedido_id).ToString(), itemPed.IntegracaoId);
                     if (log?.FlagSucesso == true)
                     {
                         // Orders already integrated are taken out of the expected count, so they
@@ -86,8 +87,7 @@ namespace Portal.LanriZo.Services
                             logIntegracaoRepository.AddLogIntegracao(log);
                         }
 
-                        // A cancelled order still adds a message, and that alone keeps the final
-                        // Sucesso false.
+                        // A cancelled order still adds a message and counts as updated.
                         MensagensRetorno.Add(log.MensagemErro);
                         result.TotalAtualizados++;
                     }
@@ -102,8 +102,9 @@ namespace Portal.LanriZo.Services
                         MensagensRetorno.AddRange(retorno.Mensagens);
                     }
                 }
-                // Sucesso is only evaluated when no messages were collected; any message leaves it
-                // false.
+                // Example: 5 orders, 1 already integrated, gives 4 expected, so all 4 must be
+                // counted as updated. The messages collected are returned either way.
+                result.Sucesso = result.QuantidadeRegistros == result.TotalAtualizados;
                 if (MensagensRetorno.Count > 0)
                 {
                     foreach (string s in MensagensRetorno)
@@ -111,9 +112,6 @@ namespace Portal.LanriZo.Services
                 }
                 else
                 {
-                    // Example: 5 orders, 1 already integrated, gives 4 expected, so all 4 must be
-                    // counted as updated.
-                    result.Sucesso = result.QuantidadeRegistros == result.TotalAtualizados;
                     result.MensagemRetorno += "Processo concluído com " + (result.Sucesso ? "sucesso" : "erros.");
                 }
 
@@ -128,6 +126,7 @@ namespace Portal.LanriZo.Services
                 logIntLanriZo.Sucesso = false;
                 logIntLanriZo.IdRegistroEnviado = string.Empty;
                 logIntLanriZo.IdRegistroGerado = string.Empty;
+                logIntLanriZo.JsonEnviado = string.Empty;
                 logIntLanriZo.JsonRecebido = json_recebido;
                 logIntegracaoLanriZoRepository.Salvar(logIntLanriZo);
             }

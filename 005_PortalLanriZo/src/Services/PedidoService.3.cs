@@ -1,10 +1,5 @@
 using IntegracaoB2B.Common.Helpers;
 using IntegracaoB2B.Common.Models;
-using IntegracaoB2B.Common.Models.AfterShip;
-using IntegracaoB2B.Common.Models.Oneclic;
-using IntegracaoB2B.Common.Models.ShopifyModels;
-using IntegracaoB2B.Common.Models.TabelasERP.Pedidos;
-using IntegracaoB2B.Common.Models.UCommerce;
 using IntegracaoB2B.Common.Services;
 using System;
 using System.Collections.Generic;
@@ -18,9 +13,7 @@ using Newtonsoft.Json.Linq;
 using Microsoft.Extensions.Http;
 using System.Dynamic;
 using System.Net.Mail;
-using IntegracaoB2B.Common.Models.ilhaRepository;
 using Dapper;
-using Portal.LanriZo.Data.Repositories.ErpWeb;
 using Portal.LanriZo.Models.ErpWeb;
 
 namespace Portal.LanriZo.Services
@@ -83,7 +76,7 @@ namespace Portal.LanriZo.Services
 
                 // The customer data is built when no match is found, or on every order when
                 // ForcarAtualizacaoEntidade is set.
-                if (string.IsNullOrEmpty(entidade) || configLanriZo.ForcarAtualizacaoEntidade)
+                if (string.IsNullOrEmpty(entidade) || (configLanriZo.ForcarAtualizacaoEntidade ?? false))
                 {
                     entidadeDto = MontarDadosEntidade(comprador, entidade);
                 }
@@ -219,8 +212,8 @@ namespace Portal.LanriZo.Services
                         // generated record id.
                         dynamic? dynamicObject = JsonConvert.DeserializeObject<System.Dynamic.ExpandoObject>(result.IdSite);
 
-                        // A success entry is written only by updating a log that was passed in.
-                        // When none was passed, nothing is stored on success.
+                        // A log that was passed in is updated to success. When none was passed, a
+                        // new success entry is stored, so later runs skip the order.
                         if (logIntegracao is not null)
                         {
                             logIntegracao.FlagSucesso = true;
@@ -230,6 +223,10 @@ namespace Portal.LanriZo.Services
                             logIntegracao.IdRegistroGerado = Convert.ToInt32(dynamicObject.IdPedido.ToString());
                             logIntegracao.CodOrigem = codOrigemDadosIntegracao;
                             logIntegracaoRepository.UpdateLogIntegracao(logIntegracao);
+                        }
+                        else
+                        {
+                            logIntegracaoRepository.AddLogIntegracao(CriarLogIntegracaoPedido(json, pedido, dynamicObject));
                         }
 
                         request.Sucesso = true;

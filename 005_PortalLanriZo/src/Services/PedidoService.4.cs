@@ -1,9 +1,6 @@
 using Portal.LanriZo.Models;
-using Portal.LanriZo.Models.Dto.LanriZo.Request;
-using Portal.LanriZo.Models.Dto.LanriZo.Response;
 using Portal.LanriZo.Models.ErpWeb;
 using Portal.LanriZo.Repository;
-using Portal.LanriZo.Repository.Localize.Repository;
 
 namespace Portal.LanriZo.Services
 {

@@ -1,10 +1,6 @@
-using IntegracaoB2B.Common.Exceptions;
 using IntegracaoB2B.Common.Helpers;
 using Newtonsoft.Json;
-using Portal.LanriZo.Helpers;
 using Portal.LanriZo.Models.ErpWeb;
-using Portal.LanriZo.Models.Pedidos;
-using Portal.LanriZo.Repositories;
 
 namespace Portal.LanriZo.Services;
 

@@ -1,10 +1,7 @@
 using Dapper;
-using Integracao.B2B.Common.Core;
 using IntegracaoB2B.Common;
-using IntegracaoB2B.Common.Facade;
 using Newtonsoft.Json;
 using Portal.LanriZo.Models;
-using Portal.LanriZo.Models.Dapper;
 using Portal.LanriZo.Models.ErpWeb;
 using System;
 using System.Data.SqlClient;
@@ -49,6 +46,27 @@ namespace Portal.LanriZo.Services
             dadosNota.Append("}");
             string txtDados = dadosNota.ToString();
             return txtDados;
+        }
+
+        /// <summary>
+        /// Builds the order text by hand, as the invoice above. "[cliente]" is left bare for the
+        /// caller to replace with the id (or ids) of the customer registered on the platform.
+        /// </summary>
+        private static string MontarDadosPedido(PedidosPendentesDTO pedido)
+        {
+            var cultura = System.Globalization.CultureInfo.InvariantCulture;
+            StringBuilder dadosPedido = new StringBuilder();
+            dadosPedido.Append("{ ");
+            dadosPedido.Append("\"cliente\": [cliente], ");
+            dadosPedido.Append("\"codigo\": " + "\"" + pedido.CodOrigem + "\"" + ", ");
+            dadosPedido.Append("\"produtos\": [");
+            dadosPedido.Append(string.Join(", ", pedido.Itens.Select(item =>
+                "{ \"sku_erp\": \"" + item.IdProduto + "\", " +
+                "\"qtde\": \"" + item.QuantPedida.ToString("0.00", cultura) + "\", " +
+                "\"valor_unitario\": \"" + item.ValorBruto.ToString("0.00", cultura) + "\" }")));
+            dadosPedido.Append("] ");
+            dadosPedido.Append("}");
+            return dadosPedido.ToString();
         }
 
         /// <summary>

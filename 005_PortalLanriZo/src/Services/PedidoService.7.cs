@@ -1,27 +1,13 @@
 using Dapper;
 using Newtonsoft.Json;
 using Portal.LanriZo.Models;
-using Portal.LanriZo.Models.LanriZo.Get;
-using Portal.LanriZo.Models.LanriZo.Post;
-using Portal.LanriZo.Repository.Interface;
 using Portal.LanriZo.Services;
 using IntegracaoB2B.Common.Helpers;
-using IntegracaoB2B.Common.Models.ConfigAppIntegracao;
 using IntegracaoB2B.Common.Models.PortalLanriZo;
-using IntegracaoB2B.Common.Repository;
-using IntegracaoB2B.Common.Repository.Interface;
 using IntegracaoB2B.Common.Services;
-using IntegracaoB2B.Common.Util;
 using Newtonsoft.Json.Linq;
-using Portal.LanriZo.Mapping;
 using Portal.LanriZo.Models.ErpWeb;
-using Portal.LanriZo.Models.Licencas;
-using Portal.LanriZo.Models.Manager;
-using Portal.LanriZo.Models.Manager.GenericList;
-using Portal.LanriZo.Models.Manager.IntegracaoCliente;
 using Portal.LanriZo.Models.LanriZo;
-using Portal.LanriZo.Models.SkyHub;
-using Portal.LanriZo.Util;
 using System.Dynamic;
 
 
@@ -83,8 +69,8 @@ namespace Portal.LanriZo.Services
 
                 foreach (var integracao in integracoes)
                 {
-                    url += $"&integracao={integracao.integracao_id}";
-                    var retornoApiLanriZo = await utilService.GetAsync(url);
+                    var urlIntegracao = url + $"&integracao={integracao.integracao_id}";
+                    var retornoApiLanriZo = await utilService.GetAsync(urlIntegracao);
                     if (retornoApiLanriZo.Sucesso)
                     {
                         var result = JsonConvert.DeserializeObject<ExpandoObject>(retornoApiLanriZo.JsonRetorno);
@@ -94,10 +80,9 @@ namespace Portal.LanriZo.Services
                         {
                             for (int i = 0; i < (result as dynamic).registros.Count; i++)
                             {
-                                // Keeps only the first order seen for each integration id. Any
-                                // later records for the same id, from this response or a later
-                                // one, are ignored.
-                                if (PedidosPendentes.FindIndex(m => m.IntegracaoId == (result as dynamic).registros[i].integracao_id) == -1)
+                                // An order already listed under the same integration id is not
+                                // added twice.
+                                if (PedidosPendentes.FindIndex(m => m.IntegracaoId == (result as dynamic).registros[i].integracao_id && m.PedidoId == (result as dynamic).registros[i].pedido_id) == -1)
                                 {
                                     PedidosPendentes.Add(new PedidosPendentesPorIntegracao() { IntegracaoId = (int)(result as dynamic).registros[i].integracao_id, PedidoId = (result as dynamic).registros[i].pedido_id });
                                 }
@@ -128,6 +113,7 @@ namespace Portal.LanriZo.Services
                 logIntegracaoLanriZo.Sucesso = false;
                 logIntegracaoLanriZo.IdRegistroEnviado = string.Empty;
                 logIntegracaoLanriZo.IdRegistroGerado = string.Empty;
+                logIntegracaoLanriZo.JsonEnviado = string.Empty;
                 logIntegracaoLanriZo.JsonRecebido = jsonRetorno;
                 logIntegracaoLanriZoRepository.Salvar(logIntegracaoLanriZo);
                 return resultReceb;

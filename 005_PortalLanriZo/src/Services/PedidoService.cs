@@ -202,8 +202,9 @@ namespace Portal.LanriZo.Services
                         logIntegracao.DataIntegracao = DateTime.Now;
                         logIntegracao.FlagSucesso = false;
                         logIntegracao.DadosEntrada = json;
-                        logIntegracao.CodOrigem = item.CodOrigem;
+                        logIntegracao.CodOrigem = pedidoNota.CodOrigem;
                         // Messages are joined with ", ", so "a" and "b" become "a, b".
+                        logIntegracao.MensagemErro = string.Empty;
                         foreach (var msg in ret_nota.Mensagens)
                         {
                             if (string.IsNullOrEmpty(logIntegracao.MensagemErro))
@@ -226,6 +227,7 @@ namespace Portal.LanriZo.Services
                 // only skipped notes reports success with an empty list.
                 if (ret.QuantidadeRegistros == ret.TotalAtualizados)
                 {
+                    ret.Sucesso = true;
                     ret.MensagemRetorno = "Notas Integradas com sucesso. Relação: " + string.Join(',', totalStr);
                 }
                 else
@@ -418,6 +420,7 @@ namespace Portal.LanriZo.Services
 
                 if (ret.QuantidadeRegistros == ret.TotalAtualizados)
                 {
+                    ret.Sucesso = true;
                     ret.MensagemRetorno = "Pedidos Integrados com sucesso. Relação: " + string.Join(',', pedidosAtualizados);
                 }
                 else

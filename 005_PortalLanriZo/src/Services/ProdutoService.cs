@@ -118,6 +118,64 @@ public class ProdutoService : IProdutoService
         }
     }
 
+    /// <summary>
+    /// Sends the product's stock to each configured marketplace integration, the same ones that
+    /// get the prices, and flags its plSincEstoque rows only when every post succeeded.
+    /// </summary>
+    public async Task<RetornoApiLanriZo> SincronizarEstoque(Produto produto)
+    {
+        RetornoApiLanriZo ret = new()
+        {
+            JsonRetorno = string.Empty,
+            Status = 0,
+            Sucesso = true
+        };
+
+        string postString = MontarJsonEstoque(produto);
+
+        foreach (IConfigLanriZo.MarketPlace marketPlace in configLanriZo.MarketPlaces ?? Enumerable.Empty<IConfigLanriZo.MarketPlace>())
+        {
+            RetornoApiLanriZo retEstoque = await SincronizarEstoque(marketPlace.IntegracaoId, postString);
+            if (!retEstoque.Sucesso)
+            {
+                ret.Sucesso = false;
+                ret.Mensagens.AddRange(retEstoque.Mensagens);
+                ret.Mensagens.Add($"Estoque enviado: {produto.IdProduto} - Integração: {marketPlace.IntegracaoId}");
+            }
+        }
+
+        if (ret.Sucesso)
+        {
+            sincProdutoRepository.AtualizarSincEstoque(new SincProduto
+            {
+                IdProduto = produto.IdProduto,
+                IdPlataforma = produto.IdPlataforma,
+                DataCriacao = produto.DataCriacao,
+                FlagAtualizado = true
+            });
+        }
+
+        return ret;
+    }
+
+    /// <summary>
+    /// Same layout as the marketplace price body, with the stock in place of the prices.
+    /// </summary>
+    private static string MontarJsonEstoque(Produto produto)
+    {
+        StringBuilder postString = new StringBuilder();
+
+        postString.Append("{ \"produtos\": [{");
+        postString.Append($" \"ProdutoID\": \"{produto.IdProduto}\", ");
+        postString.Append($" \"SKU\": \"{produto.IdProduto}\", ");
+        postString.Append(" \"SKUPai\": \"\", ");
+        postString.Append(" \"SKUVariacaoPai\": \"\", ");
+        postString.Append($" \"Estoque\": \"{produto.QuantEstoque}\" ");
+        postString.Append("}]}");
+
+        return postString.ToString();
+    }
+
     public async Task<RetornoApiLanriZo> SincronizarProduto(Produto produto)
     {
         RetornoApiLanriZo ret = new()

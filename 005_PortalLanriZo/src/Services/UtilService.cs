@@ -273,6 +273,47 @@ namespace Portal.LanriZo.Services
             }
         }
 
+        /// <summary>
+        /// Posts the JSON body with Basic auth and X-Client and returns the reply body as text,
+        /// whatever the status: the new record's id on success, the error list otherwise.
+        /// </summary>
+        public async Task<string> PostAsync(string url, string postString)
+        {
+            try
+            {
+                var content = new StringContent(postString, Encoding.UTF8, "application/json");
+
+                Uri requestUri = new Uri(url);
+                var client = _httpClientFactory.CreateClient();
+                client.DefaultRequestHeaders.Add("Authorization", GetAuthorization());
+                client.DefaultRequestHeaders.Add("X-Client", _configLanriZo.TokenApi);
+                var response = await client.PostAsync(url, content);
+                return await response.Content.ReadAsStringAsync();
+            }
+            catch (WebException ex)
+            {
+                if (ex.Response != null)
+                {
+                    throw new Exception(Utils.TratarWebException(ex));
+                }
+                else
+                {
+                    throw new Exception(ex.Message);
+                }
+            }
+            catch (Exception ex)
+            {
+                if (ex.InnerException != null)
+                {
+                    throw new Exception(ex.Message + " - " + ex.InnerException.Message);
+                }
+                else
+                {
+                    throw new Exception(ex.Message);
+                }
+            }
+        }
+
         public async Task<RetornoApiLanriZo> PostAsyncBody(string url, string postString)
         {
 
@@ -329,6 +370,14 @@ namespace Portal.LanriZo.Services
 
                         break;
 
+                }
+                // The order post answers with the id and the key of the order it created. Other
+                // replies carry neither, and both stay unset.
+                if (ret.Sucesso && reader.TrimStart().StartsWith("{"))
+                {
+                    var dicRetorno = JsonConvert.DeserializeObject<Dictionary<string, object>>(reader);
+                    if (dicRetorno.ContainsKey("id")) ret.Id = Convert.ToInt32(dicRetorno["id"]);
+                    if (dicRetorno.ContainsKey("chave")) ret.Chave = Convert.ToString(dicRetorno["chave"]);
                 }
                 return ret;
             }

@@ -1,0 +1,22 @@
+namespace Portal.LanriZo.Models.ErpWeb
+{
+    public class EntidadeDto
+    {
+        public string IdTipoEntidade { get; set; }
+        public string TipoPessoa { get; set; }
+        public int TipoContribuinte { get; set; }
+        public short TipoIndicadorIE { get; set; }
+        public string CPF_CNPJ { get; set; }
+        public string RazaoSocial { get; set; }
+        public string Logradouro { get; set; }
+        public string Numero { get; set; }
+        public string Complemento { get; set; }
+        public string Bairro { get; set; }
+        public string NomeCidade { get; set; }
+        public string UF { get; set; }
+        public string CEP { get; set; }
+        public string Telefone { get; set; }
+        public string Email { get; set; }
+        public bool ForcarAtualizacaoEntidade { get; set; }
+    }
+}

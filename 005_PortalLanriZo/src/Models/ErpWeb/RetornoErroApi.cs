@@ -1,0 +1,7 @@
+namespace Portal.LanriZo.Models.ErpWeb
+{
+    public class RetornoErroApi
+    {
+        public string Message { get; set; }
+    }
+}

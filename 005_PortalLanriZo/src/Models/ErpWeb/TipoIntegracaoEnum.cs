@@ -1,0 +1,10 @@
+namespace Portal.LanriZo.Models.ErpWeb
+{
+    public enum TipoIntegracaoEnum
+    {
+        Produto,
+        Estoque,
+        Pedido,
+        Entidade
+    }
+}

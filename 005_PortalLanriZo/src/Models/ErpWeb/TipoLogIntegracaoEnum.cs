@@ -1,0 +1,8 @@
+namespace Portal.LanriZo.Models.ErpWeb
+{
+    public enum TipoLogIntegracaoEnum
+    {
+        Pedido,
+        NotaFiscal
+    }
+}

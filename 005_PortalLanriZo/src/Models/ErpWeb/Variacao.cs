@@ -1,0 +1,6 @@
+namespace Portal.LanriZo.Models.ErpWeb
+{
+    public class Variacao
+    {
+    }
+}
