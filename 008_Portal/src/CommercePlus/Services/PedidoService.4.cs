@@ -102,14 +102,14 @@ namespace Portal.CommercePlus.Services
                         var codProdu = DynamicUtil.ToInt(d.sku, true);
                         if (codProdu == 0)
                         {
-                            return;
+                            continue;
                         }
                         var qtd = DynamicUtil.ToDecimal(d.qtd);
                         var listaPrecoCustomizada = ObterCodigoListaPreco(entidade, codProdu, qtd);
                         var objItemPedido = _pedidoRepository.GetLayoutItemPedidoDto(codProdu, qtd, listaPrecoCustomizada);
                         if (objItemPedido == null)
                         {
-                            return;
+                            continue;
                         }
                         var precoUnit = DynamicUtil.ToDecimal(d.precounit);
                         i++;
@@ -297,7 +297,7 @@ namespace Portal.CommercePlus.Services
                         return 1;
                     }
 
-                    strObservacao = DynamicUtil.ToString(pedidoSite.observacao, false);
+                    strObservacao = DynamicUtil.ToString(pedidoSite.observacao, true);
 
                     var canalPedido = DynamicUtil.ToString(pedidoSite.canal, false);
 

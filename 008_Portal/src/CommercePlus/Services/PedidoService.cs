@@ -58,7 +58,7 @@ namespace Portal.CommercePlus.Services
                 // note on the page.
                 var ativacao = await _entidadeRepository.BuscarAtivacao();
 
-                string urlIntegracaoPedido = $"{_configCommercePlus.UrlApiCommercePlus}/pedidos?{pagina}&";
+                string urlIntegracaoPedido = $"{_configCommercePlus.UrlApiCommercePlus}/pedidos?pagina={pagina}&";
 
                 // An empty collection used only to gather the filters. It keeps insertion order,
                 // so the parameters go out in the order set below.
@@ -229,7 +229,7 @@ namespace Portal.CommercePlus.Services
                     pagina = 1;
                 }
 
-                string urlIntegracaoPedido = $"{_configCommercePlus.UrlApiCommercePlus}/pedidos?{pagina}&";
+                string urlIntegracaoPedido = $"{_configCommercePlus.UrlApiCommercePlus}/pedidos?pagina={pagina}&";
 
                 NameValueCollection queryString = HttpUtility.ParseQueryString(string.Empty);
 

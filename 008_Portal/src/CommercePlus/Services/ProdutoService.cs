@@ -190,10 +190,9 @@ namespace Portal.CommercePlus.Services
                         //ATUALIZAR ESTOQUE
                         listProdutos.Add(MontarJsonEstoqueProduto(produtoIxvinia));
                         // A stock batch is sent at 50 entries or once it holds as many entries as
-                        // all records read, including those without a site reference. With 20
-                        // records that all have a reference, one batch of 20 goes out when the
-                        // 20th is added.
-                        if (listProdutos.Count < 50 && listProdutos.Count < produtosIxvinia.Count)
+                        // the records read that have a site reference. With 20 such records, one
+                        // batch of 20 goes out when the 20th is added.
+                        if (listProdutos.Count < 50 && listProdutos.Count < produtosIxvinia.Count(x => !string.IsNullOrEmpty(x.RefProdutoSite)))
                             continue;
 
                         // The Codigo passed is the product that completed the batch. It is logged
@@ -272,12 +271,11 @@ namespace Portal.CommercePlus.Services
                             logIntegracaoCommercePlus.Mensagem += $" - {mensagem}";
                     }
 
-                    // The log row is written only when the store reports success. On failure the
-                    // message is replaced and the row is not saved.
-                    if (!retorno.Sucesso)
+                    // The log row is written whether or not the store reports success; a reply
+                    // without messages is logged as empty.
+                    if (retorno.Mensagens.Count == 0)
                         logIntegracaoCommercePlus.Mensagem = "Retorno de atualização de preço vazio";
-                    else
-                        _logIntegracaoCommercePlusRepository.Salvar(logIntegracaoCommercePlus);
+                    _logIntegracaoCommercePlusRepository.Salvar(logIntegracaoCommercePlus);
                 }
 
                 return retorno;
@@ -392,8 +390,8 @@ namespace Portal.CommercePlus.Services
                 {
                     DataHora = DateTime.Now,
                     TipoIntegracao = "EstoqueProduto",
-                    IdRegistroCommercePlus = codProduto.ToString(),
-                    IdRegistroIxvinia = string.Empty,
+                    IdRegistroCommercePlus = string.Empty,
+                    IdRegistroIxvinia = codProduto.ToString(),
                 };
 
                 if (retorno != null)
@@ -406,11 +404,10 @@ namespace Portal.CommercePlus.Services
                             logIntegracaoCommercePlus.Mensagem += $" - {mensagem}";
                     }
 
-                    // Same logging rule as for prices: a row is saved only on success.
-                    if (!retorno.Sucesso)
+                    // Same logging rule as for prices: a row is saved for every batch sent.
+                    if (retorno.Mensagens.Count == 0)
                         logIntegracaoCommercePlus.Mensagem = "Retorno de atualização estoque vazio!";
-                    else
-                        _logIntegracaoCommercePlusRepository.Salvar(logIntegracaoCommercePlus);
+                    _logIntegracaoCommercePlusRepository.Salvar(logIntegracaoCommercePlus);
                 }
 
                 return retorno;

@@ -29,9 +29,9 @@ namespace Portal.CommercePlus.Repository.Ixvinia2003
                 // -32768..32767.
                 integracaopedido.CodPlataforma = Convert.ToInt16(DynamicUtil.ToInt(dynIntegracao?.CODPLATAFORMA));
                 
-                // Property and column names differ here, as they do for CONDPAGTO and
-                // ARQUIVOJSONPEDIDO below, so keep each pair in step in both branches.
-                integracaopedido.NumeroPedidoOrigem = DynamicUtil.ToString(dynIntegracao?.IDPEDIDOORIGEM);
+                // Property and column names differ for ArquivoJson (ARQUIVOJSONPEDIDO) below, so
+                // keep each pair in step in both branches.
+                integracaopedido.NumeroPedidoOrigem = DynamicUtil.ToString(dynIntegracao?.NUMEROPEDIDOORIGEM);
                 integracaopedido.DataColeta = DynamicUtil.ToDateTime(dynIntegracao?.DATACOLETA);
                 integracaopedido.EmpresaPedidoGerado = DynamicUtil.ToInt(dynIntegracao?.EMPRESAPEDIDOGERADO);
                 integracaopedido.CodPedidoGerado = DynamicUtil.ToInt(dynIntegracao?.CODPEDIDOGERADO, true);
@@ -41,7 +41,7 @@ namespace Portal.CommercePlus.Repository.Ixvinia2003
                 integracaopedido.Observacoes = DynamicUtil.ToString(dynIntegracao?.OBSERVACOES);
                 integracaopedido.NumeroItens = DynamicUtil.ToInt(dynIntegracao?.NUMEROITENS, true);
                 integracaopedido.JsonPedido = DynamicUtil.ToString(dynIntegracao?.JSONPEDIDO);
-                integracaopedido.CodCondPagto = DynamicUtil.ToString(dynIntegracao?.CONDPAGTO);
+                integracaopedido.CodCondPagto = DynamicUtil.ToString(dynIntegracao?.CODCONDPAGTO);
                 integracaopedido.CodControle = DynamicUtil.ToInt(dynIntegracao?.CODCONTROLE);
                 integracaopedido.CodRastreio = DynamicUtil.ToString(dynIntegracao.CODRASTREIO);
                 integracaopedido.ValorDesconto = DynamicUtil.ToDecimal(dynIntegracao?.VALORDESCONTO, true); // moeda
@@ -55,7 +55,7 @@ namespace Portal.CommercePlus.Repository.Ixvinia2003
                 integracaopedido.IdRegistro = DynamicUtil.ToInt(dynIntegracao?.IdRegistro);
                 integracaopedido.CodPlataforma = Convert.ToInt16(DynamicUtil.ToInt(dynIntegracao?.CodPlataforma));
                 
-                integracaopedido.NumeroPedidoOrigem = DynamicUtil.ToString(dynIntegracao?.IdPedidoOrigem);
+                integracaopedido.NumeroPedidoOrigem = DynamicUtil.ToString(dynIntegracao?.NumeroPedidoOrigem);
                 integracaopedido.DataColeta = DynamicUtil.ToDateTime(dynIntegracao?.DataColeta);
                 integracaopedido.EmpresaPedidoGerado = DynamicUtil.ToInt(dynIntegracao?.EmpresaPedidoGerado);
                 integracaopedido.CodPedidoGerado = DynamicUtil.ToInt(dynIntegracao?.CodPedidoGerado, true);
@@ -65,7 +65,7 @@ namespace Portal.CommercePlus.Repository.Ixvinia2003
                 integracaopedido.Observacoes = DynamicUtil.ToString(dynIntegracao?.Observacoes);
                 integracaopedido.NumeroItens = DynamicUtil.ToInt(dynIntegracao?.NumeroItens, true);
                 integracaopedido.JsonPedido = DynamicUtil.ToString(dynIntegracao?.JsonPedido);
-                integracaopedido.CodCondPagto = DynamicUtil.ToString(dynIntegracao?.CondPagto);
+                integracaopedido.CodCondPagto = DynamicUtil.ToString(dynIntegracao?.CodCondPagto);
                 integracaopedido.CodControle = DynamicUtil.ToInt(dynIntegracao?.CodControle);
                 integracaopedido.CodRastreio = DynamicUtil.ToString(dynIntegracao.CodRastreio);
                 integracaopedido.ValorDesconto = DynamicUtil.ToDecimal(dynIntegracao?.ValorDesconto, true); // moeda

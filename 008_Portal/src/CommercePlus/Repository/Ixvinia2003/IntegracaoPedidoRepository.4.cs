@@ -33,7 +33,7 @@ namespace Portal.CommercePlus.Repository.Ixvinia2003
                 {
                     item.IdRegistroItem = DynamicUtil.ToInt(dynItem.IDREGISTROITEM);
                     item.IdRegistroPedido = DynamicUtil.ToInt(dynItem.IDREGISTROPEDIDO);
-                    item.IdProdutoIxvinia = DynamicUtil.ToInt(dynItem.CODPRODUTORSYS);
+                    item.IdProdutoIxvinia = DynamicUtil.ToInt(dynItem.CODPRODUTOIXVINIA);
                     item.IdProdutoSite = DynamicUtil.ToString(dynItem.CODPRODUTOSITE);
                     item.Quantidade = DynamicUtil.ToDecimal(dynItem.QUANTIDADE, true);
                     item.ValorUnitario = DynamicUtil.ToDecimal(dynItem.VALORUNITARIO, true);
@@ -44,7 +44,7 @@ namespace Portal.CommercePlus.Repository.Ixvinia2003
                     // Every engine other than Firebird goes through this mixed-case branch.
                     item.IdRegistroItem = DynamicUtil.ToInt(dynItem.IdRegistroItem);
                     item.IdRegistroPedido = DynamicUtil.ToInt(dynItem.IdRegistroPedido);
-                    item.IdProdutoIxvinia = DynamicUtil.ToInt(dynItem.CodProdutoIXVINIA);
+                    item.IdProdutoIxvinia = DynamicUtil.ToInt(dynItem.CodProdutoIxvinia);
                     item.IdProdutoSite = DynamicUtil.ToString(dynItem.CodProdutoSite);
                     item.Quantidade = DynamicUtil.ToDecimal(dynItem.Quantidade, true);
                     item.ValorUnitario = DynamicUtil.ToDecimal(dynItem.ValorUnitario, true);

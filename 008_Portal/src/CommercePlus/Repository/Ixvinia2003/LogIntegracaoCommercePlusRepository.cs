@@ -41,7 +41,7 @@ public class LogIntegracaoCommercePlusRepository : ILogIntegracaoCommercePlusRep
             parametros.Add("@IdCommercePlus", log.IdRegistroCommercePlus);
             parametros.Add("@IdIxvinia", log.IdRegistroIxvinia);
             parametros.Add("@Mensagem", log.Mensagem);
-            parametros.Add("@JsonPedido", log.JsonRecebido.Trim());
+            parametros.Add("@JsonPedido", log.JsonRecebido?.Trim() ?? string.Empty);
 
             // Reports true when at least one row was inserted.
             return _dbConnection.Execute(sql.ToString(), parametros) > 0;

@@ -50,17 +50,18 @@ public partial class PedidoRepository : IPedidoRepository
                 _dbConnection.Open();
 
             dynamic dados = _dbConnection.QueryAsync<dynamic>(sql.ToString(), param).Result;
+            // Firebird returns the aliases in upper case, so each sum is also read under that name.
             // An aggregate with no GROUP BY returns one row even for an order with no movements,
             // so the insert still runs.
             if (dados != null && dados?.Count > 0)
             {
-                var SomaQuantidade = DynamicUtil.ToDecimal(dados[0].SomaQuantidade, true);
-                var SomaPesoBruto = DynamicUtil.ToDecimal(dados[0].SomaPesoBruto, true);
-                var SomaPesoLiquido = DynamicUtil.ToDecimal(dados[0].SomaPesoLiquido, true);
-                var SomaComprimento = DynamicUtil.ToDecimal(dados[0].SomaComprimento, true);
-                var SomaLargura = DynamicUtil.ToDecimal(dados[0].SomaLargura, true);
-                var SomaAltura = DynamicUtil.ToDecimal(dados[0].SomaAltura, true);
-                var SomaVolume = DynamicUtil.ToDecimal(dados[0].SomaVolume, true);
+                var SomaQuantidade = DynamicUtil.ToDecimal(dados[0].SomaQuantidade ?? dados[0].SOMAQUANTIDADE, true);
+                var SomaPesoBruto = DynamicUtil.ToDecimal(dados[0].SomaPesoBruto ?? dados[0].SOMAPESOBRUTO, true);
+                var SomaPesoLiquido = DynamicUtil.ToDecimal(dados[0].SomaPesoLiquido ?? dados[0].SOMAPESOLIQUIDO, true);
+                var SomaComprimento = DynamicUtil.ToDecimal(dados[0].SomaComprimento ?? dados[0].SOMACOMPRIMENTO, true);
+                var SomaLargura = DynamicUtil.ToDecimal(dados[0].SomaLargura ?? dados[0].SOMALARGURA, true);
+                var SomaAltura = DynamicUtil.ToDecimal(dados[0].SomaAltura ?? dados[0].SOMAALTURA, true);
+                var SomaVolume = DynamicUtil.ToDecimal(dados[0].SomaVolume ?? dados[0].SOMAVOLUME, true);
 
                 //Limpa as variáveis
                 sql.Clear();

@@ -48,8 +48,8 @@ namespace Portal.CommercePlus.Repository.Ixvinia2003
             else
             {
 
-                // These names follow the returned columns, not the model properties, and several
-                // differ in spelling or casing.
+                // These names follow the returned columns, not the model properties; ArquivoXMLNFe
+                // differs in casing.
                 dadosFiscais.Empresa = DynamicUtil.ToInt(dynDadosFiscais.Empresa, true);
                 dadosFiscais.CodPedido = DynamicUtil.ToInt(dynDadosFiscais.CodPedido, true);
                 dadosFiscais.DataCriacao = DynamicUtil.ToDateTime(dynDadosFiscais.DataCriacao, true);
@@ -61,7 +61,7 @@ namespace Portal.CommercePlus.Repository.Ixvinia2003
                 dadosFiscais.ArquivoXmlNFe = DynamicUtil.ToString(dynDadosFiscais.ArquivoXMLNFe, true);
                 dadosFiscais.NumeroPedidoOrigem = DynamicUtil.ToString(dynDadosFiscais.NumeroPedidoOrigem, true);
                 dadosFiscais.CodStatusPed = DynamicUtil.ToInt(dynDadosFiscais.CodStatusPed, true);
-                dadosFiscais.NotaAutorizada = DynamicUtil.ToInt(dynDadosFiscais.NoAutorizada, true);
+                dadosFiscais.NotaAutorizada = DynamicUtil.ToInt(dynDadosFiscais.NotaAutorizada, true);
 
             }
 

@@ -47,7 +47,7 @@ namespace Portal.CommercePlus.Repository.Ixvinia2003
 
             query.AppendLine($"Select {SelectTop} 50 Anuncio.CodProduto as Codigo, Anuncio.CodAnuncio, Anuncio.RefProdutoSite,");
             query.AppendLine($"    Case when Anuncio.Descricao = '' then {lenRemoveCaracteres}");
-            query.AppendLine($"    else {lenRemoveCaracteres} end as Descricao,");
+            query.AppendLine($"    else Anuncio.Descricao end as Descricao,");
             query.AppendLine("    case when Marca.DescricaoSite = '' then Marca.Nome else Marca.DescricaoSite end as NomeMarca,");
             query.AppendLine($"    Anuncio.RefComercial as DescricaoDetalhada, {isNumeric}(Prod.PesoLiquido, 0) as Peso,");
             query.AppendLine($"    {isNumeric}(Prod.Altura, 0) as Altura, {isNumeric}(Prod.Comprimento, 0) as Comprimento,");

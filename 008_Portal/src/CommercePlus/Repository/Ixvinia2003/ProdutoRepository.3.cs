@@ -58,7 +58,7 @@ namespace Portal.CommercePlus.Repository.Ixvinia2003
                     List<string> listaImagens = new List<string>();
                     foreach (var img in imagens)
                     {
-                        string link = ObterCaminhoImagem((string)img.Caminho);
+                        string link = ObterCaminhoImagem((string)(img.Caminho ?? img.CAMINHO));
                         if (!string.IsNullOrEmpty(link))
                         {
                             listaImagens.Add(link);
@@ -101,7 +101,7 @@ namespace Portal.CommercePlus.Repository.Ixvinia2003
                     List<string> listaImagens = new List<string>();
                     foreach (var img in imagens)
                     {
-                        string link = ObterCaminhoImagem((string)img.Caminho);
+                        string link = ObterCaminhoImagem((string)(img.Caminho ?? img.CAMINHO));
                         if (!string.IsNullOrEmpty(link))
                         {
                             listaImagens.Add(link);
@@ -132,8 +132,8 @@ namespace Portal.CommercePlus.Repository.Ixvinia2003
                 pastaImg = pastaImg.Substring(0, pastaImg.Length - 1);
             }
 
-            // For example, folder "img/" and path "C:\fotos\a.jpg" give "img\a.jpg".
-            return pastaImg + "\\" + nomeImg;
+            // For example, folder "http://site/img/" and path "a.jpg" give "http://site/img/a.jpg".
+            return pastaImg + "/" + nomeImg;
         }
     }
 }

@@ -105,8 +105,8 @@ namespace Portal.CommercePlus.Repository.Ixvinia2003
             textSql.AppendLine($"   and Empresa = @Empresa");
             // A row is updated when it is flagged as a promotion or its list code is in the
             // comma-separated set built above. For example, price list 3, promotion list 7 and
-            // entity list 9 give "in (3, 7, 9)".
-            textSql.AppendLine($"   and (FlagPromocao = 1 or @CodLista in ({listaPreco}))");
+            // entity list 9 give "in (3, 7, 9)". With no list code, only the promotion flag counts.
+            textSql.AppendLine(string.IsNullOrEmpty(listaPreco) ? "   and FlagPromocao = 1" : $"   and (FlagPromocao = 1 or @CodLista in ({listaPreco}))");
 
             if (_dbConnection.State == ConnectionState.Closed)
                 _dbConnection.Open();

@@ -47,7 +47,7 @@ namespace Portal.CommercePlus.Repository.Ixvinia2003
                 strSql.AppendLine("                          @Lote, @Local, @Quant, @Quant,");
                 strSql.AppendLine("                          Opr.CodTipoEstoque, Opr.CodTipoEstoqueContra,");
                 strSql.AppendLine($"                         0, 0, '' , {pegaData}");
-                strSql.AppendLine("                     from Empresa Emp ");
+                strSql.AppendLine("                     from Empresas Emp ");
                 // The operation code comes from configuration here, not from the order. With the
                 // left join, a missing operation gives null stock types.
                 strSql.AppendLine("                  left join Operacoes Opr on Opr.Codigo = @OprCodigo");
@@ -91,7 +91,7 @@ namespace Portal.CommercePlus.Repository.Ixvinia2003
 
                 dynamic bxpe = _dbConnection.QueryAsync<dynamic>(strSql.ToString(), new { CodOperacao = pedidoIxvinia.CodOperacao }).Result;
                 if (bxpe != null && bxpe?.Count > 0)
-                    baixaEstoque = DynamicUtil.ToInt(bxpe?[0].TipoBaixaEstoquePedido, true);
+                    baixaEstoque = DynamicUtil.ToInt(bxpe?[0].TipoBaixaEstoquePedido ?? bxpe?[0].TIPOBAIXAESTOQUEPEDIDO, true);
 
             }
             catch
