@@ -33,6 +33,7 @@ namespace IntegracaoB2B.Api
 
             return new WebHostBuilder()
             .UseKestrel()
+            .UseContentRoot(Directory.GetCurrentDirectory())
             .UseUrls("http://*:1250")
             .ConfigureAppConfiguration((hostingContext, config) =>
             {
