@@ -49,6 +49,15 @@ namespace Plataformas
             app.MapGet("/_dados/{plataforma}/{colecao}", (string plataforma, string colecao) =>
                 Results.Text(new JsonArray(armazem.Lista(plataforma, colecao).Select(x => x.DeepClone()).ToArray()).ToJsonString(), "application/json"));
             // Cada plataforma mapeia as suas rotas no seu prefixo (um arquivo por plataforma).
+            JaldaZo.Mapear(app, armazem);
+            Obdador.Mapear(app, armazem);
+            Wix.Mapear(app, armazem);
+            Tray.Mapear(app, armazem);
+            LanriZo.Mapear(app, armazem);
+            VelmeNix.Mapear(app, armazem);
+            CommercePlus.Mapear(app, armazem);
+            ErpWebApi.Mapear(app, armazem);
+            Cep.Mapear(app, armazem);
             return app;
         }
     }
