@@ -42,6 +42,9 @@ namespace IntegracaoB2B
 
         private void FormPrincipal_Load(object sender, EventArgs e)
         {
+            // Mono raises Load again when the window is recreated (ShowInTaskbar in Resize); the
+            // start runs once.
+            Load -= FormPrincipal_Load;
 
             if (CheckExeIsRunning())
             {
