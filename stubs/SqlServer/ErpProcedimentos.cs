@@ -106,11 +106,20 @@ namespace System.Data.SqlClient
 
         /// <summary>
         /// ProximaEntidade IdTipoEntidade: advances tbTipoEntidade.SequenciaAtual of the entity
-        /// type, which the caller reads afterwards (a type with no row is left without one).
+        /// type, which the caller reads afterwards. A type with no row gets one that starts after
+        /// the highest number of that type in tbEntidade (IdEntidade is the type's letter and the
+        /// number, "C000042").
         /// </summary>
         private static object ProximaEntidade(ContextoErp ctx, object[] args)
         {
             var tipo = ContextoErp.Texto(args, 0);
+            if (ctx.Escalar("SELECT COUNT(*) FROM tbTipoEntidade WHERE IdTipoEntidade = @p0", tipo) is long n && n == 0)
+            {
+                var emUso = ctx.ExisteTabela("tbEntidade")
+                    ? ctx.Escalar("SELECT MAX(CAST(SUBSTR(IdEntidade, 2) AS INTEGER)) FROM tbEntidade WHERE UPPER(SUBSTR(IdEntidade, 1, 1)) = UPPER(@p0)", tipo)
+                    : null;
+                ctx.Executar("INSERT INTO tbTipoEntidade (IdTipoEntidade, SequenciaAtual) VALUES (@p0, @p1)", tipo, emUso == null ? 0L : Convert.ToInt64(emUso, CultureInfo.InvariantCulture));
+            }
             ctx.Executar("UPDATE tbTipoEntidade SET SequenciaAtual = IFNULL(SequenciaAtual, 0) + 1 WHERE IdTipoEntidade = @p0", tipo);
             return 0;
         }
