@@ -120,7 +120,7 @@ namespace Portal.JaldaZo.Repository.Ixvinia2003
                 };
 
                 sql.AppendLine("Select Codigo, ");
-                // An empty or null DescricaoSite falls back to Nome.
+                // Only an empty DescricaoSite falls back to Nome. A null DescricaoSite stays null.
                 sql.AppendLine(" Case when DescricaoSite = '' then Nome else DescricaoSite end as Descricao,");
                 // The platform brand id is kept in the Observacao column. AtualizarMarca writes
                 // back to that same column.
