@@ -258,7 +258,7 @@ namespace Portal.Wix.Repository.ErpWeb
             // Every product read here starts as not updated, whatever its state on the storefront.
             produto.Atualizado = false; //Valor default
 
-            produto.DataCriacao = DynamicUtil.ToDateTime(dnProduto.DataCriacao);
+            produto.DataCriacao = dnProduto.DataCriacao;
 
             produto.NumFabricante = DynamicUtil.ToString(dnProduto.NumFabricante);
             produto.NumOriginal = DynamicUtil.ToString(dnProduto.NumOriginal);
