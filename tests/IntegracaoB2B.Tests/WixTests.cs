@@ -19,11 +19,11 @@ namespace IntegracaoB2B.Tests
         private static void Produto(Ambiente amb, int id, string titulo, string refSite, decimal? preco, decimal? estoque)
         {
             amb.Executar("insert into prProduto (IdProduto, Descricao, PesoBruto, IdMarca) values (@id, @titulo, 0.5, 1)", new { id, titulo });
-            amb.Executar("insert into prProdutoAnuncio (IdProduto, IdProdutoAnuncio, IdPlataforma, Titulo, RefProdutoSite) values (@id, 1, 1, @titulo, @refSite)", new { id, titulo, refSite });
+            amb.Executar("insert into prProdutoAnuncio (IdProduto, IdProdutoAnuncio, IdPlataforma, Titulo, RefProdutoSite) values (@id, @id, 1, @titulo, @refSite)", new { id, titulo, refSite });
             if (preco != null)
                 amb.Executar("insert into prPrecoProduto (IdProduto, FlagPrincipal, IdGrupoPreco, PrecoVenda1, ValorCustoLiquido) values (@id, 1, 1, @preco, 10)", new { id, preco });
             if (estoque != null)
-                amb.Executar("insert into prEstoqueProduto (IdProduto, IdEmpresaEstoque, QuantEstoqueDisponivel) values (@id, 1, @estoque)", new { id, estoque });
+                amb.Executar("insert into ceEstoqueProduto (IdProduto, IdEmpresaEstoque, QuantEstoque) values (@id, 1, @estoque)", new { id, estoque });
         }
 
         private static void Pendente(Ambiente amb, string tabela, int id) =>
