@@ -57,7 +57,7 @@ CREATE TABLE Produtos (
     PrazoGarantia INTEGER,
     CodMarca VARCHAR(10),
     CodClassFiscal INTEGER,
-    CodTributacaoSai INTEGER,
+    CodTributacaoSai VARCHAR(5),
     UnidVenda VARCHAR(6),
     EmbVenda NUMERIC(15,4),
     PesoBruto NUMERIC(15,4),
@@ -182,14 +182,14 @@ CREATE TABLE Cidades (
 );
 
 -- Municipalities of the IBGE table (NomeMunicipio in upper case, without accents).
-CREATE TABLE IBGECidades (
+CREATE TABLE IBGECidade (
     CodigoIBGE INTEGER NOT NULL PRIMARY KEY,
     UFMunicipio CHAR(2),
     NomeMunicipio VARCHAR(60)
 );
 
 CREATE VIEW ViewIBGECidade AS
-SELECT CodigoIBGE, UFMunicipio, NomeMunicipio FROM IBGECidades;
+SELECT CodigoIBGE, UFMunicipio, NomeMunicipio FROM IBGECidade;
 
 CREATE TABLE Entidades (
     Codigo INTEGER NOT NULL PRIMARY KEY,
@@ -276,7 +276,7 @@ CREATE TABLE MovEstoque (
     ValorTotal NUMERIC(15,2),
     NumOriginal VARCHAR(30),
     NumFabricante VARCHAR(30),
-    CodTributacao INTEGER,
+    CodTributacao VARCHAR(5),
     Unidade VARCHAR(6),
     CodEntidade INTEGER,
     CodClassFiscal INTEGER,
@@ -439,8 +439,7 @@ CREATE TABLE NotaTemp (
 
 -- The ERP's activation record of a company (the ERP writes it; nothing here does).
 CREATE TABLE Ativacao (
-    Empresa INTEGER NOT NULL PRIMARY KEY,
-    ChaveAtivacao VARCHAR(100)
+    Empresa INTEGER NOT NULL PRIMARY KEY
 );
 
 -- The counters of ProximaSequencia and IncrementaMovEstoque.

@@ -134,8 +134,8 @@ namespace IntegracaoB2B.Tests
             using var erp = new Erp(banco);
             erp.Executar(Catalogo);
             erp.Executar("insert into Operacoes (Codigo, Descricao, TipoIPI, FlagAliquotaIPI, TipoBaixaEstoquePedido) values (1, 'Venda', 0, 1, 0)",
-                "insert into IBGECidades (CodigoIBGE, UFMunicipio, NomeMunicipio) values (3550308, 'SP', 'SAO PAULO')",
-                "insert into IBGECidades (CodigoIBGE, UFMunicipio, NomeMunicipio) values (3304557, 'RJ', 'RIO DE JANEIRO')",
+                "insert into IBGECidade (CodigoIBGE, UFMunicipio, NomeMunicipio) values (3550308, 'SP', 'SAO PAULO')",
+                "insert into IBGECidade (CodigoIBGE, UFMunicipio, NomeMunicipio) values (3304557, 'RJ', 'RIO DE JANEIRO')",
                 "insert into Cidades (Codigo, Nome, CodEstado, CodIBGE, DDD) values (1, 'SAO PAULO', 'SP', 3550308, '11')",
                 "insert into Entidades (Codigo, TipoPessoa, RazaoSocial, Endereco, Telefone1, CodCidade) values (900, 'J', 'Transportadora Rápida', 'Rua do Frete, 1', '1133334444', 1)",
                 "insert into Entidades (Codigo, TipoPessoa, RazaoSocial, NumCnpj, Endereco, NumeroEndereco, Bairro, Cep, CodCidade, Email) values (10, 'F', 'Maria Silva', 12345678909, 'Rua Antiga', '5', 'Centro', '01310100', 1, 'velho@exemplo.com')",
