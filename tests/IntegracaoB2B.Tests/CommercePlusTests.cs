@@ -27,43 +27,33 @@ namespace IntegracaoB2B.Tests
             Environment.SetEnvironmentVariable("NO_PROXY", "127.0.0.1,localhost");
         }
 
-        private static readonly string[] Catalogo =
+        /// <summary>Um insert por linha de valores, na tabela com a lista de colunas dada.</summary>
+        private static string[] Inserir(string tabela, params string[] linhas) => linhas.Select(v => $"insert into {tabela} values ({v})").ToArray();
+
+        private static readonly string[] Catalogo = new[]
         {
-            "insert into Empresas (Codigo, Nome, EmpresaEstoque, EmpresaListaPreco) values (1, 'Loja', 1, 1)",
-            "insert into Empresas (Codigo, Nome, EmpresaEstoque, EmpresaListaPreco) values (2, 'Depósito', 2, 1)",
-            "insert into Marcas (Codigo, Nome, DescricaoSite) values ('M1', 'Marca Um', '')",
-            "insert into ClassFiscais (Codigo, NumClassificacao) values (10, '85171231')",
-            "insert into Produtos (Codigo, Descricao, NumFabricante, PrazoGarantia, CodMarca, CodClassFiscal, PesoLiquido, PesoBruto, Altura, Largura, Comprimento, UnidVenda, EmbVenda) values (101, 'Café Solúvel 200g', 'FAB101', 12, 'M1', 10, 0.2, 0.25, 0.15, 0.08, 0.08, 'UN', 1)",
-            "insert into Produtos (Codigo, Descricao, NumFabricante, PrazoGarantia, CodMarca, CodClassFiscal, PesoLiquido, PesoBruto, Altura, Largura, Comprimento, UnidVenda, EmbVenda) values (102, 'Chá Verde', 'FAB102', 6, 'M1', 10, 0.1, 0.12, 0.1, 0.05, 0.05, 'UN', 1)",
-            "insert into Produtos (Codigo, Descricao, NumFabricante, PrazoGarantia, CodMarca, CodClassFiscal, PesoLiquido, PesoBruto, Altura, Largura, Comprimento, UnidVenda, EmbVenda) values (103, 'Açúcar 1kg', 'FAB103', 0, 'M1', 10, 1, 1.05, 0.2, 0.1, 0.05, 'UN', 1)",
-            "insert into Produtos (Codigo, Descricao, NumFabricante, CodMarca, CodClassFiscal, UnidVenda, EmbVenda) values (104, 'Sem preço', 'FAB104', 'M1', 10, 'UN', 1)",
-            "insert into ProdutosAnuncio (CodProduto, CodAnuncio, CodPlataforma, StatusAtivoSite, Descricao, RefComercial, NumFabricante, IdCategoriaSite) values (101, 1, 7, 1, '', 'Café solúvel em pó', '', 'Bebidas;Café')",
-            "insert into ProdutosAnuncio (CodProduto, CodAnuncio, CodPlataforma, StatusAtivoSite, Descricao, RefComercial, NumFabricante, IdCategoriaSite) values (102, 1, 7, 1, 'Chá Verde Premium', 'Chá', 'MPN102', 'Bebidas')",
-            "insert into ProdutosAnuncio (CodProduto, CodAnuncio, CodPlataforma, StatusAtivoSite, Descricao, RefComercial, NumFabricante, RefProdutoSite) values (103, 1, 7, 1, '', 'Açúcar', '', '{ \"ProductId\": 55 }')",
-            "insert into ProdutosAnuncio (CodProduto, CodAnuncio, CodPlataforma, StatusAtivoSite, Descricao, RefComercial, NumFabricante) values (104, 1, 7, 1, '', '', '')",
-            "insert into ListaPreco (Empresa, Codigo, Descricao, FlagPrincipal, FlagPromocao) values (1, 1, 'Principal', 1, 0)",
-            "insert into ListaPreco (Empresa, Codigo, Descricao, FlagPrincipal, FlagPromocao) values (1, 2, 'Promoção', 0, 1)",
-            "insert into ItemListaPreco (Empresa, CodLista, CodProduto, PrecoVenda1) values (1, 1, 101, 10.5)",
-            "insert into ItemListaPreco (Empresa, CodLista, CodProduto, PrecoVenda1) values (1, 1, 102, 20)",
-            "insert into ItemListaPreco (Empresa, CodLista, CodProduto, PrecoVenda1) values (1, 1, 103, 5.99)",
-            "insert into ItemListaPreco (Empresa, CodLista, CodProduto, PrecoVenda1, FlagPromocao) values (1, 2, 101, 9.9, 1)",
-            "insert into EstoqueProduto (Empresa, CodProduto, QuantEstoque) values (1, 101, 30)",
-            "insert into EstoqueProduto (Empresa, CodProduto, QuantEstoque) values (2, 101, 5)",
-            "insert into EstoqueProduto (Empresa, CodProduto, QuantEstoque) values (1, 102, 2)",
-            "insert into CodigoBarraProdutos (CodProduto, CodigoBarra, FlagPrincipal) values (101, '7891234567890', 1)",
-            "insert into ImagemProduto (CodProduto, Sequencia, Caminho) values (101, 1, '/fotos/101.jpg')",
-            "insert into ImagemProduto (CodProduto, Sequencia, Caminho) values (101, 2, '/fotos/101-b.jpg')",
-            "insert into ProdutoAnuncioImagem (CodProduto, CodAnuncio, SequenciaImagem) values (101, 1, 1)",
-            "insert into ProdutoAnuncioImagem (CodProduto, CodAnuncio, SequenciaImagem) values (101, 1, 2)",
-        };
+            Inserir("Empresas (Codigo, Nome, EmpresaEstoque, EmpresaListaPreco)", "1, 'Loja', 1, 1", "2, 'Depósito', 2, 1"),
+            Inserir("Marcas (Codigo, Nome, DescricaoSite)", "'M1', 'Marca Um', ''"),
+            Inserir("ClassFiscais (Codigo, NumClassificacao)", "10, '85171231'"),
+            Inserir("Produtos (Codigo, Descricao, NumFabricante, PrazoGarantia, CodMarca, CodClassFiscal, PesoLiquido, PesoBruto, Altura, Largura, Comprimento, UnidVenda, EmbVenda)",
+                "101, 'Café Solúvel 200g', 'FAB101', 12, 'M1', 10, 0.2, 0.25, 0.15, 0.08, 0.08, 'UN', 1", "102, 'Chá Verde', '', 0, 'M1', 10, 0, 0, 0, 0, 0, 'UN', 1",
+                "103, 'Açúcar 1kg', '', 0, 'M1', 10, 0, 0, 0, 0, 0, 'UN', 1", "104, 'Sem preço', '', 0, 'M1', 10, 0, 0, 0, 0, 0, 'UN', 1"),
+            Inserir("ProdutosAnuncio (CodProduto, CodAnuncio, CodPlataforma, StatusAtivoSite, Descricao, RefComercial, NumFabricante, IdCategoriaSite, RefProdutoSite)",
+                "101, 1, 7, 1, '', 'Café solúvel em pó', '', 'Bebidas;Café', ''", "102, 1, 7, 1, 'Chá Verde Premium', 'Chá', 'MPN102', 'Bebidas', ''",
+                "103, 1, 7, 1, '', 'Açúcar', '', '', '{ \"ProductId\": 55 }'", "104, 1, 7, 1, '', '', '', '', ''"),
+            Inserir("ListaPreco (Empresa, Codigo, Descricao, FlagPrincipal, FlagPromocao)", "1, 1, 'Principal', 1, 0", "1, 2, 'Promoção', 0, 1"),
+            Inserir("ItemListaPreco (Empresa, CodLista, CodProduto, PrecoVenda1, FlagPromocao)", "1, 1, 101, 10.5, 0", "1, 1, 102, 20, 0", "1, 1, 103, 5.99, 0", "1, 2, 101, 9.9, 1"),
+            Inserir("EstoqueProduto (Empresa, CodProduto, QuantEstoque)", "1, 101, 30", "2, 101, 5", "1, 102, 2"),
+            Inserir("CodigoBarraProdutos (CodProduto, CodigoBarra, FlagPrincipal)", "101, '7891234567890', 1"),
+            Inserir("ImagemProduto (CodProduto, Sequencia, Caminho)", "101, 1, '/fotos/101.jpg'", "101, 2, '/fotos/101-b.jpg'"),
+            Inserir("ProdutoAnuncioImagem (CodProduto, CodAnuncio, SequenciaImagem)", "101, 1, 1", "101, 1, 2"),
+        }.SelectMany(x => x).ToArray();
 
         [Theory, InlineData("SqlServer"), InlineData("Firebird")]
         public void Produtos_sem_id_da_loja_sao_cadastrados_e_os_demais_tem_precos_enviados_em_lote(string banco)
         {
             using var erp = new Erp(banco);
-            erp.Executar(Catalogo);
-            erp.Executar("insert into SincProduto (CodProduto, CodPlataforma) values (101, 7)", "insert into SincProduto (CodProduto, CodPlataforma) values (102, 7)",
-                "insert into SincProduto (CodProduto, CodPlataforma) values (103, 7)", "insert into SincProduto (CodProduto, CodPlataforma) values (104, 7)");
+            erp.Executar(Catalogo, Inserir("SincProduto (CodProduto, CodPlataforma)", "101, 7", "102, 7", "103, 7", "104, 7"));
             erp.Amb.Carregar("commerceplus", "produtos", JsonNode.Parse("[{\"sku\":\"103\",\"produto_id\":55,\"nome\":\"Açúcar\",\"preco\":\"5.00\"}]"));
 
             var r = erp.Amb.Get("CommercePlus/Produto/SincronizarProdutos");
@@ -90,7 +80,7 @@ namespace IntegracaoB2B.Tests
                 erp.Consultar("select TipoIntegracao, IdRegistroIxvinia, Mensagem from IntegracaoB2B_CommercePlusLog").Select(l => $"{l["TipoIntegracao"]}:{l["IdRegistroIxvinia"]}:{l["Mensagem"]}").Order());
 
             // Com o preço, o produto entra na próxima chamada; sem nada pendente, a paginação do programa termina.
-            erp.Executar("insert into ItemListaPreco (Empresa, CodLista, CodProduto, PrecoVenda1) values (1, 1, 104, 7)");
+            erp.Executar(Inserir("ItemListaPreco (Empresa, CodLista, CodProduto, PrecoVenda1)", "1, 1, 104, 7"));
             Assert.Equal(1, (int)erp.Amb.Get("CommercePlus/Produto/SincronizarProdutos")["TotalAtualizados"]);
             Assert.False((bool)erp.Amb.Get("CommercePlus/Produto/SincronizarProdutos")["ExisteProximaPagina"]);
         }
@@ -99,13 +89,9 @@ namespace IntegracaoB2B.Tests
         public void Estoque_das_empresas_configuradas_vai_em_lote_com_percentual_e_minimo(string banco)
         {
             using var erp = new Erp(banco);
-            erp.Executar(Catalogo);
-            erp.Executar("update ProdutosAnuncio set RefProdutoSite = '{ \"ProductId\": 56 }' where CodProduto = 101",
-                "update ProdutosAnuncio set RefProdutoSite = '{ \"ProductId\": 57 }' where CodProduto = 102",
-                "insert into SincEstoqueProduto (CodProduto, CodPlataforma, EmpresaEstoque) values (101, 7, 1)",
-                "insert into SincEstoqueProduto (CodProduto, CodPlataforma, EmpresaEstoque) values (102, 7, 2)",
-                "insert into SincEstoqueProduto (CodProduto, CodPlataforma, EmpresaEstoque) values (103, 7, 3)",
-                "insert into SincEstoqueProduto (CodProduto, CodPlataforma, EmpresaEstoque) values (104, 7, 1)");
+            erp.Executar(Catalogo, new[] { "update ProdutosAnuncio set RefProdutoSite = '{ \"ProductId\": 56 }' where CodProduto = 101",
+                "update ProdutosAnuncio set RefProdutoSite = '{ \"ProductId\": 57 }' where CodProduto = 102" },
+                Inserir("SincEstoqueProduto (CodProduto, CodPlataforma, EmpresaEstoque)", "101, 7, 1", "102, 7, 2", "103, 7, 3", "104, 7, 1"));
             erp.Amb.Carregar("commerceplus", "produtos", JsonNode.Parse("[{\"sku\":\"101\",\"produto_id\":56},{\"sku\":\"102\",\"produto_id\":57,\"estoque\":9}]"));
 
             var r = erp.Amb.Get("CommercePlus/Produto/SincronizarEstoque");
@@ -132,14 +118,13 @@ namespace IntegracaoB2B.Tests
         public void Pedidos_aprovados_geram_cliente_pedido_itens_e_o_numero_do_erp_na_loja(string banco)
         {
             using var erp = new Erp(banco);
-            erp.Executar(Catalogo);
-            erp.Executar("insert into Operacoes (Codigo, Descricao, TipoIPI, FlagAliquotaIPI, TipoBaixaEstoquePedido) values (1, 'Venda', 0, 1, 0)",
-                "insert into IBGECidade (CodigoIBGE, UFMunicipio, NomeMunicipio) values (3550308, 'SP', 'SAO PAULO')",
-                "insert into IBGECidade (CodigoIBGE, UFMunicipio, NomeMunicipio) values (3304557, 'RJ', 'RIO DE JANEIRO')",
-                "insert into Cidades (Codigo, Nome, CodEstado, CodIBGE, DDD) values (1, 'SAO PAULO', 'SP', 3550308, '11')",
-                "insert into Entidades (Codigo, TipoPessoa, RazaoSocial, Endereco, Telefone1, CodCidade) values (900, 'J', 'Transportadora Rápida', 'Rua do Frete, 1', '1133334444', 1)",
-                "insert into Entidades (Codigo, TipoPessoa, RazaoSocial, NumCnpj, Endereco, NumeroEndereco, Bairro, Cep, CodCidade, Email) values (10, 'F', 'Maria Silva', 12345678909, 'Rua Antiga', '5', 'Centro', '01310100', 1, 'velho@exemplo.com')",
-                "insert into IntegracaoPedido (IdRegistro, CodPlataforma, NumeroPedidoOrigem, DataColeta, EmpresaPedidoGerado, CodPedidoGerado, TotalProduto, ValorFrete, TotalPedido, NumeroItens, CodControle, ValorDesconto) values (50, 7, '5004', '2026-01-02', 1, 77, 10.5, 0, 10.5, 1, 0, 0)");
+            erp.Executar(Catalogo, Inserir("Operacoes (Codigo, Descricao, TipoIPI, FlagAliquotaIPI, TipoBaixaEstoquePedido)", "1, 'Venda', 0, 1, 0"),
+                Inserir("IBGECidade (CodigoIBGE, UFMunicipio, NomeMunicipio)", "3550308, 'SP', 'SAO PAULO'", "3304557, 'RJ', 'RIO DE JANEIRO'"),
+                Inserir("Cidades (Codigo, Nome, CodEstado, CodIBGE, DDD)", "1, 'SAO PAULO', 'SP', 3550308, '11'"),
+                Inserir("Entidades (Codigo, TipoPessoa, RazaoSocial, NumCnpj, Endereco, NumeroEndereco, Bairro, Cep, CodCidade, Telefone1, Email)",
+                    "900, 'J', 'Transportadora Rápida', null, 'Rua do Frete, 1', '', '', '', 1, '1133334444', ''", "10, 'F', 'Maria Silva', 12345678909, 'Rua Antiga', '5', 'Centro', '01310100', 1, '', 'velho@exemplo.com'"),
+                Inserir("IntegracaoPedido (IdRegistro, CodPlataforma, NumeroPedidoOrigem, DataColeta, EmpresaPedidoGerado, CodPedidoGerado, TotalProduto, ValorFrete, TotalPedido, NumeroItens, CodControle, ValorDesconto)",
+                    "50, 7, '5004', '2026-01-02', 1, 77, 10.5, 0, 10.5, 1, 0, 0"));
             erp.Amb.Carregar("commerceplus", "ceps", JsonNode.Parse("[{\"Cep\":\"01310-100\",\"Cidade\":\"São Paulo\",\"Uf\":\"SP\"},{\"Cep\":\"20040030\",\"Cidade\":\"Rio de Janeiro\",\"Uf\":\"RJ\"}]"));
             erp.Amb.Carregar("commerceplus", "pedidos", new JsonArray(
                 Pedido("5001", "PF", "123.456.789-09", "SP", "01310-100", "5.00", "51.00", "41.00", "8.00", "101 2 10.50", "102 1 20.00"),
@@ -186,7 +171,6 @@ namespace IntegracaoB2B.Tests
         public void Notas_dos_pedidos_da_pagina_ficam_guardadas_sem_validacao_sem_a_ativacao_do_erp(string banco)
         {
             using var erp = new Erp(banco);
-            erp.Executar(Catalogo);
             erp.Amb.Carregar("commerceplus", "pedidos", new JsonArray(Pedido("6001", "PF", "1", "SP", "1", "1", "1", "1", "0", "101 1 1"), Pedido("6002", "PF", "2", "SP", "2", "1", "1", "1", "0", "101 1 1")));
 
             var r = erp.Amb.Get("CommercePlus/Pedido/SincronizarNotas/1");
@@ -201,15 +185,12 @@ namespace IntegracaoB2B.Tests
         public void Notas_autorizadas_vao_para_a_loja_como_faturado(string banco)
         {
             using var erp = new Erp(banco);
-            erp.Executar(Catalogo);
-            erp.Executar("insert into Pedidos (Empresa, CodPedido, TipoPedido, TipoControle, CodControle) values (1, 1, 0, 1, 700)",
-                "insert into Pedidos (Empresa, CodPedido, TipoPedido, TipoControle, CodControle) values (1, 2, 0, 1, 701)",
-                "insert into IntegracaoPedido (IdRegistro, CodPlataforma, NumeroPedidoOrigem, EmpresaPedidoGerado, CodPedidoGerado) values (1, 7, '7001', 1, 1)",
-                "insert into IntegracaoPedido (IdRegistro, CodPlataforma, NumeroPedidoOrigem, EmpresaPedidoGerado, CodPedidoGerado) values (2, 7, '7002', 1, 2)",
-                "insert into NotasFiscais (Empresa, TipoControle, CodControle, NumDocumento, Serie, ChaveAcessoNFe, StatusNFe) values (1, 1, 700, 1234, '1', '35261211222333000181550010000012341000012345', 100)",
-                "insert into NotasFiscais (Empresa, TipoControle, CodControle, NumDocumento, Serie, ChaveAcessoNFe, StatusNFe) values (1, 1, 701, 1235, '1', '35261211222333000181550010000012351000012346', 0)",
-                "insert into NotaFiscalEletronica (Empresa, TipoControle, CodControle, ArquivoXMLNFe) values (1, 1, 700, '<nfeProc>1234</nfeProc>')",
-                "insert into SincPedidos (Empresa, CodPedido, CodPlataforma) values (1, 1, 7)", "insert into SincPedidos (Empresa, CodPedido, CodPlataforma) values (1, 2, 7)");
+            erp.Executar(Inserir("Pedidos (Empresa, CodPedido, TipoPedido, TipoControle, CodControle)", "1, 1, 0, 1, 700", "1, 2, 0, 1, 701"),
+                Inserir("IntegracaoPedido (IdRegistro, CodPlataforma, NumeroPedidoOrigem, EmpresaPedidoGerado, CodPedidoGerado)", "1, 7, '7001', 1, 1", "2, 7, '7002', 1, 2"),
+                Inserir("NotasFiscais (Empresa, TipoControle, CodControle, NumDocumento, Serie, ChaveAcessoNFe, StatusNFe)",
+                    "1, 1, 700, 1234, '1', '35261211222333000181550010000012341000012345', 100", "1, 1, 701, 1235, '1', '35261211222333000181550010000012351000012346', 0"),
+                Inserir("NotaFiscalEletronica (Empresa, TipoControle, CodControle, ArquivoXMLNFe)", "1, 1, 700, '<nfeProc>1234</nfeProc>'"),
+                Inserir("SincPedidos (Empresa, CodPedido, CodPlataforma)", "1, 1, 7", "1, 2, 7"));
             erp.Amb.Carregar("commerceplus", "pedidos", new JsonArray(Pedido("7001", "PF", "1", "SP", "1", "1", "1", "1", "0"), Pedido("7002", "PF", "1", "SP", "1", "1", "1", "1", "0")));
 
             var r = erp.Amb.Get("CommercePlus/Pedido/AlterarStatusFaturadoExportaXmlNFe/1");
@@ -244,9 +225,9 @@ namespace IntegracaoB2B.Tests
                 Amb = new Ambiente("CommercePlus", ajustar);
             }
 
-            public void Executar(params string[] comandos)
+            public void Executar(params IEnumerable<string>[] lotes)
             {
-                foreach (var sql in comandos)
+                foreach (var sql in lotes.SelectMany(l => l))
                 {
                     if (_firebird == null)
                         Amb.Executar(sql);
