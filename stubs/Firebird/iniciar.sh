@@ -6,6 +6,8 @@
 #  3. cria o banco a partir de stubs/Firebird/erp.sql, se ele ainda não existe.
 # Rodar de novo não muda nada (um banco que já existe fica como está); com --recriar o banco é apagado e criado de
 # novo, vazio (os testes fazem isso antes de cada teste). Precisa de root (inicia o servidor como firebird).
+# Um servidor por máquina: os arquivos de trava (/tmp/firebird) e o banco de segurança são um só, então um servidor
+# iniciado noutra rede (ip netns) tem de ser parado antes de iniciar outro.
 # Uso: stubs/Firebird/iniciar.sh [--recriar] [banco.fdb]
 set -euo pipefail
 aqui="$(cd "$(dirname "$0")" && pwd)"
