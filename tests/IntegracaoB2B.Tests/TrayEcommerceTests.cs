@@ -95,7 +95,7 @@ namespace IntegracaoB2B.Tests
             Assert.Equal(("10", "Caneta Azul", "12.50", "ACME", "F-10", "8"),
                 ((string)novo["reference"], (string)novo["name"], (string)novo["price"], (string)novo["brand"], (string)novo["model"], novo["stock"].ToString()));
             Assert.Equal(2, novo["ProductImage"].AsArray().Count);
-            Assert.Equal((string)novo["id"], (string)amb.Consultar("select RefProdutoSite from prProdutoAnuncio where IdProduto = 10")[0].RefProdutoSite);
+            Assert.Equal(novo["id"].ToString(), (string)amb.Consultar("select RefProdutoSite from prProdutoAnuncio where IdProduto = 10")[0].RefProdutoSite);
             Assert.Empty(amb.Consultar("select * from plSincProduto where FlagAtualizado = 0 union all select IdProduto, IdPlataforma, DataCriacao, FlagAtualizado from plSincEstoque where FlagAtualizado = 0"));
 
             var nada = amb.Get("TrayEcommerce/Produto/SincronizarProdutos");
@@ -176,7 +176,8 @@ namespace IntegracaoB2B.Tests
             Assert.Equal(("12345678000190", 1, 2), ((string)erp[1]["Entidade"]["CPF_CNPJ"], (int)erp[1]["IdVendedorInterno"], (int)erp[1]["IdVendedorExterno"]));
             var integrados = amb.Consultar("select IdRegistro, IdPedidoOrigem, IdPedidoGerado from Cli_TrayIntegracaoPedido order by IdRegistro");
             Assert.Equal(new[] { "103:900", "101:1", "102:2" }, integrados.Select(i => $"{i.IdPedidoOrigem}:{i.IdPedidoGerado}"));
-            Assert.Equal(2, amb.Consultar("select * from Cli_TrayIntegracaoPedidoItem where IdRegistroPedido = @Id", new { Id = (int)integrados[1].IdRegistro }).Count);
+            Assert.Equal(new[] { 10, 11 }, amb.Consultar("select IdProdutoIXVINIA from Cli_TrayIntegracaoPedidoItem where IdRegistroPedido = @Id order by IdRegistroItem",
+                new { Id = (int)integrados[1].IdRegistro }).Select(i => (int)i.IdProdutoIXVINIA));
             var loja = amb.Dados("tray", "pedidos");
             Assert.Equal(new[] { "INTEGRADO", "INTEGRADO", "INTEGRADO", "A ENVIAR", "PAGO" }, loja.Select(p => (string)p["status"]));
             Assert.Equal("Obrigado - C000007 - Pedido IXVINIA 1", (string)loja[0]["customer_note"]);
@@ -192,7 +193,7 @@ namespace IntegracaoB2B.Tests
                   values(1, '201', '2026-01-01', 1, 501, 25, 0, 0, 25, '', 1, '1', 0, 0, ''), (1, '202', '2026-01-01', 1, 502, 3.2, 0, 0, 3.2, '', 1, '1', 0, 0, '');
                 insert into Cli_TrayIntegracaoPedidoItem(IdRegistroPedido, IdProdutoIXVINIA, IdProdutoSite, Quantidade, ValorUnitario, ValorTotal) values(1, 10, '30', 2, 12.5, 25), (2, 11, '7', 1, 3.2, 3.2);
                 insert into ftPedido(IdPedido, IdEntidade, IdEmpresa) values(501, 'C000007', 1), (502, 'C000007', 1);
-                insert into ftPedidoItem(IdPedidoItem, IdPedido) values(601, 501), (602, 502);
+                insert into ftPedidoItem(IdPedidoItem, IdPedido, IdProduto) values(601, 501, 10), (602, 502, 11);
                 insert into fiNotaFiscal(IdNotaFiscal, IdEmpresa, NumeroDocumento, Serie, DataEmissao, ValorTotalNota, NFeChaveAcesso, ValorProdutos)
                   values(9001, 1, 1234, '1', '2026-02-01', 35, '35260212345678000190550010000012341000012345', 25), (9002, 1, 1235, '1', '2026-02-02', 3.2, '35260212345678000190550010000012351000012351', 3.2);
                 insert into fiNotaFiscalEletronica(IdNotaFiscal, NFeXML) values(9001, '<nfeProc versao=""4.00""/>'), (9002, '<nfeProc/>');
@@ -206,7 +207,7 @@ namespace IntegracaoB2B.Tests
             Assert.Equal("", (string)amb.Get("TrayEcommerce/Pedido/SincronizarNotas")["MensagemErro"]);
             var notas = amb.Dados("tray", "notas");
             Assert.Equal(2, notas.Count);
-            Assert.Equal(("201", "2026-02-01", "1234", "35", "<nfeProc versao='4.00'/>", "30", "5102"),
+            Assert.Equal(("201", "2026-02-01", "1234", "35.00", "<nfeProc versao='4.00'/>", "30", "5102"),
                 ((string)notas[1]["order_id"], (string)notas[1]["issue_date"], (string)notas[1]["number"], (string)notas[1]["value"], (string)notas[1]["xml_danfe"],
                  (string)notas[1]["ProdutoCfop"][0]["product_id"], (string)notas[1]["ProdutoCfop"][0]["cfop"]));
             Assert.Empty(amb.Consultar("select * from plSincNotaFiscal where FlagAtualizado = 0"));

@@ -854,11 +854,11 @@ namespace Portal.TrayEcommerce.Services
             };
         }
         /// <summary>
-        /// Builds one item per product sold, including items dropped from the ERP order. A
-        /// non-numeric Reference is stored as product 0. ValorTotal is quantity times price; 2 ×
-        /// 10.50 gives 21.00.
+        /// Builds one item per product sold, including items dropped from the ERP order. An item
+        /// without a Reference gets the product that its store id maps to, as in GerarPedido (0 when
+        /// none). ValorTotal is quantity times price; 2 × 10.50 gives 21.00.
         /// </summary>
-        private static List<Cli_TrayIntegracaoPedidoItem> CriarItensIntegracaoPedido(List<TrayProductsSoldClass> productsSold)
+        private List<Cli_TrayIntegracaoPedidoItem> CriarItensIntegracaoPedido(List<TrayProductsSoldClass> productsSold)
         {
             var itens = new List<Cli_TrayIntegracaoPedidoItem>();
 
@@ -867,6 +867,8 @@ namespace Portal.TrayEcommerce.Services
                 var productSold = productSoldClass.ProductsSold;
 
                 int.TryParse(productSold.Reference, out var idProduto);
+                if (string.IsNullOrEmpty(productSold.Reference))
+                    idProduto = _produtoRepository.GetIdProdutoByIdTray(productSold.ProductId) ?? 0;
                 decimal.TryParse(productSold.Quantity.ToString().Replace('.', ','), out var quantidade);
                 decimal.TryParse(productSold.Price.ToString().Replace('.', ','), out var valorUnitario);
 
