@@ -39,6 +39,7 @@ namespace System.Data.SqlClient
     {
         private readonly IContextoTraducao _ctx;
         private Dictionary<string, object> _aliases = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+        private readonly HashSet<List<No>> _derivadasEmCurso = new HashSet<List<No>>();
 
         public Tradutor(IContextoTraducao ctx)
         {
@@ -326,15 +327,24 @@ namespace System.Data.SqlClient
                 return null;
             }
 
-            if (fonte is List<No> derivada)
+            // A derived table's unqualified column is looked up among all sources, itself too:
+            // while one of its columns is being typed, it is skipped.
+            if (fonte is List<No> derivada && _derivadasEmCurso.Add(derivada))
             {
-                int s = Indice(derivada, 0, "SELECT");
-                if (s < 0) return null;
-                foreach (var item in ItensSelect(derivada, s, out _, out _))
+                try
                 {
-                    var expr = ExpressaoDoItem(item, out var nome, out _);
-                    if (string.Equals(nome, coluna, StringComparison.OrdinalIgnoreCase))
-                        return InferirExpressao(expr);
+                    int s = Indice(derivada, 0, "SELECT");
+                    if (s < 0) return null;
+                    foreach (var item in ItensSelect(derivada, s, out _, out _))
+                    {
+                        var expr = ExpressaoDoItem(item, out var nome, out _);
+                        if (string.Equals(nome, coluna, StringComparison.OrdinalIgnoreCase))
+                            return InferirExpressao(expr);
+                    }
+                }
+                finally
+                {
+                    _derivadasEmCurso.Remove(derivada);
                 }
             }
             return null;

@@ -21,7 +21,8 @@ namespace Portal.LanriZo.Repository
         }
 
         /// <summary>
-        /// Marca as linhas da nota criadas até a DataCriacao lida.
+        /// Marca as linhas da nota criadas até a DataCriacao lida (sem os milissegundos, que a
+        /// leitura perde: até o fim daquele segundo).
         /// </summary>
         public void AtualizarSincNotaFiscal(int idNotaFiscal, DateTime dataCriacao, bool flagAtualizado)
         {
@@ -30,7 +31,7 @@ namespace Portal.LanriZo.Repository
                 var sql = new StringBuilder();
 
                 sql.AppendLine("Update plSincNotaFiscal Set FlagAtualizado = @Flag ");
-                sql.AppendLine("where DataCriacao <= @DataCriacao ");
+                sql.AppendLine("where DataCriacao < DateAdd(second, 1, @DataCriacao) ");
                 sql.AppendLine("  and IdNotaFiscal = @IdNota");
                 sql.AppendLine("  and IdPlataforma = @IdPlataforma");
 

@@ -22,7 +22,8 @@ namespace Portal.LanriZo.Repository
 
         /// <summary>
         /// Marca as linhas do produto criadas até a DataCriacao lida; as criadas depois ficam para
-        /// a próxima execução.
+        /// a próxima execução. A data lida vem sem os milissegundos (DynamicUtil passa por texto),
+        /// por isso vale até o fim daquele segundo.
         /// </summary>
         public void AtualizarSincProduto(SincProduto sincProduto)
         {
@@ -33,7 +34,7 @@ namespace Portal.LanriZo.Repository
                 sql.AppendLine("Update plSincProduto Set FlagAtualizado = @FlagAtualizado ");
                 sql.AppendLine("Where IdProduto = @IdProduto ");
                 sql.AppendLine("  and IdPlataforma = @IdPlataforma ");
-                sql.AppendLine("  and DataCriacao <= @DataCriacao");
+                sql.AppendLine("  and DataCriacao < DateAdd(second, 1, @DataCriacao)");
 
                 var parametros = new Dictionary<string, object>
                 {
@@ -69,7 +70,7 @@ namespace Portal.LanriZo.Repository
                 sql.AppendLine("Update plSincEstoque Set FlagAtualizado = @FlagAtualizado ");
                 sql.AppendLine("Where IdProduto = @IdProduto ");
                 sql.AppendLine("  and IdPlataforma = @IdPlataforma ");
-                sql.AppendLine("  and DataCriacao <= @DataCriacao");
+                sql.AppendLine("  and DataCriacao < DateAdd(second, 1, @DataCriacao)");
                 sql.AppendLine("  and IdEmpresaEstoque = (Select IdEmpresaEstoque from tbEmpresa");
                 sql.AppendLine("                           where IdEmpresa = @IdEmpresa)");
 
