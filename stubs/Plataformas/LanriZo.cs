@@ -3,7 +3,8 @@
 // a v1 lê email e senha do formulário, a v2 do cabeçalho Authorization: Basic base64(email:senha); as duas, o token
 // do cabeçalho X-Client. Fora disso: 401 {message}.
 // v1: POST /lanrizo/v1/produtos (form email, senha, produtos = texto de um array JSON) guarda cada produto na coleção
-//     "produtos" pelo SKU; recusa (400 {message}) o produto sem SKU, sem Titulo ou sem NCM de 8 dígitos.
+//     "produtos" pelo SKU; recusa (400 {message}) o lote todo se um produto vem sem SKU, sem Titulo ou sem NCM
+//     de 8 dígitos. Em toda rota, um corpo que não é JSON válido recebe 400, no formato de erro da rota.
 // v2: GET /lanrizo/v2/integracoes lista a coleção "integracoes" ({registros}). POST /produtos/{integracao}/precos e
 //     /produtos/{integracao}/estoque ({produtos:[{SKU, Preco | Estoque}]}) guardam nas coleções "precos" e "estoque"
 //     por integração e SKU; integração ou SKU desconhecidos: 404 {message}.
@@ -33,8 +34,8 @@ namespace Plataformas
                 var form = await req.ReadFormAsync();
                 if (!Autorizado(armazem, req, form["email"], form["senha"]))
                     return NaoAutorizado();
-                if (JsonNode.Parse(form["produtos"].ToString()) is not JsonArray produtos || produtos.Count == 0)
-                    return Erro(400, "Nenhum produto informado");
+                if (Json(form["produtos"].ToString()) is not JsonArray produtos || produtos.Count == 0)
+                    return Erro(400, "Nenhum produto informado ou JSON inválido");
                 foreach (var produto in produtos.OfType<JsonObject>())
                 {
                     var ncm = Armazem.Texto(produto["Ncm"]) ?? "";
@@ -86,9 +87,11 @@ namespace Plataformas
 
             app.MapPost("/lanrizo/v2/pedidos/{pedido}/integracao/{integracao}", async (string pedido, string integracao, HttpRequest req) =>
             {
-                var nota = (await JsonNode.ParseAsync(req.Body)).AsObject();
+                var nota = await Corpo(req);
                 if (!AutorizadoV2(armazem, req))
                     return NaoAutorizado();
+                if (nota == null)
+                    return Erro(400, "JSON inválido");
                 var achado = BuscarPedido(armazem, pedido, integracao);
                 if (achado == null)
                     return Erro(404, $"Pedido {pedido} não encontrado na integração {integracao}");
@@ -104,11 +107,12 @@ namespace Plataformas
 
             app.MapPost("/lanrizo/v2/clientes/integracao", async (HttpRequest req) =>
             {
-                var cliente = (await JsonNode.ParseAsync(req.Body)).AsObject();
+                var cliente = await Corpo(req);
                 if (!AutorizadoV2(armazem, req))
                     return Results.Text("[{\"Message\": \"Não autorizado\"}]", "application/json", statusCode: 401);
-                var documento = Armazem.Texto(cliente["documento"]);
-                var erro = string.IsNullOrWhiteSpace(documento) || !documento.All(char.IsDigit) ? "O documento (CPF/CNPJ) do cliente é obrigatório"
+                var documento = Armazem.Texto(cliente?["documento"]);
+                var erro = cliente == null ? "JSON inválido"
+                    : string.IsNullOrWhiteSpace(documento) || !documento.All(char.IsDigit) ? "O documento (CPF/CNPJ) do cliente é obrigatório"
                     : string.IsNullOrWhiteSpace(Armazem.Texto(cliente["nome"])) ? "O nome do cliente é obrigatório"
                     : null;
                 if (erro != null)
@@ -119,9 +123,11 @@ namespace Plataformas
 
             app.MapPost("/lanrizo/v2/pedidos", async (HttpRequest req) =>
             {
-                var pedido = (await JsonNode.ParseAsync(req.Body)).AsObject();
+                var pedido = await Corpo(req);
                 if (!AutorizadoV2(armazem, req))
                     return NaoAutorizado();
+                if (pedido == null)
+                    return Erro(400, "JSON inválido");
                 var clientes = pedido["cliente"] is JsonArray lista ? lista.Select(Armazem.Texto).ToList() : new List<string> { Armazem.Texto(pedido["cliente"]) };
                 var desconhecido = clientes.FirstOrDefault(c => armazem.Buscar(P, "clientes", x => Armazem.Texto(x["id"]) == c) == null);
                 if (clientes.Count == 0 || desconhecido != null)
@@ -136,9 +142,11 @@ namespace Plataformas
 
         static async Task<IResult> SalvarPorIntegracao(Armazem armazem, HttpRequest req, string integracao, string colecao)
         {
-            var corpo = (await JsonNode.ParseAsync(req.Body)).AsObject();
+            var corpo = await Corpo(req);
             if (!AutorizadoV2(armazem, req))
                 return NaoAutorizado();
+            if (corpo?["produtos"] is not JsonArray)
+                return Erro(400, "JSON inválido");
             if (armazem.Buscar(P, "integracoes", x => Armazem.Texto(x["integracao_id"]) == integracao) == null)
                 return Erro(404, $"Integração {integracao} não encontrada");
             foreach (var item in corpo["produtos"].AsArray().OfType<JsonObject>())
@@ -184,6 +192,21 @@ namespace Plataformas
                 return false;
             var partes = Encoding.UTF8.GetString(Convert.FromBase64String(autorizacao.Substring(6))).Split(':', 2);
             return partes.Length == 2 && Autorizado(armazem, req, partes[0], partes[1]);
+        }
+
+        /// <summary>O corpo como objeto JSON; null quando não é um JSON válido.</summary>
+        static async Task<JsonObject> Corpo(HttpRequest req) => Json(await new StreamReader(req.Body).ReadToEndAsync()) as JsonObject;
+
+        static JsonNode Json(string texto)
+        {
+            try
+            {
+                return JsonNode.Parse(texto);
+            }
+            catch (System.Text.Json.JsonException)
+            {
+                return null;
+            }
         }
 
         static JsonArray Copia(List<JsonObject> lista)

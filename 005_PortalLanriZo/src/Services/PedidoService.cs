@@ -169,11 +169,12 @@ namespace Portal.LanriZo.Services
 
                 foreach (var item in notasPendentes)
                 {
-                    // A null result means the order was never posted through this integration. The
+                    // A null result means the order was never posted through this integration; the
+                    // log of an order sent from the ERP to the platform has no "|" in CodOrigem. The
                     // note is still marked as synchronized so it is not picked up again. It counts
                     // toward TotalAtualizados but its number is not listed.
                     var pedidoNota = this.logIntegracaoRepository.GetByIdPedidoGerado(item.IdPedido, TipoLogIntegracaoEnum.Pedido);
-                    if (pedidoNota is null)
+                    if (pedidoNota?.CodOrigem?.Contains('|') != true)
                     {
                         this.sincNotaFiscalRepository.AtualizarSincNotaFiscal(item.IdNotaFiscal, item.DataCriacao, true);
                         ret.TotalAtualizados++;
@@ -181,8 +182,7 @@ namespace Portal.LanriZo.Services
                     }
 
                     // CodOrigem of the order log is read as two ids joined by "|". For "123|45"
-                    // this posts to /pedidos/123/integracao/45. With fewer than two parts, ids[1]
-                    // throws, and the catch below ends the loop for every remaining note.
+                    // this posts to /pedidos/123/integracao/45.
                     var ids = pedidoNota.CodOrigem.Split("|");
                     var json = MontarDadosNota(item);
                     var urlNota = $"{configLanriZo.UrlApiLanriZoV2}/pedidos/{ids[0]}/integracao/{ids[1]}";
