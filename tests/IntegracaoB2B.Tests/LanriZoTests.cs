@@ -76,23 +76,24 @@ namespace IntegracaoB2B.Tests
         public void SincronizarPedidos_cadastra_clientes_e_envia_pedidos_do_erp()
         {
             using var amb = Novo();
-            amb.Executar(@"Insert into tbEntidade(IdEntidade, NumCNPJ, NumInscricaoEstadual, RazaoSocial) values ('C000001', '12345678000199', '123', 'ACME LTDA'), ('C000002', '12345678901', '', 'JOSE'), ('C000003', '', '', 'SEM DOC');
-                Insert into ftPedido(IdPedido, IdEmpresa, IdEntidade) values (100, 1, 'C000001'), (101, 1, 'C000002'), (102, 1, 'C000003');
-                Insert into ftPedidoItem(IdPedidoItem, IdPedido, IdProduto, QuantPedida, ValorBruto) values (1, 100, 1, 2, 10.5), (2, 100, 2, 1, 20), (3, 101, 1, 1, 10.5), (4, 102, 1, 1, 10.5);
-                Insert into plSincPedido(IdPedido, IdPlataforma, FlagAtualizado) values (100, 1, 0), (101, 1, 0), (102, 1, 0)");
+            amb.Executar(@"Insert into tbEntidade(IdEntidade, NumCNPJ, NumInscricaoEstadual, RazaoSocial) values ('C000001', '12345678000199', '123', 'ACME LTDA'), ('C000002', '12345678901', '', 'JOSE'), ('C000003', '', '', 'SEM DOC'), ('C000004', '', '', 'SEM DOC 2');
+                Insert into ftPedido(IdPedido, IdEmpresa, IdEntidade) values (100, 1, 'C000001'), (101, 1, 'C000002'), (102, 1, 'C000003'), (103, 1, 'C000004');
+                Insert into ftPedidoItem(IdPedidoItem, IdPedido, IdProduto, QuantPedida, ValorBruto) values (1, 100, 1, 2, 10.5), (2, 100, 2, 1, 20), (3, 101, 1, 1, 10.5), (4, 102, 1, 1, 10.5), (5, 103, 1, 1, 10.5);
+                Insert into plSincPedido(IdPedido, IdPlataforma, FlagAtualizado) values (100, 1, 0), (101, 1, 0), (102, 1, 0), (103, 1, 0)");
 
             var r = amb.Get("LanriZo/Pedido/SincronizarPedidos");
-            Assert.Equal((3, 2, false), ((int)r["QuantidadeRegistros"], (int)r["TotalAtualizados"], (bool)r["Sucesso"]));
+            Assert.Equal((4, 2, false), ((int)r["QuantidadeRegistros"], (int)r["TotalAtualizados"], (bool)r["Sucesso"]));
             var clientes = amb.Dados("lanrizo", "clientes");
             Assert.Equal(new[] { "12345678000199", "12345678901" }, clientes.Select(c => (string)c["documento"]));
             var pedidos = amb.Dados("lanrizo", "pedidos_erp");
             Assert.Equal(new[] { "100", "101" }, pedidos.Select(p => (string)p["codigo"]));
             Assert.Equal(((int)clientes[0]["id"], 2, "10.50"), ((int)pedidos[0]["cliente"], pedidos[0]["produtos"].AsArray().Count, (string)pedidos[0]["produtos"][0]["valor_unitario"]));
             var logs = amb.Consultar("Select CodOrigem, FlagSucesso, IdRegistroGerado, MensagemErro from tbLogIntegracao where TipoIntegracao = 0 order by IdLogIntegracao");
-            Assert.Equal(new[] { "100:True:1", "101:True:2", "C000003:False:0" }, logs.Select(l => $"{l.CodOrigem}:{l.FlagSucesso}:{l.IdRegistroGerado}"));
+            Assert.Equal(new[] { "100:True:1", "101:True:2", "C000003:False:0", "C000004:False:0" }, logs.Select(l => $"{l.CodOrigem}:{l.FlagSucesso}:{l.IdRegistroGerado}"));
             Assert.Contains("documento", (string)logs[2].MensagemErro);
+            Assert.Equal(logs[2].MensagemErro, logs[3].MensagemErro);
 
-            Assert.Equal(1, (int)amb.Get("LanriZo/Pedido/SincronizarPedidos")["QuantidadeRegistros"]);
+            Assert.Equal(2, (int)amb.Get("LanriZo/Pedido/SincronizarPedidos")["QuantidadeRegistros"]);
             Assert.Equal(2, amb.Dados("lanrizo", "pedidos_erp").Count);
         }
 

@@ -321,6 +321,8 @@ namespace Portal.LanriZo.Services
                             var erros = JsonConvert.DeserializeObject<List<RetornoErroApi>>(ret_post);
                             if (erros != null && erros.Count > 0)
                             {
+                                // The log is shared by every order: the message starts empty for each reply.
+                                logIntegracao.MensagemErro = string.Empty;
                                 foreach (var erro in erros)
                                 {
                                     logIntegracao.DataIntegracao = DateTime.Now;
