@@ -7,13 +7,16 @@ namespace IntegracaoB2B.Tests
     [Collection("Api")]
     public class TrayEcommerceTests
     {
+        /// <summary>As chaves da configuração (stubs/appsettings/TrayEcommerce.json) que a loja aceita.</summary>
+        private static readonly object[] Consumidores = { new { consumer_key = "chave-consumidor-tray", consumer_secret = "segredo-consumidor-tray", code = "codigo-loja-tray", store_id = "1" } };
+
         /// <summary>A API num processo novo: sem a chave de acesso que a loja de um teste anterior emitiu.</summary>
         private static Ambiente Iniciar(string modo = "TrayEcommerce", bool comChave = true)
         {
             Utils.ChaveAcessoAtual = null;
             var amb = new Ambiente(modo);
             if (comChave)
-                amb.Carregar("tray", "consumidores", new[] { new { consumer_key = "chave-consumidor-tray", consumer_secret = "segredo-consumidor-tray", code = "codigo-loja-tray", store_id = "1" } });
+                amb.Carregar("tray", "consumidores", Consumidores);
             return amb;
         }
 
@@ -41,7 +44,7 @@ namespace IntegracaoB2B.Tests
             Assert.Equal(400, (int)recusa.StatusCode);
             Assert.Contains("Chave de acesso inválida", recusa.Content.ReadAsStringAsync().Result);
 
-            amb.Carregar("tray", "consumidores", new[] { new { consumer_key = "chave-consumidor-tray", consumer_secret = "segredo-consumidor-tray", code = "codigo-loja-tray", store_id = "1" } });
+            amb.Carregar("tray", "consumidores", Consumidores);
             Assert.Equal("Autenticado com sucesso", amb.Api.GetStringAsync("TrayEcommerce/ChaveAcesso/Autenticar").Result);
             // A chamada seguinte usa a chave guardada: a loja não emite outra.
             Assert.Empty(amb.Get("TrayEcommerce/Entidade/IntegrarEntidade")["CodigosAtualizados"].AsArray());
@@ -112,24 +115,22 @@ namespace IntegracaoB2B.Tests
                 insert into tbEntidade(IdEntidade, IdTipoEntidade, RazaoSocial, TipoPessoa, NumCNPJ) values('C000007', 'C', 'CARLA', 'Fisica', '11122233344');");
             amb.Carregar("tray", "clientes", new object[]
             {
-                new { id = "1", type = "0", name = "Ana Souza", cpf = "123.456.789-01", rg = "12345", phone = "1133334444", email = "ana@exemplo.com",
-                      address = "Rua A", number = "10", neighborhood = "Centro", zip_code = "01310-100", city = "São Paulo", state = "SP", birth_date = "1990-05-01" },
-                new { id = "2", type = "1", name = "Bruno", company_name = "Papelaria Lima Ltda", cnpj = "12.345.678/0001-90", state_inscription = "123456",
-                      address = "Rua B", number = "20", city = "Campinas", state = "SP" },
+                new { id = "1", type = "0", name = "Ana Souza", cpf = "123.456.789-01", address = "Rua A", city = "São Paulo", state = "SP" },
+                new { id = "2", type = "1", name = "Bruno", company_name = "Papelaria Lima Ltda", cnpj = "12.345.678/0001-90", city = "Campinas", state = "SP" },
                 new { id = "3", type = "0", name = "Carla", cpf = "111.222.333-44", city = "Campinas", state = "SP" }
             });
             amb.Carregar("tray", "enderecos", new[]
             {
-                new { id = "50", customer_id = "1", type = "0", address = "Av Brasil", number = "200", neighborhood = "Cambuí", zip_code = "13000-000", city = "Campinas", state = "SP" },
-                new { id = "51", customer_id = "1", type = "1", address = "Rua Entrega", number = "1", neighborhood = "Centro", zip_code = "01310-100", city = "São Paulo", state = "SP" }
+                new { id = "50", customer_id = "1", type = "0", address = "Av Brasil", city = "Campinas", state = "SP" },
+                new { id = "51", customer_id = "1", type = "1", address = "Rua Entrega", city = "São Paulo", state = "SP" }
             });
 
             var ret = amb.Get("TrayEcommerce/Entidade/IntegrarEntidade");
             Assert.Equal(new[] { "1", "2", "3" }, ret["CodigosAtualizados"].AsArray().Select(c => (string)c));
             var ent = amb.Consultar("select * from tbEntidade order by IdEntidade");
             Assert.Equal(new[] { "C000007", "C000042", "C000043" }, ent.Select(e => (string)e.IdEntidade));
-            Assert.Equal(("12345678901", "Fisica", 100, "Av Brasil", 101, 9), ((string)ent[1].NumCNPJ, (string)ent[1].TipoPessoa, (int)ent[1].IdCidade, (string)ent[1].LogradouroCob, (int)ent[1].IdCidadeCob, (int)ent[1].IdTipoContribuinte));
-            Assert.Equal(("12345678000190", "Papelaria Lima Ltda", "Juridica", 101), ((string)ent[2].NumCNPJ, (string)ent[2].RazaoSocial, (string)ent[2].TipoPessoa, (int)ent[2].IdCidade));
+            Assert.Equal("12345678901 Fisica 100 Av Brasil 101 9", $"{ent[1].NumCNPJ} {ent[1].TipoPessoa} {ent[1].IdCidade} {ent[1].LogradouroCob} {ent[1].IdCidadeCob} {ent[1].IdTipoContribuinte}");
+            Assert.Equal("12345678000190 Papelaria Lima Ltda Juridica 101", $"{ent[2].NumCNPJ} {ent[2].RazaoSocial} {ent[2].TipoPessoa} {ent[2].IdCidade}");
         }
 
         private static object Pedido(string id, string status, object cliente, params object[] itens) => new
@@ -151,9 +152,7 @@ namespace IntegracaoB2B.Tests
             using var amb = Iniciar();
             amb.Executar(@"insert into tbEntidade(IdEntidade, IdTipoEntidade, RazaoSocial, TipoPessoa, NumCNPJ) values('C000007', 'C', 'CARLA', 'Fisica', '11122233344');
                 insert into prProdutoAnuncio(IdProdutoAnuncio, IdProduto, IdPlataforma, Titulo, RefProdutoSite, FlagAtivo) values(2, 11, 1, 'Lápis', '7', 1);
-                insert into Cli_TrayIntegracaoPedido(IdPlataforma, IdPedidoOrigem, DataColeta, IdEmpresaPedidoGerado, IdPedidoGerado, TotalProduto, ValorFrete,
-                  ValorDesconto, TotalPedido, Observacoes, NumeroItens, CodCondPagto, EmpresaControle, CodControle, CodRastreio)
-                  values(1, '103', '2026-01-01', 1, 900, 10, 0, 0, 10, '', 1, '1', 0, 0, '');");
+                insert into Cli_TrayIntegracaoPedido(IdPlataforma, IdPedidoOrigem, IdPedidoGerado) values(1, '103', 900);");
             amb.Carregar("tray", "status", new[] { new { id = "4", status = "INTEGRADO" } });
             var item = (string refe, string idLoja) => new { product_id = idLoja, reference = refe, quantity = "2", price = "12.50" };
             amb.Carregar("tray", "pedidos", new[]
@@ -188,21 +187,19 @@ namespace IntegracaoB2B.Tests
         public void SincronizarNotas_envia_as_notas_dos_pedidos_da_loja()
         {
             using var amb = Iniciar();
-            amb.Executar(@"insert into Cli_TrayIntegracaoPedido(IdPlataforma, IdPedidoOrigem, DataColeta, IdEmpresaPedidoGerado, IdPedidoGerado, TotalProduto, ValorFrete,
-                  ValorDesconto, TotalPedido, Observacoes, NumeroItens, CodCondPagto, EmpresaControle, CodControle, CodRastreio)
-                  values(1, '201', '2026-01-01', 1, 501, 25, 0, 0, 25, '', 1, '1', 0, 0, ''), (1, '202', '2026-01-01', 1, 502, 3.2, 0, 0, 3.2, '', 1, '1', 0, 0, '');
-                insert into Cli_TrayIntegracaoPedidoItem(IdRegistroPedido, IdProdutoIXVINIA, IdProdutoSite, Quantidade, ValorUnitario, ValorTotal) values(1, 10, '30', 2, 12.5, 25), (2, 11, '7', 1, 3.2, 3.2);
+            amb.Executar(@"insert into Cli_TrayIntegracaoPedido(IdPlataforma, IdPedidoOrigem, IdPedidoGerado) values(1, '201', 501), (1, '202', 502);
+                insert into Cli_TrayIntegracaoPedidoItem(IdRegistroPedido, IdProdutoIXVINIA, IdProdutoSite) values(1, 10, '30'), (2, 11, '7');
                 insert into ftPedido(IdPedido, IdEntidade, IdEmpresa) values(501, 'C000007', 1), (502, 'C000007', 1);
                 insert into ftPedidoItem(IdPedidoItem, IdPedido, IdProduto) values(601, 501, 10), (602, 502, 11);
                 insert into fiNotaFiscal(IdNotaFiscal, IdEmpresa, NumeroDocumento, Serie, DataEmissao, ValorTotalNota, NFeChaveAcesso, ValorProdutos)
-                  values(9001, 1, 1234, '1', '2026-02-01', 35, '35260212345678000190550010000012341000012345', 25), (9002, 1, 1235, '1', '2026-02-02', 3.2, '35260212345678000190550010000012351000012351', 3.2);
+                  values(9001, 1, 1234, '1', '2026-02-01', 35, '3526-1234', 25), (9002, 1, 1235, '1', '2026-02-02', 3.2, '3526-1235', 3.2);
                 insert into fiNotaFiscalEletronica(IdNotaFiscal, NFeXML) values(9001, '<nfeProc versao=""4.00""/>'), (9002, '<nfeProc/>');
                 insert into fiNotaFiscalPedido(IdNotaFiscal, IdPedido) values(9001, 501), (9002, 502);
                 insert into fiNotaFiscalItem(IdNotaFiscalItem, IdNotaFiscal, IdProduto, IdPedidoItem) values(701, 9001, 10, 601), (702, 9002, 11, 602);
                 insert into fiNotaFiscalItemImposto(IdNotaFiscalItemImposto, IdCFOP) values(701, '5.102'), (702, '5.102');
                 insert into plSincNotaFiscal(IdNotaFiscal, IdPlataforma, DataCriacao, FlagAtualizado) values(9001, 1, '2026-02-01 10:00:00', 0), (9002, 1, '2026-02-02 10:00:00', 0);");
             amb.Carregar("tray", "pedidos", new[] { new { id = "201" }, new { id = "202" } });
-            amb.Carregar("tray", "notas", new[] { new { order_id = "202", issue_date = "2026-02-02", number = "1235", serie = "1", value = "3.20", key = "35260212345678000190550010000012351000012351" } });
+            amb.Carregar("tray", "notas", new[] { new { order_id = "202", issue_date = "2026-02-02", number = "1235", serie = "1", value = "3.20", key = "3526-1235" } });
 
             Assert.Equal("", (string)amb.Get("TrayEcommerce/Pedido/SincronizarNotas")["MensagemErro"]);
             var notas = amb.Dados("tray", "notas");
