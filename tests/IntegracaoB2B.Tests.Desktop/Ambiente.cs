@@ -42,7 +42,7 @@ namespace IntegracaoB2B.Tests.Desktop
             if (config.Contains("\"Firebird\"")) Process.Start("bash", Path.Combine(Raiz, "stubs", "Firebird", "iniciar.sh")).WaitForExit();
             // A porta 1250 é fixa: espera que outra API (de outro teste) a solte.
             Esperar(() => Responde("http://127.0.0.1:1250/api/status") == null, 120, "porta 1250 livre");
-            Executar("dotnet", $"\"{Path.Combine(Raiz, "stubs", "Plataformas", "bin", "Debug", "net10.0", "Plataformas.dll")}\" --urls {UrlPlataformas}", Pasta);
+            Executar("dotnet", $"\"{Path.Combine(Raiz, "stubs", "Plataformas", "bin", "Debug", "net10.0", "Plataformas.dll")}\" --urls {UrlPlataformas} --carga \"{Path.Combine(Raiz, "stubs", "appsettings", "carga.json")}\"", Pasta);
             Esperar(() => Responde(UrlPlataformas + "/_dados/x/y") == HttpStatusCode.OK, 60, "Plataformas");
             Api = Executar("dotnet", $"\"{Path.Combine(Raiz, "010_IntegracaoB2BApi", "bin", "Debug", "net10.0", "IntegracaoB2B.Api.dll")}\"", Pasta);
             Esperar(() => Responde("http://127.0.0.1:1250/api/status") == HttpStatusCode.OK, 90, "API");

@@ -78,8 +78,8 @@ namespace IntegracaoB2B.Tests.Desktop
 
         [Theory]
         [InlineData("VelmeNix", "Início da Sincronização", "Página: 1: ", "Término da Sincronização")]
-        [InlineData("TrayEcommerce", "Página: 1: ", "Inicio: ", "Término da Sincronização")]
-        [InlineData("TrayEcommerceOrigemWeb", "Início Sincronização Produto", "Página: 1: ", "Término da Sincronização")]
+        [InlineData("TrayEcommerceOrigemTray", "Página: 1: ", "Inicio: ", "Término da Sincronização")]
+        [InlineData("TrayEcommerce", "Início Sincronização Produto", "Página: 1: ", "Término da Sincronização")]
         [InlineData("CommercePlus", "Sincronização Produto: Página: 1 ", "Sincronização Estoque: Página: 1 ", "Sincronização Pedidos: Página: 1 ", "Sincronização Notas: Página: 1 ", "Término da Sincronização")]
         [InlineData("CommercePlusFirebird", "Sincronização Produto: Página: 1 ", "Sincronização Estoque: Página: 1 ", "Sincronização Pedidos: Página: 1 ", "Sincronização Notas: Página: 1 ", "Término da Sincronização")]
         [InlineData("Obdador", "Sincronização Produtos: Página: 1 ", "Sincronização Clientes: Página: 1 ", "Sincronização Fornecedores: Página: 1 ", "Término da Sincronização")]
