@@ -1,7 +1,8 @@
 // Substituto da API da CommercePlus, sob o prefixo /commerceplus do app das plataformas, e da consulta de CEP
 // que o modo CommercePlus faz no host fixo api-server.example:88 (alcançado pelo HTTP_PROXY: o Kestrel recebe a
 // requisição na forma absoluta e a rota casa pelo caminho e pelo host).
-// Toda chamada à API leva os cabeçalhos User e Password (sem eles: 401). Coleções (carga por /_carga/commerceplus/...):
+// Coleções (carga por /_carga/commerceplus/...):
+//  - acessos: {User, Password}; toda chamada à API leva esses cabeçalhos, e um par que não está lá responde 401.
 //  - pedidos: os pedidos da loja, como a API os devolve ({idpedido, tid, dt, status, situacao, canal, cliente{...},
 //    itens[...], ...}); GET /pedidos?pagina=&dtinicial=&dtfinal=&status=&integradoerp=&situacao= devolve a página
 //    (TamanhoPagina por página) dos que atendem aos filtros (dt no intervalo dd-MM-yyyy; integradoerp 0 = sem iderp);
@@ -28,8 +29,9 @@ namespace Plataformas
             var api = app.MapGroup("/commerceplus").AddEndpointFilter(async (contexto, proximo) =>
             {
                 var cabecalhos = contexto.HttpContext.Request.Headers;
-                if (string.IsNullOrEmpty(cabecalhos["User"]) || string.IsNullOrEmpty(cabecalhos["Password"]))
-                    return Resposta(false, "Usuário e senha não informados", 401);
+                string usuario = cabecalhos["User"], senha = cabecalhos["Password"];
+                if (armazem.Buscar(Plataforma, "acessos", a => Armazem.Texto(a["User"]) == usuario && Armazem.Texto(a["Password"]) == senha) == null)
+                    return Resposta(false, "Usuário ou senha inválidos", 401);
                 return await proximo(contexto);
             });
 

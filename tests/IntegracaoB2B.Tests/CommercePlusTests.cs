@@ -223,6 +223,7 @@ namespace IntegracaoB2B.Tests
                     ajustar = c => { c["TipoBancoDados"] = "Firebird"; c["DbConnectionString"] = config["DbConnectionString"].DeepClone(); };
                 }
                 Amb = new Ambiente("CommercePlus", ajustar);
+                Amb.Carregar("commerceplus", "acessos", JsonNode.Parse("[{\"User\":\"integracao\",\"Password\":\"senha-commerceplus\"}]"));
             }
 
             public void Executar(params IEnumerable<string>[] lotes)
