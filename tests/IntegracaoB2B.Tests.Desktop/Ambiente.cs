@@ -39,7 +39,7 @@ namespace IntegracaoB2B.Tests.Desktop
             var config = File.ReadAllText(Path.Combine(Raiz, "stubs", "appsettings", modo + ".json")).Replace("http://127.0.0.1:5080", UrlPlataformas);
             File.WriteAllText(Path.Combine(Pasta, "appsettings.json"), config);
             prepararPasta?.Invoke(Pasta);
-            if (config.Contains("\"Firebird\"")) Process.Start("bash", Path.Combine(Raiz, "stubs", "Firebird", "iniciar.sh")).WaitForExit();
+            if (config.Contains("\"Firebird\"")) Process.Start("bash", $"\"{Path.Combine(Raiz, "stubs", "Firebird", "iniciar.sh")}\" --recriar").WaitForExit();
             // A porta 1250 é fixa: espera que outra API (de outro teste) a solte.
             Esperar(() => Responde("http://127.0.0.1:1250/api/status") == null, 120, "porta 1250 livre");
             Executar("dotnet", $"\"{Path.Combine(Raiz, "stubs", "Plataformas", "bin", "Debug", "net10.0", "Plataformas.dll")}\" --urls {UrlPlataformas} --carga \"{Path.Combine(Raiz, "stubs", "appsettings", "carga.json")}\"", Pasta);
