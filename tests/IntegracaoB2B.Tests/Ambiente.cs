@@ -1,8 +1,6 @@
 using System.Data.SqlClient;
 using System.Net.Http.Json;
 using Dapper;
-using System.Security.Cryptography;
-using System.Text;
 using System.Text.Json.Nodes;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Builder;
@@ -38,15 +36,6 @@ namespace IntegracaoB2B.Tests
             antesDaApi?.Invoke(this);
             _api = global::IntegracaoB2B.Api.Program.ObterWebhost(null);
             _api.StartAsync().Wait();
-        }
-
-        public static string Criptografar(string texto)
-        {
-            using var aes = Aes.Create();
-            aes.Key = Encoding.ASCII.GetBytes("IntegracaoB2B#Chave#AES#256#Bits");
-            aes.IV = Encoding.ASCII.GetBytes("IntegracaoB2B#IV");
-            var bytes = Encoding.UTF8.GetBytes(texto);
-            return Convert.ToBase64String(aes.CreateEncryptor().TransformFinalBlock(bytes, 0, bytes.Length));
         }
 
         public int Executar(string sql, object param = null)
