@@ -19,5 +19,7 @@ dotnet build "$raiz/IntegracaoB2B.sln" -v q -nologo
 export HTTP_PROXY="${PLATAFORMAS_URL:-http://127.0.0.1:5080}" NO_PROXY="127.0.0.1,localhost"
 dotnet "$raiz/stubs/Plataformas/bin/Debug/net10.0/Plataformas.dll" --urls "${PLATAFORMAS_URL:-http://127.0.0.1:5080}" \
   --carga "$raiz/stubs/appsettings/carga.json" &
+# O app das plataformas para junto com a API (Ctrl-C chega só à API: um job em segundo plano ignora o SIGINT).
+trap "kill $! 2>/dev/null" EXIT
 cd "$pasta"
-exec dotnet "$raiz/010_IntegracaoB2BApi/bin/Debug/net10.0/IntegracaoB2B.Api.dll"
+dotnet "$raiz/010_IntegracaoB2BApi/bin/Debug/net10.0/IntegracaoB2B.Api.dll"

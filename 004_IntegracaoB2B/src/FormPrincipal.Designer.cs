@@ -94,7 +94,7 @@ namespace IntegracaoB2B
             // BtnFinalizar
             // 
             this.BtnFinalizar.Enabled = false;
-            this.BtnFinalizar.Location = new System.Drawing.Point(110, 48);
+            this.BtnFinalizar.Location = new System.Drawing.Point(125, 48);
             this.BtnFinalizar.Name = "BtnFinalizar";
             this.BtnFinalizar.Size = new System.Drawing.Size(75, 23);
             this.BtnFinalizar.TabIndex = 8;
@@ -106,7 +106,7 @@ namespace IntegracaoB2B
             // 
             this.BtnIniciar.Location = new System.Drawing.Point(29, 48);
             this.BtnIniciar.Name = "BtnIniciar";
-            this.BtnIniciar.Size = new System.Drawing.Size(75, 23);
+            this.BtnIniciar.Size = new System.Drawing.Size(90, 23);
             this.BtnIniciar.TabIndex = 7;
             this.BtnIniciar.Text = "Iniciar Serviço";
             this.BtnIniciar.UseVisualStyleBackColor = true;
@@ -149,6 +149,7 @@ namespace IntegracaoB2B
             this.AutoScaleDimensions = new System.Drawing.SizeF(7F, 15F);
             this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
             this.ClientSize = new System.Drawing.Size(793, 512);
+            this.Font = new System.Drawing.Font("Segoe UI", 9F);
             this.Controls.Add(this.GbxLog);
             this.Controls.Add(this.groupBox1);
             this.Icon = ((System.Drawing.Icon)(resources.GetObject("$this.Icon")));

@@ -260,7 +260,7 @@ namespace IntegracaoB2B
         {
             // The list includes this process, so a count above 1 means another instance with this
             // exact name is running.
-            var currentProcess = Process.GetProcesses().Where(x => x.ProcessName == "IntegracaoB2B");
+            var currentProcess = Process.GetProcessesByName("IntegracaoB2B");
             return (currentProcess.Count() > 1);
         }
 

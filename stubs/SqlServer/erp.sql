@@ -279,10 +279,10 @@ CREATE TABLE Operacoes (
     CodTipoEstoqueContra int NULL DEFAULT 0
 );
 
--- Entities (customers, suppliers, carriers). Codigo is text: Obdador's carry the kind's letter,
--- CommercePlus numbers them (Max(Codigo) + 1).
+-- Entities (customers, suppliers, carriers). Codigo holds text or numbers: Obdador's carry the kind's
+-- letter, CommercePlus numbers them (Max(Codigo) + 1, numeric as in the Firebird schema).
 CREATE TABLE Entidades (
-    Codigo varchar(10) NOT NULL PRIMARY KEY,
+    Codigo sql_variant NOT NULL PRIMARY KEY,
     RazaoSocial varchar(60) NULL DEFAULT '',
     TipoPessoa char(1) NULL DEFAULT 'J',
     NumCnpj numeric(14) NULL,

@@ -79,7 +79,9 @@ namespace IntegracaoB2B.Tests
                 "Produto:104:Campo(s) obrigatório(s) não informado(s): preco" },
                 erp.Consultar("select TipoIntegracao, IdRegistroIxvinia, Mensagem from IntegracaoB2B_CommercePlusLog").Select(l => $"{l["TipoIntegracao"]}:{l["IdRegistroIxvinia"]}:{l["Mensagem"]}").Order());
 
-            // Com o preço, o produto entra na próxima chamada; sem nada pendente, a paginação do programa termina.
+            // Só com o recusado pendente, a rota chamada de novo encerra a paginação do programa.
+            Assert.False((bool)erp.Amb.Get("CommercePlus/Produto/SincronizarProdutos")["ExisteProximaPagina"]);
+            // Com o preço, o produto entra na próxima chamada; sem nada pendente, a paginação também termina.
             erp.Executar(Inserir("ItemListaPreco (Empresa, CodLista, CodProduto, PrecoVenda1)", "1, 1, 104, 7"));
             Assert.Equal(1, (int)erp.Amb.Get("CommercePlus/Produto/SincronizarProdutos")["TotalAtualizados"]);
             Assert.False((bool)erp.Amb.Get("CommercePlus/Produto/SincronizarProdutos")["ExisteProximaPagina"]);
@@ -122,7 +124,8 @@ namespace IntegracaoB2B.Tests
                 Inserir("IBGECidade (CodigoIBGE, UFMunicipio, NomeMunicipio)", "3550308, 'SP', 'SAO PAULO'", "3304557, 'RJ', 'RIO DE JANEIRO'"),
                 Inserir("Cidades (Codigo, Nome, CodEstado, CodIBGE, DDD)", "1, 'SAO PAULO', 'SP', 3550308, '11'"),
                 Inserir("Entidades (Codigo, TipoPessoa, RazaoSocial, NumCnpj, Endereco, NumeroEndereco, Bairro, Cep, CodCidade, Telefone1, Email)",
-                    "900, 'J', 'Transportadora Rápida', null, 'Rua do Frete, 1', '', '', '', 1, '1133334444', ''", "10, 'F', 'Maria Silva', 12345678909, 'Rua Antiga', '5', 'Centro', '01310100', 1, '', 'velho@exemplo.com'"),
+                    "900, 'J', 'Transportadora Rápida', null, 'Rua do Frete, 1', '', '', '', 1, '1133334444', ''", "999, 'J', 'Outro', 1, '', '', '', '', 1, '', ''",
+                    "1000, 'F', 'Maria Silva', 12345678909, 'Rua Antiga', '5', 'Centro', '01310100', 1, '', 'velho@exemplo.com'"),
                 Inserir("IntegracaoPedido (IdRegistro, CodPlataforma, NumeroPedidoOrigem, DataColeta, EmpresaPedidoGerado, CodPedidoGerado, TotalProduto, ValorFrete, TotalPedido, NumeroItens, CodControle, ValorDesconto)",
                     "50, 7, '5004', '2026-01-02', 1, 77, 10.5, 0, 10.5, 1, 0, 0"));
             erp.Amb.Carregar("commerceplus", "ceps", JsonNode.Parse("[{\"Cep\":\"01310-100\",\"Cidade\":\"São Paulo\",\"Uf\":\"SP\"},{\"Cep\":\"20040030\",\"Cidade\":\"Rio de Janeiro\",\"Uf\":\"RJ\"}]"));
@@ -141,7 +144,7 @@ namespace IntegracaoB2B.Tests
             Assert.Equal(new[] { "5001:1", "5002:2", "5003:", "5004:77" }, erp.Amb.Dados("commerceplus", "pedidos").Select(p => $"{p["idpedido"]}:{p["iderp"]}"));
             Assert.Contains(erp.Consultar("select IdRegistroCommercePlus, Mensagem from IntegracaoB2B_CommercePlusLog"),
                 l => (string)l["IdRegistroCommercePlus"] == "5003" && ((string)l["Mensagem"]).Contains("falta de valor de comissão"));
-            Assert.Equal(new[] { "1:0:10:5001:10:3:4:900:Transportadora Rápida:SAO PAULO", "2:1:901:5002:10:3:4:900:Transportadora Rápida:SAO PAULO" },
+            Assert.Equal(new[] { "1:0:1000:5001:10:3:4:900:Transportadora Rápida:SAO PAULO", "2:1:1001:5002:10:3:4:900:Transportadora Rápida:SAO PAULO" },
                 erp.Consultar("select CodPedido, TipoPedido, CodEntidade, NumPedidoCliente, CodCondPagto, CodVendInterno, CodVendExterno, CodTransp, NomeTransp, CidadeTransp from Pedidos order by CodPedido")
                     .Select(l => string.Join(":", l.Values)));
             Assert.Equal(new[] { "1:101:2:21", "1:102:1:20", "2:101:1:10.5", "2:103:3:17.97" },
@@ -160,9 +163,10 @@ namespace IntegracaoB2B.Tests
             // Só o pedido (pessoa física) soma a quantidade vendida nas listas: 101 na promoção, 102 na principal.
             Assert.Equal(new[] { "1:101:0", "1:102:1", "1:103:0", "2:101:2" },
                 erp.Consultar("select CodLista, CodProduto, QuantVendida from ItemListaPreco order by CodLista, CodProduto").Select(l => $"{l["CodLista"]}:{l["CodProduto"]}:{N(l["QuantVendida"])}"));
-            // O cliente existente é atualizado pelo pedido; o novo é cadastrado com a cidade criada a partir do IBGE.
-            Assert.Equal(new[] { "10:F:Cliente 5001:12345678909:Rua 5001:1:c5001@exemplo.com", "900:J:Transportadora Rápida::Rua do Frete, 1:1:", "901:J:Cliente 5002:11222333000181:Rua 5002:2:c5002@exemplo.com" },
-                erp.Consultar("select Codigo, TipoPessoa, RazaoSocial, NumCnpj, Endereco, CodCidade, Email from Entidades order by Codigo").Select(l => string.Join(":", l.Values)));
+            // O cliente existente é atualizado pelo pedido; o novo é cadastrado com a cidade criada a partir do IBGE, com o código
+            // seguinte ao maior em número (1000, não 999).
+            Assert.Equal(new[] { "1000:F:Cliente 5001:12345678909:Rua 5001:1:c5001@exemplo.com", "1001:J:Cliente 5002:11222333000181:Rua 5002:2:c5002@exemplo.com" },
+                erp.Consultar("select Codigo, TipoPessoa, RazaoSocial, NumCnpj, Endereco, CodCidade, Email from Entidades where Codigo >= 1000 order by Codigo").Select(l => string.Join(":", l.Values)));
             Assert.Equal(new[] { "1:SAO PAULO:SP:3550308", "2:RIO DE JANEIRO:RJ:3304557" },
                 erp.Consultar("select Codigo, Nome, CodEstado, CodIBGE from Cidades order by Codigo").Select(l => string.Join(":", l.Values)));
         }

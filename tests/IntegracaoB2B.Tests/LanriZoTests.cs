@@ -135,8 +135,9 @@ namespace IntegracaoB2B.Tests
         {
             using var amb = Novo();
             amb.Carregar("lanrizo", "pedidos", J("[{'pedido_id':'5001','integracao_id':1,'status':'Aprovado'},{'pedido_id':'7001','integracao_id':2,'status':'Aprovado'}]"));
+            // O pedido 100, enviado do ERP, recebeu na plataforma o id 1, o mesmo número do pedido do ERP gerado pelo 5001|1.
             amb.Executar(@"Insert into tbLogIntegracao(IdUsuario, DataIntegracao, TipoIntegracao, FlagSucesso, MensagemErro, DadosEntrada, IdRegistroGerado, CodOrigem)
-                     values (0, GetDate(), 0, 1, '', '', 1, '5001|1'), (0, GetDate(), 0, 1, '', '', 2, '7001|2'), (0, GetDate(), 0, 1, '', '', 3, '100');
+                     values (0, GetDate(), 0, 1, '', '', 1, '100'), (0, GetDate(), 0, 1, '', '', 1, '5001|1'), (0, GetDate(), 0, 1, '', '', 2, '7001|2'), (0, GetDate(), 0, 1, '', '', 3, '101');
                 Insert into tbEntidade(IdEntidade, NumCNPJ, NumInscricaoEstadual, RazaoSocial) values ('C000001', '1', 'ISENTO', 'MARIA'), ('T000001', '2', '', 'TRANSPORTES');
                 Insert into fiNotaFiscal(IdNotaFiscal, IdEmpresa, Serie, NumeroDocumento, Especie, DataEmissao, NFeChaveAcesso, IdEntidade, IdTransportadora, TipoMovimento)
                      values (901, 1, '1', 1001, 'NFE', '2026-03-05', '35260300000000000000550010000010011000000001', 'C000001', 'T000001', 2),

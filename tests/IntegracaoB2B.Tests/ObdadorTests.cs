@@ -132,7 +132,7 @@ namespace IntegracaoB2B.Tests
             Assert.Equal(HttpStatusCode.Unauthorized, Enviar(amb, "Obdador/Pedido/GerarPedido", "OrderKey", "chave-produtos", Pedido("", item)).StatusCode);
             Assert.Equal(HttpStatusCode.NoContent, Enviar(amb, "Obdador/Pedido/GerarPedido", "OrderKey", "chave-pedidos", Pedido("", item with { CodProduto = 999 })).StatusCode);
             var r = amb.Get("Obdador/Produto/SincronizarProdutos");
-            Assert.Equal((1, 0), ((int)r["QuantidadeRegistros"], (int)r["TotalAtualizados"]));
+            Assert.Equal((1, 0, false), ((int)r["QuantidadeRegistros"], (int)r["TotalAtualizados"], (bool)r["ExisteProximaPagina"]));
 
             Assert.Empty(amb.Consultar("Select * from Pedidos"));
             Assert.Empty(amb.Consultar("Select * from MovEstoque"));
@@ -141,6 +141,8 @@ namespace IntegracaoB2B.Tests
             // A transportadora T0001 não está em Entidades: o pedido segue sem os dados dela e o log guarda a chave.
             Assert.Equal(new[] { "Entidades|0|T0001|", "Pedidos|1||Pedido não será criado porque não encontrou itens", "Produtos|1||{\"idErp\":12,\"mensagem\":\"NCM inválido: 123\"}" },
                 Linhas(amb, "Select Tabela, Operacao, Chave, Case when Tabela = 'Entidades' then '' else Observacoes end from LogIntegracaoECommerce order by IdLog"));
+            // O produto recusado segue pendente, e a rota chamada de novo encerra a paginação do programa.
+            Assert.False((bool)amb.Get("Obdador/Produto/SincronizarProdutos")["ExisteProximaPagina"]);
         }
     }
 }

@@ -11,9 +11,9 @@ namespace IntegracaoB2B.Tests
             Portal.VelmeNix.Utils.ChaveAcessoAtual = null;
             var amb = new Ambiente("VelmeNix", ajustar);
             amb.Carregar("pritavik", "usuarios", new[] { new { username = "integrador", password = "senha-integrador" } });
-            amb.Carregar("pritavik", "produtos", new[] { new { id = 501, brand = "Bosch", partCode = "F10" }, new { id = 502, brand = "Bosch", partCode = "V20" } });
+            amb.Carregar("pritavik", "produtos", new[] { new { id = 501, brand = "R&S", partCode = "F10" }, new { id = 502, brand = "R&S", partCode = "V20" } });
             amb.Executar(@"insert into Empresas (Codigo, Nome, EmpresaEstoque, EmpresaListaPreco) values (1, 'Loja', 1, 1);
-                insert into Marcas (Codigo, Nome) values ('M1', 'Bosch');
+                insert into Marcas (Codigo, Nome) values ('M1', 'R&S');
                 insert into Produtos (Codigo, Descricao, NumFabricante, CodMarca, CodTributacaoSai) values
                     (10, 'Filtro de óleo', 'F10', 'M1', '000'), (20, 'Vela', 'V20', 'M1', '000'), (30, 'Correia', 'C30', 'M1', '000');
                 insert into ProdutosAnuncio (CodProduto, CodAnuncio, CodPlataforma, NumFabricante) values (10, 1, 1, 'F10'), (20, 2, 1, 'V20'), (30, 3, 1, 'C30');
@@ -39,7 +39,8 @@ namespace IntegracaoB2B.Tests
             Assert.All(estoques, s => Assert.Equal(7, (int)s["warehouseId"]));
             var anuncio30 = amb.Consultar("select RefTecnica, StatusAtivoSite from ProdutosAnuncio where CodProduto = 30").Single();
             Assert.Equal("Match não encontrado", (string)anuncio30.RefTecnica);
-            Assert.False((bool)anuncio30.StatusAtivoSite);
+            // Só o produto que a plataforma não tem fica inativo; a marca com "&" vai inteira na busca.
+            Assert.Equal(new[] { 30 }, amb.Consultar("select CodProduto from ProdutosAnuncio where StatusAtivoSite = 0").Select(l => (int)l.CodProduto));
             Assert.Empty(amb.Consultar("select * from SincProduto where FlagAtualizado = 0"));
             Assert.False((bool)amb.Get("VelmeNix/Produto/IntegrarProdutosPendentesIxvinia")["ExisteProximaPagina"]);
 
@@ -72,9 +73,9 @@ namespace IntegracaoB2B.Tests
             var r = Calcular("12345678000199", new[] { new { item = "F10", pre_unit = 100m, qtde = 2 }, new { item = "V20", pre_unit = 50m, qtde = 1 } });
             Assert.Equal("ok", (string)r["status"]);
             var f10 = r["itens"].AsArray().Single(i => (string)i["item"] == "F10");
-            Assert.Equal(208m, decimal.Parse((string)f10["base_icms"]));
-            Assert.Equal(37.44m, decimal.Parse((string)f10["valor_icms"]));
-            Assert.Equal(52m, decimal.Parse((string)r["itens"].AsArray().Single(i => (string)i["item"] == "V20")["base_icms"]));
+            // Sob pt-BR (LANG do README), os valores calculados saem com ponto, como os fixos.
+            Assert.Equal("0.000000 0.000000 208.000000 37.440000", $"{f10["st"]} {f10["ipi"]} {f10["base_icms"]} {f10["valor_icms"]}");
+            Assert.Equal("52.000000", (string)r["itens"].AsArray().Single(i => (string)i["item"] == "V20")["base_icms"]);
 
             Assert.Equal("Cliente não cadastrado!", (string)Calcular("99999999000191", new[] { new { item = "F10", pre_unit = 1m, qtde = 1 } })["mensagem"]);
             Assert.Equal("Nenhum item encontrado pra calcular imposto", (string)Calcular("12345678000199", new object[0])["mensagem"]);

@@ -162,7 +162,9 @@ namespace Portal.LanriZo.Repository
 
         /// <summary>
         /// Finds the log that produced a given ERP record. Failed attempts are excluded, so a
-        /// record is only found once an integration has succeeded for it.
+        /// record is only found once an integration has succeeded for it. An order sent from the ERP
+        /// keeps the platform's id in IdRegistroGerado, so among logs sharing the id the imported
+        /// order's ("|" in CodOrigem) is taken.
         /// </summary>
         public LogIntegracao GetByIdPedidoGerado(int idPedidoGerado, TipoLogIntegracaoEnum tipoIntegracao)
         {
@@ -180,7 +182,7 @@ namespace Portal.LanriZo.Repository
 
                 if (_dbConnection.State == ConnectionState.Closed) _dbConnection.Open();
 
-                return _dbConnection.Query<LogIntegracao>(sql.ToString(), cols).FirstOrDefault();
+                return _dbConnection.Query<LogIntegracao>(sql.ToString(), cols).OrderByDescending(l => l.CodOrigem?.Contains('|') == true).FirstOrDefault();
             }
             catch (SqlException ex)
             {

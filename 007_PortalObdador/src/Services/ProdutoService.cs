@@ -56,7 +56,6 @@ namespace Portal.Obdador.Services
                 // QuantidadeRegistros counts every pending product; TotalAtualizados counts only
                 // those the platform confirmed and that were matched.
                 resultIntegracao.QuantidadeRegistros = produtosPendentes.Count;
-                resultIntegracao.ExisteProximaPagina = produtosPendentes.Count > 0;
 
                 dynamic arrayProdutos = new List<ExpandoObject>();
 
@@ -143,7 +142,8 @@ namespace Portal.Obdador.Services
                     resultIntegracao.Sucesso = true;
                     resultIntegracao.MensagemRetorno = "Nenhum produto pendente para envio";
                 }
-
+                // Products the platform refused stay pending, so a page with none updated ends the paging.
+                resultIntegracao.ExisteProximaPagina = resultIntegracao.TotalAtualizados > 0;
 
                 if (resultIntegracao.Sucesso)
                 {

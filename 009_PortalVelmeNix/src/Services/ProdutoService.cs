@@ -347,10 +347,10 @@ namespace Portal.VelmeNix.Services
 						}
 						else
 						{
-							itemCalc.st = DynamicUtil.ToDecimal(impostos.ValorSubTrib, true).ToString("0.000000");
-							itemCalc.ipi = DynamicUtil.ToDecimal(impostos.ValorIPI, true).ToString("0.000000");
-							itemCalc.base_icms = DynamicUtil.ToDecimal(impostos.ValorBaseICM, true).ToString("0.000000");
-							itemCalc.valor_icms = DynamicUtil.ToDecimal(impostos.ValorICM, true).ToString("0.000000");
+							itemCalc.st = DynamicUtil.ToDecimal(impostos.ValorSubTrib, true).ToString("0.000000", CultureInfo.InvariantCulture);
+							itemCalc.ipi = DynamicUtil.ToDecimal(impostos.ValorIPI, true).ToString("0.000000", CultureInfo.InvariantCulture);
+							itemCalc.base_icms = DynamicUtil.ToDecimal(impostos.ValorBaseICM, true).ToString("0.000000", CultureInfo.InvariantCulture);
+							itemCalc.valor_icms = DynamicUtil.ToDecimal(impostos.ValorICM, true).ToString("0.000000", CultureInfo.InvariantCulture);
 
 							itensRetorno.Add(itemCalc);
 						}
@@ -411,7 +411,7 @@ namespace Portal.VelmeNix.Services
         {
 			try
 			{
-				var url = $"{_configVelmeNix.UrlApiVelmeNix}/products/find?brand={produtoIxvinia.NomeMarca.Trim()}&composition=UNITARY&partCode={produtoIxvinia.NumFabricante}";
+				var url = $"{_configVelmeNix.UrlApiVelmeNix}/products/find?brand={Uri.EscapeDataString(produtoIxvinia.NomeMarca.Trim())}&composition=UNITARY&partCode={Uri.EscapeDataString(produtoIxvinia.NumFabricante)}";
 
 				var response = _utilService.GetAsync(url).Result;
 

@@ -48,8 +48,6 @@ namespace Portal.CommercePlus.Services
                     if (produtosIxvinia?.Count > 0)
                     {
                         result.QuantidadeRegistros = produtosIxvinia.Count;
-                        // True whenever at least one record was read, whatever the count.
-                        result.ExisteProximaPagina = produtosIxvinia.Count > 0;
                     }
                 }
                 dynamic listProdutos = new List<ExpandoObject>();
@@ -131,6 +129,8 @@ namespace Portal.CommercePlus.Services
                 // Succeeds only if every record read was flagged. Records that fail to register or
                 // stay in an unsent batch make it false.
                 result.Sucesso = result.QuantidadeRegistros == result.TotalAtualizados;
+                // Records the store refused stay pending, so a page with none updated ends the paging.
+                result.ExisteProximaPagina = result.TotalAtualizados > 0;
                 return result;
             }
             catch (Exception ex)
@@ -160,7 +160,6 @@ namespace Portal.CommercePlus.Services
                     if (produtosIxvinia?.Count > 0)
                     {
                         result.QuantidadeRegistros = produtosIxvinia.Count;
-                        result.ExisteProximaPagina = produtosIxvinia.Count > 0;
                     }
                 }
 
@@ -232,6 +231,8 @@ namespace Portal.CommercePlus.Services
                 }
 
                 result.Sucesso = result.QuantidadeRegistros == result.TotalAtualizados;
+                // Records the store refused stay pending, so a page with none updated ends the paging.
+                result.ExisteProximaPagina = result.TotalAtualizados > 0;
                 return result;
             }
             catch (Exception ex)
