@@ -259,7 +259,7 @@ namespace IntegracaoB2B
         bool CheckExeIsRunning()
         {
             // The list includes this process, so a count above 1 means another instance with this
-            // exact name is running.
+            // name is running.
             var currentProcess = Process.GetProcessesByName("IntegracaoB2B");
             return (currentProcess.Count() > 1);
         }
