@@ -165,8 +165,9 @@ namespace IntegracaoB2B.Tests
                 erp.Consultar("select CodLista, CodProduto, QuantVendida from ItemListaPreco order by CodLista, CodProduto").Select(l => $"{l["CodLista"]}:{l["CodProduto"]}:{N(l["QuantVendida"])}"));
             // O cliente existente é atualizado pelo pedido; o novo é cadastrado com a cidade criada a partir do IBGE, com o código
             // seguinte ao maior em número (1000, não 999).
-            Assert.Equal(new[] { "1000:F:Cliente 5001:12345678909:Rua 5001:1:c5001@exemplo.com", "1001:J:Cliente 5002:11222333000181:Rua 5002:2:c5002@exemplo.com" },
-                erp.Consultar("select Codigo, TipoPessoa, RazaoSocial, NumCnpj, Endereco, CodCidade, Email from Entidades where Codigo >= 1000 order by Codigo").Select(l => string.Join(":", l.Values)));
+            Assert.Equal(new[] { "900:J:Transportadora Rápida::Rua do Frete, 1:1:", "999:J:Outro:1::1:", "1000:F:Cliente 5001:12345678909:Rua 5001:1:c5001@exemplo.com",
+                    "1001:J:Cliente 5002:11222333000181:Rua 5002:2:c5002@exemplo.com" },
+                erp.Consultar("select Codigo, TipoPessoa, RazaoSocial, NumCnpj, Endereco, CodCidade, Email from Entidades order by Codigo").Select(l => string.Join(":", l.Values)));
             Assert.Equal(new[] { "1:SAO PAULO:SP:3550308", "2:RIO DE JANEIRO:RJ:3304557" },
                 erp.Consultar("select Codigo, Nome, CodEstado, CodIBGE from Cidades order by Codigo").Select(l => string.Join(":", l.Values)));
         }
