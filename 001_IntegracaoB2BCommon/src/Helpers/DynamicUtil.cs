@@ -223,7 +223,7 @@ namespace IntegracaoB2B.Common.Helpers
         public static char? ToChar( dynamic dynValue, bool mustReturn = false )
         {
             if ( dynValue == null & mustReturn )
-                return new char?( System.Convert.ToChar( string.Empty ) );
+                return new char?( default( char ) );
 
             if ( dynValue == null )
                 return null;
