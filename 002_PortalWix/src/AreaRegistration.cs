@@ -15,7 +15,7 @@ namespace Portal.Wix
     {
         public static void ConfigureServices(IServiceCollection services, IConfigWix configWix)
         {
-            services.AddSingleton<IDbConnection>(db => new SqlConnection(configWix.DbConnectionString));
+            services.AddScoped<IDbConnection>(db => new SqlConnection(configWix.DbConnectionString));
             services.AddSingleton(configWix);
             services.AddScoped<IProdutoRepository, ProdutoRepository>();
             services.AddScoped<ISincProdutoRepository, SincProdutoRepository>();

@@ -16,9 +16,9 @@ namespace Portal.JaldaZo
     {
         public static void ConfigureServices(IServiceCollection services, IConfigJaldaZo configJaldaZo)
         {
-            // Registered as a singleton, so every scoped repository shares this one connection for
-            // the application's lifetime.
-            services.AddSingleton<IDbConnection>(db => new SqlConnection(configJaldaZo.DbConnectionString));
+            // One connection per request scope, shared by that scope's repositories and disposed
+            // with it.
+            services.AddScoped<IDbConnection>(db => new SqlConnection(configJaldaZo.DbConnectionString));
             services.AddSingleton(configJaldaZo);
             services.AddScoped<IProdutoRepository, ProdutoRepository>();
             services.AddScoped<ILogIntegracaoRepository, LogIntegracaoRepository>();

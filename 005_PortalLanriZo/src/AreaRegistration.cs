@@ -20,9 +20,9 @@ namespace Portal.LanriZo
         /// </summary>
         public static void ConfigureServices(IServiceCollection services, IConfigLanriZo configLanriZo)
         {
-            // One SqlConnection is created on first resolve and shared by every scope and
-            // repository for the container's lifetime.
-            services.AddSingleton<IDbConnection>(db => new SqlConnection(configLanriZo.DbConnectionString));
+            // One SqlConnection per request scope, shared by that scope's repositories and
+            // disposed with it.
+            services.AddScoped<IDbConnection>(db => new SqlConnection(configLanriZo.DbConnectionString));
             // Registered under IConfigLanriZo, the argument's static type, so services
             // resolve the interface.
             services.AddSingleton(configLanriZo);

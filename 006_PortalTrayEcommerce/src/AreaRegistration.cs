@@ -23,9 +23,9 @@ namespace Portal.TrayEcommerce
         /// </summary>
         public static void ConfigureServices(IServiceCollection services, IConfigTrayEcommerce configTrayEcommerce)
         {
-            // The factory runs on first resolution, so one SqlConnection is shared by every scope
-            // for the container's lifetime.
-            services.AddSingleton<IDbConnection>(db => new SqlConnection(configTrayEcommerce.ConnectionStringErpWeb));
+            // The factory runs once per request scope, so each scope has its own SqlConnection,
+            // disposed with it.
+            services.AddScoped<IDbConnection>(db => new SqlConnection(configTrayEcommerce.ConnectionStringErpWeb));
             // The generic type is inferred from the parameter, so this registers
             // IConfigTrayEcommerce, which ChaveAcessoService takes in its constructor.
             services.AddSingleton(configTrayEcommerce);

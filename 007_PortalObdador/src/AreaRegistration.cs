@@ -13,13 +13,13 @@ namespace Portal.Obdador
     public class AreaRegistration
     {
         /// <summary>
-        /// The connection is a singleton, so every scoped repository in every scope receives the
-        /// same SqlConnection instance.
+        /// The connection is scoped, so the repositories of one request scope receive the same
+        /// SqlConnection instance, and each scope its own.
         /// </summary>
         public static void ConfigureServices(IServiceCollection services, IConfigObdador configObdador)
         {
             // configs banco de dados
-            services.AddSingleton<IDbConnection>(db => new SqlConnection(configObdador.DbConnectionString));
+            services.AddScoped<IDbConnection>(db => new SqlConnection(configObdador.DbConnectionString));
 
             // config app
             services.AddSingleton(configObdador);

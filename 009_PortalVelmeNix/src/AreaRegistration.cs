@@ -15,9 +15,9 @@ namespace Portal.VelmeNix
     {
         public static void ConfigureServices(IServiceCollection services, IConfigVelmeNix configVelmeNix)
         {
-            // Registered as a singleton, so every scoped repository shares this one connection for
-            // the application's lifetime.
-            services.AddSingleton<IDbConnection>(db => new SqlConnection(configVelmeNix.DbConnectionString));
+            // One connection per request scope, shared by that scope's repositories and disposed
+            // with it.
+            services.AddScoped<IDbConnection>(db => new SqlConnection(configVelmeNix.DbConnectionString));
             services.AddSingleton(configVelmeNix);
             services.AddScoped<IProdutoRepository, ProdutoRepository>();
             services.AddScoped<IEntidadeRepository, EntidadeRepository>();

@@ -18,12 +18,12 @@ namespace Portal.CommercePlus
     {
         public static void ConfigureServices(IServiceCollection services, IConfigCommercePlus configCommercePlus)
         {
-            // One connection, of the type of the configured database, shared by every scoped
-            // repository for the application's lifetime.
+            // One connection per request scope, of the type of the configured database, shared by
+            // that scope's repositories and disposed with it.
             if (configCommercePlus.TipoBancoDados == IConfigCommercePlus.EnumTipoBancoDados.Firebird)
-                services.AddSingleton<IDbConnection>(db => new FbConnection(configCommercePlus.DbConnectionString));
+                services.AddScoped<IDbConnection>(db => new FbConnection(configCommercePlus.DbConnectionString));
             else
-                services.AddSingleton<IDbConnection>(db => new SqlConnection(configCommercePlus.DbConnectionString));
+                services.AddScoped<IDbConnection>(db => new SqlConnection(configCommercePlus.DbConnectionString));
             services.AddSingleton(configCommercePlus);
 
             //REPOSITORIOS
