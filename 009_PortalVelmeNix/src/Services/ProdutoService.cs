@@ -470,9 +470,9 @@ namespace Portal.VelmeNix.Services
 
 				dynamic result = JsonConvert.DeserializeObject(response.Mensagens[0]);
 
-				// Only the first stock entry's id is used. If there is no "stock" key, an empty
-				// string is returned and the caller creates a new stock record.
-				if (result["stock"] != null)
+				// Only the first stock entry's id is used. If there is no "stock" key or it holds
+				// no entry, an empty string is returned and the caller creates a new stock record.
+				if (result["stock"] != null && result["stock"].HasValues)
                 {
 					var resultEstoque = result["stock"][0]["id"].ToString();
 

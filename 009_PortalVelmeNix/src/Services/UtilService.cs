@@ -93,10 +93,11 @@ namespace Portal.VelmeNix.Services
                                 retornoApiIxvinia.Mensagens.Add(dicRetorno["message"].ToString()!);
                             }
                         }
-                        else
+                        else if (!dicRetorno.ContainsKey("error"))
                         {
-                            // A non-200 reply whose body has no "status" key counts as success
-                            // with Status 100. It must then carry an "id", which becomes IdSite.
+                            // A non-200 reply whose body has neither "status" nor "error" counts
+                            // as success with Status 100. It must then carry an "id", which
+                            // becomes IdSite.
                             retornoApiIxvinia.Sucesso = true;
                             retornoApiIxvinia.Status = 100;
                             retornoApiIxvinia.IdSite = dicRetorno["id"].ToString();
@@ -200,7 +201,7 @@ namespace Portal.VelmeNix.Services
                                 retornoApiIxvinia.Mensagens.Add(dicRetorno["message"].ToString()!);
                             }
                         }
-                        else
+                        else if (!dicRetorno.ContainsKey("error"))
                         {
                             retornoApiIxvinia.Sucesso = true;
                             retornoApiIxvinia.Status = 100;
@@ -321,7 +322,7 @@ namespace Portal.VelmeNix.Services
                         // per line.
                         if (dicRetorno.ContainsKey("causes"))
                         {
-                            if (dicRetorno["causes"] != null && dicRetorno["causes"] is Dictionary<string, object>)
+                            if (dicRetorno["causes"] != null && dicRetorno["causes"] is Newtonsoft.Json.Linq.JObject)
                             {
                                 var dicRetorno2 = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(dicRetorno["causes"].ToString()!)!;
                                 if (dicRetorno2 != null && dicRetorno2.Count > 0 && dicRetorno2.ContainsKey("Product"))
@@ -353,7 +354,7 @@ namespace Portal.VelmeNix.Services
                                 }
                             }
 
-                            var dicRetorno4 = dicRetorno["causes"] as ArrayList;
+                            var dicRetorno4 = dicRetorno["causes"] as Newtonsoft.Json.Linq.JArray;
                             if (dicRetorno4 != null && dicRetorno4.Count > 0)
                             {
                                 foreach (var item in dicRetorno4)
