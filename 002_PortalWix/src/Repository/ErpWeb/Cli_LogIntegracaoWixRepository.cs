@@ -44,7 +44,7 @@ namespace Portal.Wix.Repository.ErpWeb
                 parametros.Add("@TipoIntegracao", (int)log.TipoIntegracao);
                 parametros.Add("@FlagSucesso", log.FlagSucesso);
                 // These Trim calls need non-null strings. A null field throws, and the catch below
-                // then reports true without writing a row.
+                // then reports false without writing a row.
                 parametros.Add("@MensagemErro", log.MensagemErro.Trim());
                 parametros.Add("@XmlDadosEntrada", log.XmlDadosEntrada.Trim());
                 parametros.Add("@JsonDadosEntrada", log.JsonDadosEntrada.Trim());
@@ -57,9 +57,8 @@ namespace Portal.Wix.Repository.ErpWeb
             }
             catch
             {
-                // Any failure is reported as true, so the return value alone does not prove that a
-                // row was written.
-                return true;
+                // Any failure is reported as false: no row was written.
+                return false;
             }
         }
 
