@@ -20,7 +20,7 @@ namespace IntegracaoB2B.Tests.Desktop
         static Control _ui;
         readonly List<Process> _processos = new List<Process>();
         public string Pasta, UrlPlataformas;
-        public Process Api;
+        public Process Api, Plataformas;
         public FormPrincipal Form;
 
         public static Ambiente Iniciar(string modo, Action<string> prepararPasta = null)
@@ -42,7 +42,7 @@ namespace IntegracaoB2B.Tests.Desktop
             if (config.Contains("\"Firebird\"")) Process.Start("bash", $"\"{Path.Combine(Raiz, "stubs", "Firebird", "iniciar.sh")}\" --recriar").WaitForExit();
             // A porta 1250 é fixa: espera que outra API (de outro teste) a solte.
             Esperar(() => Responde("http://127.0.0.1:1250/api/status") == null, 120, "porta 1250 livre");
-            Executar("dotnet", $"\"{Path.Combine(Raiz, "stubs", "Plataformas", "bin", "Debug", "net10.0", "Plataformas.dll")}\" --urls {UrlPlataformas} --carga \"{Path.Combine(Raiz, "stubs", "appsettings", "carga.json")}\"", Pasta);
+            Plataformas = Executar("dotnet", $"\"{Path.Combine(Raiz, "stubs", "Plataformas", "bin", "Debug", "net10.0", "Plataformas.dll")}\" --urls {UrlPlataformas} --carga \"{Path.Combine(Raiz, "stubs", "appsettings", "carga.json")}\"", Pasta);
             Esperar(() => Responde(UrlPlataformas + "/_dados/x/y") == HttpStatusCode.OK, 60, "Plataformas");
             Api = Executar("dotnet", $"\"{Path.Combine(Raiz, "010_IntegracaoB2BApi", "bin", "Debug", "net10.0", "IntegracaoB2B.Api.dll")}\"", Pasta);
             Esperar(() => Responde("http://127.0.0.1:1250/api/status") == HttpStatusCode.OK, 90, "API");
@@ -82,8 +82,22 @@ namespace IntegracaoB2B.Tests.Desktop
             catch { return null; }
         }
 
-        /// <summary>Pausa (SIGSTOP) ou retoma (SIGCONT) o processo da API, para prender uma requisição do ciclo.</summary>
-        public void Sinal(string sinal) => Process.Start("kill", $"-{sinal} {Api.Id}").WaitForExit();
+        /// <summary>Pausa (SIGSTOP) ou retoma (SIGCONT) o processo da API (ou outro), para prender uma requisição do ciclo.</summary>
+        public void Sinal(string sinal, Process processo = null) => Process.Start("kill", $"-{sinal} {(processo ?? Api).Id}").WaitForExit();
+
+        /// <summary>
+        /// Roda SQL no erp.db da pasta com o sqlite3; antes, a rota dada (se houver) abre a primeira conexão (o substituto
+        /// aplica o esquema ao arquivo novo).
+        /// </summary>
+        public void Sql(string rota, string sql)
+        {
+            if (rota != null) Responde("http://127.0.0.1:1250/api/" + rota);
+            var p = Process.Start(new ProcessStartInfo("sqlite3", "erp.db") { WorkingDirectory = Pasta, UseShellExecute = false, RedirectStandardInput = true });
+            p.StandardInput.Write(sql);
+            p.StandardInput.Close();
+            p.WaitForExit();
+            Assert.Equal(0, p.ExitCode);
+        }
 
         /// <summary>Cria e mostra o FormPrincipal na thread da interface, sem esperar o Load.</summary>
         public void AbrirForm()

@@ -64,6 +64,32 @@ namespace IntegracaoB2B.Tests.Desktop
         }
 
         [Fact]
+        public void Finalizar_no_LanriZo_para_a_paginacao_de_produtos_e_as_etapas_seguintes()
+        {
+            using (var a = Ambiente.Iniciar("LanriZo"))
+            {
+                // Um produto sem NCM é recusado a cada página, e sempre há uma página seguinte.
+                a.Sql("LanriZo/Produto/SincronizarEstoque", @"Insert into tbEmpresa(IdEmpresa, IdEmpresaEstoque, IdGrupoPreco) values (1, 1, 1);
+                    Insert into prMarca(IdMarca, Descricao) values (1, 'ACME'); Insert into prGrupo(IdGrupo, Descricao) values (1, 'Ferramentas');
+                    Insert into prProduto(IdProduto, IdMarca, IdGrupo, Descricao, IdUnidadeVenda) values (3, 1, 1, 'CHAVE C', 'UN');
+                    Insert into prProdutoAnuncio(IdProdutoAnuncio, IdProduto, IdPlataforma) values (13, 3, 1);
+                    Insert into prPrecoProduto(IdProduto, IdGrupoPreco, FlagPrincipal, PrecoVenda1) values (3, 1, 1, 30);
+                    Insert into plSincProduto(IdProduto, IdPlataforma, FlagAtualizado) values (3, 1, 0);");
+                a.AbrirForm();
+                for (int i = 0; i < 600 && (a.Form == null || a.Campo<object>("_configuracaoApi") == null); i++) Thread.Sleep(20);
+                a.Sinal("STOP");
+                a.EsperarLog("Sincronização Produtos iniciada");
+                Thread.Sleep(500);
+                a.Chamar("BtnFinalizar_Click", null, null);
+                a.Sinal("CONT");
+                var log = a.EsperarLog("Término da Sincronização");
+                Assert.Single(log, x => x.StartsWith("Sincronização Produtos: Página: 1 ") && x.Contains("Total Erros: 1"));
+                Assert.Single(log, "Sincronização de Produtos Cancelada");
+                Assert.DoesNotContain(log, x => x.Contains("Estoque") || x.Contains("Pedidos") || x.Contains("bortada"));
+            }
+        }
+
+        [Fact]
         public void Erro_da_API_fica_no_log_e_a_etapa_aborta_depois_de_tres_falhas()
         {
             // Com erp.db sendo uma pasta, o banco não abre e a rota do Wix responde 500.
@@ -72,6 +98,32 @@ namespace IntegracaoB2B.Tests.Desktop
                 a.AbrirForm();
                 var log = a.EsperarLog("Término da Sincronização");
                 Assert.Equal(3, log.Count(x => x.StartsWith("Erro na sincronização da Página: ") && x.Contains("InternalServerError")));
+                Assert.Contains("Operação Abortada. 3 Páginas com erros", log);
+            }
+        }
+
+        [Fact]
+        public void Registros_recusados_de_uma_pagina_nao_contam_como_paginas_com_erro_no_Wix()
+        {
+            using (var a = Ambiente.Iniciar("Wix"))
+            {
+                // Página 1: um produto aceito e dois recusados pela loja (nome longo demais).
+                a.Sql("Wix/Produto/SincronizarProdutos", @"insert into tbEmpresa (IdEmpresa, Nome, IdEmpresaEstoque, IdGrupoPreco) values (1, 'Loja', 1, 1);
+                    insert into prMarca (IdMarca, Descricao) values (1, 'Acme');
+                    insert into prProduto (IdProduto, Descricao, PesoBruto, IdMarca) values (1, 'Caneca', 0.5, 1), (2, '" + new string('X', 81) + @"', 0.5, 1), (3, '" + new string('Y', 81) + @"', 0.5, 1);
+                    insert into prProdutoAnuncio (IdProduto, IdProdutoAnuncio, IdPlataforma, Titulo) select IdProduto, IdProduto, 1, Descricao from prProduto;
+                    insert into prPrecoProduto (IdProduto, FlagPrincipal, IdGrupoPreco, PrecoVenda1) select IdProduto, 1, 1, 10 from prProduto;
+                    insert into plSincProduto (IdProduto, IdPlataforma, FlagAtualizado, DataCriacao) select IdProduto, 1, 0, datetime('now') from prProduto;");
+                a.Sinal("STOP", a.Plataformas); // a página 1 fica presa na loja, já lida do banco
+                a.AbrirForm();
+                a.EsperarLog("Inicio da Sincronização");
+                Thread.Sleep(3000);
+                // As páginas seguintes falham (500): a consulta dos pendentes não acha mais a tabela de marcas.
+                a.Sql(null, "alter table prMarca rename to prMarcaAntiga;");
+                a.Sinal("CONT", a.Plataformas);
+                var log = a.EsperarLog("Término da Sincronização");
+                Assert.Single(log, x => x.StartsWith("Sincronização Produtos: Página: 1 ") && x.EndsWith("Total Atualizados: 1 - Total Erros: 2"));
+                Assert.Equal(new[] { 2, 3, 4 }, log.Where(x => x.StartsWith("Erro na sincronização da Página: ")).Select(x => int.Parse(x.Split(' ')[5].TrimEnd('.'))));
                 Assert.Contains("Operação Abortada. 3 Páginas com erros", log);
             }
         }
