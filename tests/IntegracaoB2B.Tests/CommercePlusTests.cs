@@ -11,7 +11,8 @@ namespace IntegracaoB2B.Tests
     /// <summary>
     /// Os jobs do modo CommercePlus pela API, sobre o substituto do SQL Server (erp.db) e sobre o Firebird 3 do Debian
     /// (cada teste chama stubs/Firebird/iniciar.sh --recriar: servidor no ar e um banco novo), com os casos de erro
-    /// que o código trata: comissão zero, SKU desconhecido, produto recusado pela loja e nenhuma ativação do ERP.
+    /// que o código trata: comissão zero, SKU desconhecido, pedido sem número, produto recusado pela loja, acesso recusado
+    /// pela loja e nenhuma ativação do ERP.
     /// </summary>
     [Collection("Api")]
     public class CommercePlusTests
@@ -129,7 +130,11 @@ namespace IntegracaoB2B.Tests
                 Inserir("IntegracaoPedido (IdRegistro, CodPlataforma, NumeroPedidoOrigem, DataColeta, EmpresaPedidoGerado, CodPedidoGerado, TotalProduto, ValorFrete, TotalPedido, NumeroItens, CodControle, ValorDesconto)",
                     "50, 7, '5004', '2026-01-02', 1, 77, 10.5, 0, 10.5, 1, 0, 0"));
             erp.Amb.Carregar("commerceplus", "ceps", JsonNode.Parse("[{\"Cep\":\"01310-100\",\"Cidade\":\"São Paulo\",\"Uf\":\"SP\"},{\"Cep\":\"20040030\",\"Cidade\":\"Rio de Janeiro\",\"Uf\":\"RJ\"}]"));
+            var semNumero = Pedido("5000", "PF", "123.456.789-09", "SP", "01310-100", "1.00", "10.50", "10.50", "0", "101 1 10.50");
+            semNumero.AsObject().Remove("idpedido");
             erp.Amb.Carregar("commerceplus", "pedidos", new JsonArray(
+                // Um pedido sem idpedido é pulado sem parar a página.
+                semNumero,
                 Pedido("5001", "PF", "123.456.789-09", "SP", "01310-100", "5.00", "51.00", "41.00", "8.00", "101 2 10.50", "102 1 20.00"),
                 // Cliente novo, de uma cidade que o ERP ainda não tem; o SKU 999 não existe no ERP e fica de fora.
                 Pedido("5002", "PJ", "11.222.333/0001-81", "RJ", "20040-030", "1.50", "28.47", "28.47", "0", "101 1 10.50", "999 1 5.00", "103 3 5.99"),
@@ -137,11 +142,11 @@ namespace IntegracaoB2B.Tests
                 Pedido("5004", "PF", "123.456.789-09", "SP", "01310-100", "1.00", "10.50", "10.50", "0", "101 1 10.50")));
 
             var r = erp.Amb.Get("CommercePlus/Pedido/SincronizarPedidos/1");
-            Assert.Equal((4, 2, true), ((int)r["QuantidadeRegistros"], (int)r["TotalAtualizados"], (bool)r["ExisteProximaPagina"]));
+            Assert.Equal((5, 2, true), ((int)r["QuantidadeRegistros"], (int)r["TotalAtualizados"], (bool)r["ExisteProximaPagina"]));
             Assert.False((bool)erp.Amb.Get("CommercePlus/Pedido/SincronizarPedidos/2")["ExisteProximaPagina"]);
 
             // O pedido sem comissão fica na loja sem número; o já registrado só recebe o número de novo.
-            Assert.Equal(new[] { "5001:1", "5002:2", "5003:", "5004:77" }, erp.Amb.Dados("commerceplus", "pedidos").Select(p => $"{p["idpedido"]}:{p["iderp"]}"));
+            Assert.Equal(new[] { ":", "5001:1", "5002:2", "5003:", "5004:77" }, erp.Amb.Dados("commerceplus", "pedidos").Select(p => $"{p["idpedido"]}:{p["iderp"]}"));
             Assert.Contains(erp.Consultar("select IdRegistroCommercePlus, Mensagem from IntegracaoB2B_CommercePlusLog"),
                 l => (string)l["IdRegistroCommercePlus"] == "5003" && ((string)l["Mensagem"]).Contains("falta de valor de comissão"));
             Assert.Equal(new[] { "1:0:1000:5001:10:3:4:900:Transportadora Rápida:SAO PAULO", "2:1:1001:5002:10:3:4:900:Transportadora Rápida:SAO PAULO" },
@@ -184,6 +189,18 @@ namespace IntegracaoB2B.Tests
             Assert.Equal(new[] { "6001:7:0:6001", "6002:7:0:6002" }, erp.Consultar("select IdPedido, CodPlataforma, FlagValidado, JsonNota from NotaTemp order by IdPedido")
                 .Select(l => $"{l["IdPedido"]}:{l["CodPlataforma"]}:{Convert.ToInt32(l["FlagValidado"])}:{JsonNode.Parse((string)l["JsonNota"])["idpedido"]}"));
             Assert.NotEqual(true, (bool?)erp.Amb.Get("CommercePlus/Pedido/SincronizarNotas/2")["ExisteProximaPagina"]);
+        }
+
+        [Fact]
+        public void Pedidos_e_notas_recusados_pela_loja_nao_dao_sucesso()
+        {
+            // Sem os acessos carregados, a loja responde 401 a tudo.
+            using var amb = new Ambiente("CommercePlus");
+            foreach (var rota in new[] { "CommercePlus/Pedido/SincronizarPedidos/1", "CommercePlus/Pedido/SincronizarNotas/1" })
+            {
+                var r = amb.Get(rota);
+                Assert.Equal((false, "Retorno com erro sem mensagens definidas!"), ((bool)r["Sucesso"], (string)r["MensagemRetorno"]));
+            }
         }
 
         [Theory, InlineData("SqlServer"), InlineData("Firebird")]

@@ -192,8 +192,8 @@ namespace Portal.CommercePlus.Services
                 _logIntegracaoCommercePlusRepository.Salvar(log);
 
                 // Sucesso compares received and processed counts, overriding the false set
-                // earlier.
-                result.Sucesso = result.QuantidadeRegistros == result.TotalAtualizados ? true : false;
+                // earlier. A failed or null reply reads no records and stays false.
+                result.Sucesso = result.QuantidadeRegistros > 0 && result.QuantidadeRegistros == result.TotalAtualizados ? true : false;
 
                 return result;
             }
@@ -282,9 +282,9 @@ namespace Portal.CommercePlus.Services
                             #region [ QUEBRA ORDENADA DOS DADOS DA API ]
 
                             dynamic json = JsonConvert.SerializeObject(pedido);
-                            // Orders with an empty idpedido are skipped and not counted, so they
-                            // make the page report errors.
-                            var idpedido = pedido.idpedido.ToString();
+                            // Orders with an empty or missing idpedido are skipped and not
+                            // counted, so they make the page report errors.
+                            var idpedido = pedido.idpedido?.ToString();
 
                             #endregion
 
@@ -325,7 +325,7 @@ namespace Portal.CommercePlus.Services
 
                     _logIntegracaoCommercePlusRepository.Salvar(log);
 
-                result.Sucesso = result.QuantidadeRegistros == result.TotalAtualizados ? true : false;
+                result.Sucesso = result.QuantidadeRegistros > 0 && result.QuantidadeRegistros == result.TotalAtualizados ? true : false;
 
                 return result;
             }
