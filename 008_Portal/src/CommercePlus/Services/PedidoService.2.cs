@@ -36,9 +36,8 @@ namespace Portal.CommercePlus.Services
 
                     if (!(item == null))
                     {
-                        // A file whose JSON has no idpedido makes this call throw, which stops the
-                        // loop for every remaining file.
-                        var idPedido = item.idpedido.ToString();
+                        // A file whose JSON has no idpedido gives null here and is skipped.
+                        var idPedido = item.idpedido?.ToString();
 
                         if (!string.IsNullOrEmpty(idPedido))
                         {
@@ -48,6 +47,8 @@ namespace Portal.CommercePlus.Services
                     }
                 }
 
+                // Succeeds only when every file in the folder was counted in TotalAtualizados.
+                resultadoOperacao.Sucesso = resultadoOperacao.TotalAtualizados == filePaths.Count();
                 return resultadoOperacao;
 
             }

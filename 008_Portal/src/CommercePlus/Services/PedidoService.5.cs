@@ -15,9 +15,10 @@ namespace Portal.CommercePlus.Services
     public partial class PedidoService : IPedidoService
     {
         /// <summary>
-        /// Builds an ERP sales order from one site order. Returns 1 when the order is built or when
-        /// it is a "mlfull" order, which builds nothing. Returns 0 on missing data, zero
-        /// commission, unknown customer, no convertible item, or any exception.
+        /// Builds and saves an ERP sales order from one site order. Returns 1 when the order is
+        /// saved or when it is a "mlfull" order, which builds nothing. Returns 0 on missing data,
+        /// zero commission, unknown customer, no convertible item, an unsaved header, or any
+        /// exception.
         /// </summary>
         private int CriarPedidoIxviniaArquivo(dynamic pedidoSite, string jsonPedido)
         {
@@ -81,17 +82,17 @@ namespace Portal.CommercePlus.Services
                     else
                     {
                         var skuPacote = DynamicUtil.ToInt(itemPedido.sku, true);
-                        // A plain item with sku 0 or no layout row ends the loop. Items already
-                        // added stay, and the rounding step still runs on them.
+                        // A plain item with sku 0 or no layout row is skipped; the other items are
+                        // still added.
                         if (skuPacote == 0)
-                            return;
+                            continue;
 
                         var qtdPacote = DynamicUtil.ToDecimal(itemPedido.qtd);
 
                         var codListaPreco = ObterCodigoListaPreco(entidade, skuPacote, qtdPacote);
                         var itemPedidoDto = _pedidoRepository.GetLayoutItemPedidoDto(skuPacote, qtdPacote, codListaPreco);
                         if (itemPedidoDto == null)
-                            return;
+                            continue;
 
                         var precoUnit = DynamicUtil.ToDecimal(itemPedido.precounit);
                         itensConvertidos++;
@@ -338,6 +339,16 @@ namespace Portal.CommercePlus.Services
                         pedidoIxvinia.ListaVenctos.Add(vencto2);
                     }
                 }
+
+                // The order is saved with its items and instalments; a header that is not saved
+                // (code 0) counts as not created.
+                pedidoIxvinia.CodPedido = _pedidoRepository.PostLayoutPedido(pedidoIxvinia, entidade.CodListaPrecoPromocional);
+                if (pedidoIxvinia.CodPedido <= 0)
+                    return 0;
+                pedidoIxvinia.ListaItens = _pedidoRepository.PostLayoutItensPedido(pedidoIxvinia);
+                if (_configCommercePlus.GerarVenctoPedido && pedidoIxvinia.ListaVenctos.Count > 0)
+                    _pedidoRepository.PostLayoutVencPedido(pedidoIxvinia);
+                _pedidoRepository.TotalizarPedido(pedidoIxvinia);
 
                 return 1;
             }
