@@ -48,7 +48,7 @@ public class LogIntegracaoCommercePlusRepository : ILogIntegracaoCommercePlusRep
         }
         catch
         {
-            return true;
+            return false;
         }
     }
 }
