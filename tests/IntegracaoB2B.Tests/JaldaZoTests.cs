@@ -8,9 +8,9 @@ namespace IntegracaoB2B.Tests
         const string Rota = "JaldaZo/Produto/";
 
         // Produto 10: marca M1 e grupo 1 ainda fora da loja; 20: marca M2 e grupo 2 já na loja; 30: já anunciado (RefProdutoSite 555).
-        static Ambiente Novo(bool marcaNaLoja = true)
+        static Ambiente Novo(bool marcaNaLoja = true, Action<JsonObject> ajustar = null)
         {
-            var amb = new Ambiente("JaldaZo");
+            var amb = new Ambiente("JaldaZo", ajustar);
             amb.Executar(@"INSERT INTO Empresas (Codigo, Nome, EmpresaEstoque, EmpresaListaPreco) VALUES (1, 'Loja', 1, 1);
 INSERT INTO Marcas (Codigo, Nome, DescricaoSite, Observacao) VALUES ('M1', 'Marca Um', '', NULL), ('M2', 'Marca Dois', 'Dois', '7');
 INSERT INTO Grupos (Codigo, Nome, IdSite) VALUES (1, 'Filtros', NULL), (2, 'Velas', 3);
@@ -63,6 +63,16 @@ INSERT INTO SincProduto (CodProduto, CodPlataforma) VALUES (10, 1), (10, 1), (20
 
             ret = amb.Get(Rota + "SincronizarProdutos");
             Assert.False((bool)ret["ExisteProximaPagina"]);
+        }
+
+        [Fact]
+        public void Recusa_sem_corpo_chega_com_o_status()
+        {
+            // Endereço da loja com o caminho errado: cada chamada volta 404 sem corpo.
+            using var amb = Novo(ajustar: c => c["UrlApiJaldaZo"] = Ambiente.UrlPlataformas + "/loja");
+            var ret = amb.Get(Rota + "SincronizarProdutos");
+            Assert.Equal((0, false), ((int)ret["TotalAtualizados"], (bool)ret["Sucesso"]));
+            Assert.Equal("Registro não encontrado, Registro não encontrado, Registro não encontrado - Códigos Atualizados: ", (string)ret["MensagemRetorno"]);
         }
 
         [Fact]

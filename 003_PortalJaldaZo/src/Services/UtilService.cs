@@ -145,10 +145,10 @@ namespace Portal.JaldaZo.Services
                     ret.Status = (int)response.StatusCode;
                     ret.Sucesso = false;
 
-                    // The error body is read as a JSON object. Its descricao value is appended
-                    // after the status message for every failing code, including 402 and 403. A
-                    // body that is not JSON ends in the catch below.
-                    dynamic? data = JsonConvert.DeserializeObject<ExpandoObject>(result);
+                    // The error body is read as a JSON object. Its descricao value, when there is
+                    // one, is appended after the status message for every failing code, including
+                    // 402 and 403. A body that is not JSON ends in the catch below.
+                    var data = JsonConvert.DeserializeObject<ExpandoObject>(result) as IDictionary<string, object>;
 
                     switch ((int)response.StatusCode)
                     {
@@ -168,7 +168,8 @@ namespace Portal.JaldaZo.Services
                             ret.Mensagens.Add($"End-Point {url} não encontrada"); break;
                     }
 
-                    ret.Mensagens.Add(data.descricao);
+                    if (data != null && data.TryGetValue("descricao", out var descricao))
+                        ret.Mensagens.Add(descricao?.ToString());
                 }
 
                 return ret;
@@ -213,8 +214,8 @@ namespace Portal.JaldaZo.Services
                 content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
                 var response = httpClient.PutAsync(requestUri, content).Result;
                 var result = await response.Content.ReadAsStringAsync();
-                // The body is parsed before the status check, but descricao is only used for 422.
-                dynamic? data = JsonConvert.DeserializeObject<ExpandoObject>(result);
+                // The body is parsed only for 422, the one status whose descricao is used.
+                var data = (int)response.StatusCode == 422 ? JsonConvert.DeserializeObject<ExpandoObject>(result) as IDictionary<string, object> : null;
 
                 if (response.StatusCode == HttpStatusCode.OK || response.StatusCode == HttpStatusCode.Created || response.StatusCode == HttpStatusCode.NoContent)
                 {
@@ -239,7 +240,8 @@ namespace Portal.JaldaZo.Services
                             break;
                         case 422:
                             ret.Mensagens.Add($"Erro ao processar requisição");
-                            ret.Mensagens.Add(data.descricao);
+                            if (data != null && data.TryGetValue("descricao", out var descricao))
+                                ret.Mensagens.Add(descricao?.ToString());
                             break;
                         case 404:
                             ret.Mensagens.Add($"Registro não encontrado");
@@ -285,10 +287,12 @@ namespace Portal.JaldaZo.Services
             httpClient.DefaultRequestHeaders.Add("Accept", "application/json");
             httpClient.DefaultRequestHeaders.Add("X-Api-Key", _configJaldaZo.TokenJaldaZo);
             httpClient.DefaultRequestHeaders.Add("X-User-Email", _configJaldaZo.UserEmailJaldaZo);
-            // The response status is not inspected, so the result always reports 200 and success.
-            // The body is read and discarded.
+            // Any 2xx status counts as success, and the actual code is kept in Status. The body is
+            // read and discarded.
             var response = httpClient.DeleteAsync(requestUri).Result;
             await response.Content.ReadAsStringAsync();
+            ret.Status = (int)response.StatusCode;
+            ret.Sucesso = response.IsSuccessStatusCode;
 
             return ret;
         }
