@@ -66,6 +66,43 @@ INSERT INTO SincProduto (CodProduto, CodPlataforma) VALUES (10, 1), (10, 1), (20
         }
 
         [Fact]
+        public void SincronizarProdutos_envia_textos_com_aspas_e_barra_e_a_promocao_com_saldo()
+        {
+            using var amb = Novo();
+            amb.Carregar("jaldazo", "produtos", new[] { new { id = 555, sku = "30", nome = "antigo" } });
+            amb.Executar(@"UPDATE Marcas SET Nome = 'Marca ""Um""' WHERE Codigo = 'M1';
+UPDATE Grupos SET Nome = 'Filtros 3/4""' WHERE Codigo = 1;
+UPDATE Produtos SET NumFabricante = 'F\10' WHERE Codigo = 10;
+UPDATE ProdutosAnuncio SET Descricao = 'Vela 14"" ignicao' WHERE CodProduto = 20;
+UPDATE ItemListaPreco SET QuantPromocao = 5, QuantVendida = 2 WHERE CodLista = 2;
+INSERT INTO ItemListaPreco (Empresa, CodLista, CodProduto, PrecoVenda1, QuantPromocao, QuantVendida) VALUES (1, 2, 30, 35, 3, 3);");
+            Assert.Equal(3, (int)amb.Get(Rota + "SincronizarProdutos")["TotalAtualizados"]);
+            Assert.Equal("Marca \"Um\"", (string)amb.Dados("jaldazo", "marcas").Single(m => (string)m["codigo_referencia"] == "M1")["nome"]);
+            Assert.Equal("Filtros 3/4\"", (string)amb.Dados("jaldazo", "categorias").Single(c => (string)c["codigo_referencia"] == "1")["nome"]);
+            var p10 = Produto(amb, "10");
+            Assert.Equal(("F\\10 - FABRICANTE Marca \"Um\" - Filtro de oleo", "F\\10"), ((string)p10["nome"], (string)p10["configuracoes"]["codigoAuxiliar"]));
+            Assert.Equal("Vela 14\" ignicao", (string)Produto(amb, "20")["nome"]);
+            // Promoção limitada: vale enquanto a quantidade vendida não chega à da promoção.
+            Assert.Equal(90m, (decimal)p10["precificacao_promocional"]["preco_promocional"]);
+            Assert.Null(Produto(amb, "30")["precificacao_promocional"]);
+        }
+
+        [Fact]
+        public void Linha_de_sincronizacao_criada_depois_da_leitura_fica_pendente()
+        {
+            using var amb = Novo();
+            amb.Carregar("jaldazo", "produtos", new[] { new { id = 555, sku = "30", nome = "antigo" } });
+            // Mais tarde no mesmo dia, depois da leitura do lote.
+            var depois = DateTime.Today.AddDays(1).AddMilliseconds(-3);
+            amb.Executar(@"INSERT INTO SincProduto (CodProduto, CodPlataforma, DataCriacao) VALUES (20, 1, @depois);
+INSERT INTO SincEstoqueProduto (CodProduto, CodPlataforma, EmpresaEstoque, DataCriacao) VALUES (30, 1, 1, GETDATE()), (30, 1, 1, @depois);", new { depois });
+            Assert.Equal(3, (int)amb.Get(Rota + "SincronizarProdutos")["TotalAtualizados"]);
+            Assert.Equal(1, (int)amb.Get(Rota + "SincronizarEstoque")["TotalAtualizados"]);
+            Assert.Equal(new[] { 20 }, amb.Consultar("SELECT CodProduto FROM SincProduto WHERE FlagAtualizado = 0").Select(r => (int)r.CodProduto));
+            Assert.Equal(new[] { 30 }, amb.Consultar("SELECT CodProduto FROM SincEstoqueProduto WHERE FlagAtualizado = 0").Select(r => (int)r.CodProduto));
+        }
+
+        [Fact]
         public void Recusa_sem_corpo_chega_com_o_status()
         {
             // Endereço da loja com o caminho errado: cada chamada volta 404 sem corpo.

@@ -315,7 +315,7 @@ public class ProdutoService : IProdutoService
             // The trimmed code sent as codigo_referencia is the same value later sent as "marca"
             // in the product JSON.
             json.Append($"  \"codigo_referencia\": \"{marca.Codigo.Trim()}\", ");
-            json.Append($"  \"nome\" : \"{marca.Descricao.Trim()}\"");
+            json.Append($"  \"nome\" : {Newtonsoft.Json.JsonConvert.ToString(marca.Descricao.Trim())}");
             json.Append(" }");
 
             string url = $"{_configJaldaZo.UrlApiJaldaZo}/marcas";
@@ -352,9 +352,9 @@ public class ProdutoService : IProdutoService
             // codigo_referencia is the group code, which the product JSON later sends inside
             // "categorias".
             json.Append($"  \"codigo_referencia\": \"{grupo.Codigo}\", ");
-            json.Append($"  \"nome\": \"{grupo.Nome.Trim()}\", ");
+            json.Append($"  \"nome\": {Newtonsoft.Json.JsonConvert.ToString(grupo.Nome.Trim())}, ");
             json.Append($"  \"menu_principal\": true, ");
-            json.Append($"  \"descricao\": \"{grupo.Nome.Trim()}\"");
+            json.Append($"  \"descricao\": {Newtonsoft.Json.JsonConvert.ToString(grupo.Nome.Trim())}");
             json.Append('}');
 
             string url = $"{_configJaldaZo.UrlApiJaldaZo}/categorias";
@@ -436,10 +436,10 @@ public class ProdutoService : IProdutoService
         json.Append("  \"sob_consulta\": false,");
         json.Append($"  \"tempo_preparacao\" : {produto.Disponibilidade},");
         json.Append($"  \"garantia\" : {produto.Garantia},");
-        json.Append($"  \"nome\": \"{nomeProduto.Trim()}\",");
-        json.Append($"  \"seo_descricao\": \"{nomeProduto.Trim()}\",");
+        json.Append($"  \"nome\": {Newtonsoft.Json.JsonConvert.ToString(nomeProduto.Trim())},");
+        json.Append($"  \"seo_descricao\": {Newtonsoft.Json.JsonConvert.ToString(nomeProduto.Trim())},");
         if (!string.IsNullOrEmpty(seoKeywords))
-            json.Append($"  \"seo_keywords\": \"{seoKeywords.Trim()}\", ");
+            json.Append($"  \"seo_keywords\": {Newtonsoft.Json.JsonConvert.ToString(seoKeywords.Trim())}, ");
         json.Append($"  \"marca\" : \"{produto.CodMarca.Trim()}\",");
         if (categoria.Length > 0)
             json.Append(categoria);
@@ -450,7 +450,7 @@ public class ProdutoService : IProdutoService
             json.Append($"  \"codigo_ean\": \"{produto.CodigoBarras}\",");
         if (!string.IsNullOrEmpty(produto.CodigoNCM))
             json.Append($"  \"codigo_ncm\": \"{produto.CodigoNCM}\",");
-        json.Append($"  \"descricao\": \"{produto.DescricaoCompleta.Trim()}\",");
+        json.Append($"  \"descricao\": {Newtonsoft.Json.JsonConvert.ToString(produto.DescricaoCompleta.Trim())},");
         json.Append("  \"precificacao\": {");
         json.Append($"    \"preco_listagem\" : {precoVenda}, ");
         json.Append($"    \"preco_venda\": {precoVenda}");
@@ -495,7 +495,7 @@ public class ProdutoService : IProdutoService
         if (!string.IsNullOrEmpty(produto.NumFabricante))
         {
             json.Append(", \"configuracoes\": {");
-            json.Append($"    \"codigoAuxiliar\": \"{produto.NumFabricante.Trim()}\"");
+            json.Append($"    \"codigoAuxiliar\": {Newtonsoft.Json.JsonConvert.ToString(produto.NumFabricante.Trim())}");
             json.Append("  }");
         }
         json.Append('}');

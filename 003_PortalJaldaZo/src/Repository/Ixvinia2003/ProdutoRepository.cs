@@ -318,7 +318,7 @@ namespace Portal.JaldaZo.Repository.Ixvinia2003
 
         /// <summary>
         /// Marks the product's pending sync rows on this platform with produto.Atualizado, up to
-        /// the day of produto.DataCriacao.
+        /// the moment of produto.DataCriacao.
         /// </summary>
         public void AtualizarSincProduto(Produto produto)
         {
@@ -330,10 +330,10 @@ namespace Portal.JaldaZo.Repository.Ixvinia2003
                 sql.AppendLine("Update SincProduto Set FlagAtualizado = @Atualizado ");
                 sql.AppendLine("where CodProduto = @CodProduto");
                 sql.AppendLine("  and CodPlataforma = @CodPlataforma");
-                // The comparison uses only the date part, so every pending row dated on or before
-                // that calendar day is flagged, including rows created later that same day.
-                // DataCriacao comes from GetDate() in GetSelectPadrao.
-                sql.AppendLine("  and Cast(DataCriacao as Date) <= Cast(@DataCriacao as Date)");
+                // Only rows created up to the moment of the read are flagged, so a row created
+                // after it stays pending for the next batch. DataCriacao comes from GetDate() in
+                // GetSelectPadrao.
+                sql.AppendLine("  and DataCriacao <= @DataCriacao");
 
                 par.Add("@Atualizado", produto.Atualizado);
                 par.Add("@CodProduto", produto.IdProduto);
@@ -376,7 +376,7 @@ namespace Portal.JaldaZo.Repository.Ixvinia2003
                 sql.AppendLine("where Sinc.CodProduto = @CodProduto");
                 sql.AppendLine("  and Sinc.CodPlataforma = @CodPlataforma");
                 sql.AppendLine("  and Sinc.EmpresaEstoque = E.EmpresaEstoque");
-                sql.AppendLine("  and Cast(Sinc.DataCriacao as Date) <= Cast(@DataCriacao as Date)");
+                sql.AppendLine("  and Sinc.DataCriacao <= @DataCriacao");
 
                 par.Add("@Atualizado", produto.Atualizado);
                 par.Add("@CodProduto", produto.IdProduto);
@@ -496,7 +496,7 @@ namespace Portal.JaldaZo.Repository.Ixvinia2003
             sql.AppendLine("                                              (ListaPromocao.DataValidade is not null and");
             sql.AppendLine("                                              ListaPromocao.DataValidade >= GETDATE()))");
             sql.AppendLine("                                          and (ListaPromocao.QuantPromocao = 0");
-            sql.AppendLine("                                               or ListaPromocao.QuantPromocao < ListaPromocao.QuantVendida)");
+            sql.AppendLine("                                               or ListaPromocao.QuantVendida < ListaPromocao.QuantPromocao)");
             sql.AppendLine("left join ListaPreco LPP on LPP.Codigo = ListaPromocao.CodLista");
             sql.AppendLine("                        and LPP.Empresa = ListaPromocao.Empresa ");
             sql.AppendLine("where A.CodProduto is not null");
@@ -592,7 +592,8 @@ namespace Portal.JaldaZo.Repository.Ixvinia2003
                 Aplicacao = aplicacao,
                 AjustePreco = DynamicUtil.ToDecimal(dynProduto.AjustePreco, true),
                 Atualizado = false,
-                DataCriacao = DynamicUtil.ToDateTime(dynProduto.DataCriacao)
+                // Taken as read, milliseconds included: it bounds the sync rows flagged later.
+                DataCriacao = dynProduto.DataCriacao
             };
 
             return produto;
