@@ -119,6 +119,25 @@ namespace IntegracaoB2B.Tests
         }
 
         [Fact]
+        public void Pedido_com_item_que_falha_nao_fica_pela_metade_e_promocao_ativa_vence_a_lista_principal()
+        {
+            using var amb = Iniciar();
+            amb.Executar(@"Insert into Operacoes(Codigo) values (5); Insert into Produtos(Codigo, Descricao) values (10, 'Parafuso');
+                Insert into ListaPreco(Empresa, Codigo, FlagPrincipal, FlagPromocao) values (2, 4, 1, 0), (2, 6, 0, 1);
+                Insert into ItemListaPreco(Empresa, CodLista, CodProduto) values (2, 4, 10), (2, 6, 10)");
+            var pedido = Pedido("obs", new { CodProduto = 10, NumSeqItem = 1, Quantidade = 1, Valor = 61.81 });
+
+            // Sem a empresa de estoque o item não entra, e o cabeçalho também não fica.
+            amb.Executar("Update Empresas set EmpresaEstoque = null");
+            Assert.Equal(HttpStatusCode.BadRequest, Enviar(amb, "Obdador/Pedido/GerarPedido", "OrderKey", "chave-pedidos", pedido).StatusCode);
+            Assert.Empty(amb.Consultar("Select * from Pedidos"));
+
+            amb.Executar("Update Empresas set EmpresaEstoque = 2");
+            Assert.Equal(HttpStatusCode.OK, Enviar(amb, "Obdador/Pedido/GerarPedido", "OrderKey", "chave-pedidos", pedido).StatusCode);
+            Assert.Equal(new[] { "2|6" }, Linhas(amb, "Select P.CodPedido, M.CodListaPreco from Pedidos P join MovEstoque M on M.CodPedido = P.CodPedido"));
+        }
+
+        [Fact]
         public void Chave_errada_produto_recusado_e_pedido_sem_produto_conhecido()
         {
             using var amb = Iniciar();

@@ -89,20 +89,23 @@ namespace Portal.Obdador.Repository.IXVINIA2003
                 if (_dbConnection.State == ConnectionState.Closed)
                     _dbConnection.Open();
 
+                // Header, items, lots and notes go in one transaction: a failure in any of them
+                // rolls back the whole order when the transaction is disposed without a commit.
+                using var transacao = _dbConnection.BeginTransaction();
+
                 // Zero affected rows returns 0 without inserting items. A saved order always
                 // returns its number, which is nonzero unless the sequence yields 0.
-                var rowsAfected = _dbConnection.Execute(sql.ToString(), param);
+                var rowsAfected = _dbConnection.Execute(sql.ToString(), param, transacao);
                 if (rowsAfected <= 0)
                     return 0;
 
-                // Items are written only after the header row exists. The header and the items run
-                // as separate commands with no transaction here, so an item failure leaves the
-                // header and earlier items written.
-                IncluirItensPedido(pedido);
+                // Items are written only after the header row exists.
+                IncluirItensPedido(pedido, transacao);
 
                 if (pedido.ListaObservacoes != null && pedido.ListaObservacoes.Count > 0)
-                    IncluirObservacoes(pedido);
+                    IncluirObservacoes(pedido, transacao);
 
+                transacao.Commit();
                 return pedido.CodPedido;
             }
             catch (Exception ex)
@@ -121,7 +124,7 @@ namespace Portal.Obdador.Repository.IXVINIA2003
                 throw new Exception(log.Observacoes);
             }
 
-            void IncluirObservacoes(Pedido pedidoObs)
+            void IncluirObservacoes(Pedido pedidoObs, IDbTransaction transacao)
             {
                 var sqlObs = new System.Text.StringBuilder();
                 var paramObs = new Dictionary<string, object>();
@@ -140,7 +143,7 @@ namespace Portal.Obdador.Repository.IXVINIA2003
                     paramObs.Add("@ImpPedido", obs.FlagImpPedido);
                     paramObs.Add("@ImpNota", obs.FlagImpNota);
                     paramObs.Add("@Origem", obs.Origem);
-                    _dbConnection.Execute(sqlObs.ToString(), paramObs);
+                    _dbConnection.Execute(sqlObs.ToString(), paramObs, transacao);
                 }
             }
         }
@@ -235,7 +238,7 @@ namespace Portal.Obdador.Repository.IXVINIA2003
             return seq == null || seq?.Count == 0 ? 1 : DynamicUtil.ToInt(seq?[0].Seq);
         }
 
-        private void IncluirItensPedido(Pedido pedido)
+        private void IncluirItensPedido(Pedido pedido, IDbTransaction transacao)
         {
             var sql = new System.Text.StringBuilder();
             var param = new Dictionary<string, object>();
@@ -255,7 +258,7 @@ namespace Portal.Obdador.Repository.IXVINIA2003
                 try
                 {
                     sql.AppendLine("Select TipoBaixaEstoquePedido from Operacoes where Codigo = @CodOperacao");
-                    dynamic oper = _dbConnection.Query<dynamic>(sql.ToString(), new { CodOperacao = pedido.CodOperacao }, buffered: true);
+                    dynamic oper = _dbConnection.Query<dynamic>(sql.ToString(), new { CodOperacao = pedido.CodOperacao }, transacao, buffered: true);
                     if (oper != null && oper?.Count > 0)
                         tipoBaixaEstoquePedido = DynamicUtil.ToInt(oper?[0].TipoBaixaEstoquePedido, true);
                 }
@@ -328,7 +331,7 @@ namespace Portal.Obdador.Repository.IXVINIA2003
                 {
                     // Each item draws its own entry number before its insert, and the auxiliary
                     // rows reuse it.
-                    var numLancamento = GetProximaSequenciaMovEstoque();
+                    var numLancamento = GetProximaSequenciaMovEstoque(transacao);
                     param.Clear();
                     // Item rows take the company from configuration, while the header takes it
                     // from the order.
@@ -355,7 +358,7 @@ namespace Portal.Obdador.Repository.IXVINIA2003
                     // The price type comes from configuration, so it is the same for every item.
                     param.Add("@TipoPreco", (int)_configObdador.PrecoVendaSelecionado);
                     param.Add("@AliqIpi", item.AliqIPI);
-                    var rowsAfected = _dbConnection.Execute(sql.ToString(), param);
+                    var rowsAfected = _dbConnection.Execute(sql.ToString(), param, transacao);
 
                     #region Estoque Auxiliar
                     // Auxiliary stock is written only when the main row was inserted and the item
@@ -400,7 +403,7 @@ namespace Portal.Obdador.Repository.IXVINIA2003
                     paramAux.Add("@Quant", aux.QuantAtendida);
                     paramAux.Add("@CodOperacao", pedido.CodOperacao);
                     paramAux.Add("@Empresa", _configObdador.IdEmpresa);
-                    _dbConnection.Execute(sqlAux.ToString(), paramAux);
+                    _dbConnection.Execute(sqlAux.ToString(), paramAux, transacao);
                 }
             }
         }
@@ -408,7 +411,7 @@ namespace Portal.Obdador.Repository.IXVINIA2003
         /// <summary>
         /// Pega a próxima sequencia da tabela de MovEstoque
         /// </summary>
-        private int GetProximaSequenciaMovEstoque()
+        private int GetProximaSequenciaMovEstoque(IDbTransaction transacao)
         {
             var sql = new System.Text.StringBuilder();
             sql.AppendLine("Declare @seq int ");
@@ -421,7 +424,7 @@ namespace Portal.Obdador.Repository.IXVINIA2003
 
             if (_dbConnection.State == ConnectionState.Closed)
                 _dbConnection.Open();
-            dynamic seq = _dbConnection.QueryAsync(sql.ToString(), new { Empresa = _configObdador.IdEmpresa }).Result;
+            dynamic seq = _dbConnection.QueryAsync(sql.ToString(), new { Empresa = _configObdador.IdEmpresa }, transacao).Result;
             // When the procedure yields no row, numbering falls back to 1.
             return seq != null && seq?.Count > 0 ? DynamicUtil.ToInt(seq?[0].Seq) : 1;
         }

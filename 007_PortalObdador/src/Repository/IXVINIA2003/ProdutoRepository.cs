@@ -265,6 +265,9 @@ namespace Portal.Obdador.Repository.IXVINIA2003
                 sbSql.AppendLine("                                  and ListaCustos.Empresa = Emp.EmpresaEstoque");
                 sbSql.AppendLine($"left join Operacoes Op {sNoLock} on Op.codigo = @CodOperacao ");
                 sbSql.AppendLine("where Prod.Codigo = @Produto");
+                // A row other than the main one joins only as an active promotion, so the
+                // promotion comes before the main price list.
+                sbSql.AppendLine("order by ILP.FlagPrincipal");
 
                 parameters.Add("@Empresa", _configObdador.IdEmpresa);
                 parameters.Add("@Produto", codProduto);
@@ -278,7 +281,7 @@ namespace Portal.Obdador.Repository.IXVINIA2003
                 var produtos = _dbConnection.QueryAsync(sbSql.ToString(), parameters);
 
                 // Null means the product code does not exist. When the main row and a promotion
-                // both match, only the first row is used, in no fixed order.
+                // both match, the promotion's row is used.
                 if (produtos.Result == null || produtos.Result.Count() == 0)
                     return null;
                 else
