@@ -119,6 +119,17 @@ namespace IntegracaoB2B.Tests
         }
 
         [Fact]
+        public void Fornecedor_recusado_por_chave_errada_segue_pendente()
+        {
+            using var amb = new Ambiente("Obdador", c => c["ProviderKey"] = "chave-vencida");
+            amb.Executar("Insert into Entidades(Codigo, RazaoSocial, NumCnpj) values ('F0001', 'Fornecedora Beta SA', 98765432000110); Insert into SincEntidade(CodEntidade, CodPlataforma) values ('F0001', 3)");
+
+            var f = amb.Get("Obdador/Entidade/SincronizarFornecedores");
+            Assert.Equal((0, false, false), ((int)f["TotalAtualizados"], (bool)f["Sucesso"], (bool)f["ExisteProximaPagina"]));
+            Assert.Single(amb.Consultar("Select * from SincEntidade where FlagAtualizado = 0"));
+        }
+
+        [Fact]
         public void Pedido_com_item_que_falha_nao_fica_pela_metade_e_promocao_ativa_vence_a_lista_principal()
         {
             using var amb = Iniciar();

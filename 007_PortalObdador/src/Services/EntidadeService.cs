@@ -61,7 +61,7 @@ namespace Portal.Obdador.Services
                     var json = MontarJsonEntidade(entidade);
                     dynamic response = await _utilService.PostAsync(pUrl, json, _configObdador.ClientKey);
 
-                    dynamic result = JsonConvert.DeserializeObject<System.Dynamic.ExpandoObject>(response.ToString());
+                    dynamic result = JsonConvert.DeserializeObject<System.Dynamic.ExpandoObject>(Convert.ToString(response));
                     if (result != null)
                     {
                         if (result.valid)
@@ -140,7 +140,7 @@ namespace Portal.Obdador.Services
                     // Suppliers authenticate with ProviderKey, while customers use ClientKey.
                     dynamic response = await _utilService.PostAsync(pUrl, json, _configObdador.ProviderKey);
 
-                    dynamic result = JsonConvert.DeserializeObject<System.Dynamic.ExpandoObject>(response.ToString());
+                    dynamic result = JsonConvert.DeserializeObject<System.Dynamic.ExpandoObject>(Convert.ToString(response));
                     if (result != null)
                     {
                         if (result.valid)
@@ -166,16 +166,17 @@ namespace Portal.Obdador.Services
                             RegistrarLog(log);
                         }
                     }
-                    // This runs whether the service accepted or rejected the record, so a
-                    // rejection survives only in the integration log.
-                    _entidadeRepository.AtualizarSincEntidade(entidade);
-
                     //se o resultado da chamada Post retornar não autorizado, interromper o envio!
-                    if (result.mensagem.Equals("Acesso não autorizado"))
+                    // The refused supplier stays pending, so it is sent again on the next run.
+                    if (result != null && result.mensagem.Equals("Acesso não autorizado"))
                     {
                         ret.ExisteProximaPagina = false;
                         break;
                     }
+
+                    // Past the unauthorized stop, this runs whether the service accepted or
+                    // rejected the record, so a rejection survives only in the integration log.
+                    _entidadeRepository.AtualizarSincEntidade(entidade);
                 }
 
                 // After an unauthorized break the remaining records count as not updated, so the

@@ -161,6 +161,8 @@ namespace Portal.Obdador.Repository.IXVINIA2003
                 sqlComando.AppendLine("Update SincEntidade Set FlagAtualizado = 1 ");
                 sqlComando.AppendLine("Where CodEntidade = @Entidade ");
                 sqlComando.AppendLine("  and CodPlataforma = @Plataforma");
+                // Queue rows created after the one that was read stay pending for the next run.
+                sqlComando.AppendLine("  and (DataCriacao <= @DataCriacao or DataCriacao is null)");
 
                 parametros.Add("@Entidade", entidade.Codigo);
                 parametros.Add("@Plataforma", _configObdador.CodigoPlataforma);
@@ -246,7 +248,9 @@ namespace Portal.Obdador.Repository.IXVINIA2003
                 Complemento = DynamicUtil.ToString(dynEntidade.Complemento),
                 Cep = DynamicUtil.ToInt(dynEntidade.Cep),
                 CodIbge = DynamicUtil.ToInt(dynEntidade.CodIBGE),
-                DataCriacao = DynamicUtil.ToDateTime(dynEntidade.DataCriacao),
+                // Kept as read, milliseconds included, because AtualizarSincEntidade compares it
+                // with the queue row's DataCriacao.
+                DataCriacao = (DateTime?)dynEntidade.DataCriacao,
             };
 
             return entidade;
