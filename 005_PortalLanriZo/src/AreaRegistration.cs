@@ -83,6 +83,8 @@ namespace Portal.LanriZo
             configLanriZo.IgnorarCodBarrasPrincipal = (configuration[$"{procurar}{nameof(configLanriZo.IgnorarCodBarrasPrincipal)}"] != null && Convert.ToBoolean(configuration[$"{procurar}{nameof(configLanriZo.IgnorarCodBarrasPrincipal)}"]));
             configLanriZo.UrlImagens = configuration[$"{procurar}{nameof(configLanriZo.UrlImagens)}"] ?? string.Empty;
             configLanriZo.UrlApiIntegracaoIxvinia = configuration[$"{procurar}{nameof(configLanriZo.UrlApiIntegracaoIxvinia)}"] ?? string.Empty;
+            configLanriZo.UsuarioApiIxvinia = configuration[$"{procurar}{nameof(configLanriZo.UsuarioApiIxvinia)}"] ?? string.Empty;
+            configLanriZo.SenhaApiIxvinia = configuration[$"{procurar}{nameof(configLanriZo.SenhaApiIxvinia)}"] ?? string.Empty;
             configLanriZo.ForcarAtualizacaoEntidade = (configuration[$"{procurar}{nameof(configLanriZo.ForcarAtualizacaoEntidade)}"] != null && Convert.ToBoolean(configuration[$"{procurar}{nameof(configLanriZo.ForcarAtualizacaoEntidade)}"]));
             configLanriZo.TipoEntidade = configuration[$"{procurar}{nameof(configLanriZo.TipoEntidade)}"] ?? "X";
             configLanriZo.LancarFreteEmDespesas = (configuration[$"{procurar}{nameof(configLanriZo.LancarFreteEmDespesas)}"] != null && Convert.ToBoolean(configuration[$"{procurar}{nameof(configLanriZo.LancarFreteEmDespesas)}"]));

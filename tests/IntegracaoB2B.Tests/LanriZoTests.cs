@@ -7,9 +7,9 @@ namespace IntegracaoB2B.Tests
     {
         static JsonNode J(string json) => JsonNode.Parse(json.Replace('\'', '"'));
 
-        static Ambiente Novo()
+        static Ambiente Novo(Action<JsonObject> ajustar = null)
         {
-            var amb = new Ambiente("LanriZo");
+            var amb = new Ambiente("LanriZo", ajustar);
             amb.Carregar("lanrizo", "acessos", J("[{'email':'integracao@loja.example','senha':'senha-lanrizo','token':'token-lanrizo'}]"));
             amb.Carregar("lanrizo", "integracoes", J("[{'integracao_id':1,'descricao_plataforma':'Loja A','plataforma_id':10,'plataforma':'A'}," +
                                                      "{'integracao_id':2,'descricao_plataforma':'Loja B','plataforma_id':20,'plataforma':'B'}]"));
@@ -100,8 +100,9 @@ namespace IntegracaoB2B.Tests
         [Fact]
         public void ProcessarPedidos_importa_os_pedidos_da_plataforma_pela_api_do_erp()
         {
-            using var amb = Novo();
-            amb.Executar("Insert into tbEntidade(IdEntidade, NumCNPJ, RazaoSocial) values ('C000010', '12345678000199', 'ACME LTDA')");
+            using var amb = Novo(c => c["UsuarioApiIxvinia"] = "integracao_loja");
+            // O fornecedor com o documento da compradora não é o cliente do pedido.
+            amb.Executar("Insert into tbEntidade(IdEntidade, IdTipoEntidade, NumCNPJ, RazaoSocial) values ('C000010', 'C', '12345678000199', 'ACME LTDA'), ('F000001', 'F', '98765432100', 'FORNECEDOR')");
             var hoje = DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss");
             string Pedido(string id, int integracao, string status, string documento, string qtde, string data = null) =>
                 $"{{'pedido_id':'{id}','integracao_id':{integracao},'data':'{data ?? hoje}','status':'{status}','observacoes':'','total_frete':'10.50'," +
@@ -124,6 +125,8 @@ namespace IntegracaoB2B.Tests
             Assert.Contains("CPF/CNPJ", (string)logs[3].MensagemErro);
             Assert.Contains("Quantidade", (string)logs[4].MensagemErro);
             Assert.Equal(3, (int)amb.Consultar("Select TipoIntegracao from Cli_LogIntegracaoLanriZo").Single().TipoIntegracao);
+            // O token da API do ERP é pedido com o usuário da configuração.
+            Assert.Equal("integracao_loja", (string)amb.Dados("erp", "tokens").Single()["username"]);
 
             // Os já integrados e o cancelado não voltam à API do ERP.
             Assert.Equal(2, (int)amb.Get("LanriZo/Pedido/ProcessarPedidos")["QuantidadeRegistros"]);

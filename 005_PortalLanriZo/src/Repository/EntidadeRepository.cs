@@ -26,8 +26,8 @@ namespace Portal.LanriZo.Repository
         }
 
         /// <summary>
-        /// Returns IdEntidade as a string, or null when no entity has this tax number. The first
-        /// row is returned if several share it.
+        /// Returns IdEntidade as a string, or null when no entity of the configured TipoEntidade has
+        /// this tax number. The first row is returned if several share it.
         /// </summary>
         public string GetEntidadeDtoPorCnpj(string numCnpj)
         {
@@ -36,7 +36,7 @@ namespace Portal.LanriZo.Repository
                 var sql = new StringBuilder();
                 var cols = new Dictionary<string, object>();
 
-                sql.Append("Select IdEntidade from tbEntidade where NumCNPJ = @NumCnpj");
+                sql.Append("Select IdEntidade from tbEntidade where NumCNPJ = @NumCnpj and IdTipoEntidade = @TipoEntidade");
                 // Trimmed so padded input still matches. A null numCnpj throws and is rethrown
                 // with the message below.
                 cols.Add("@NumCnpj", numCnpj.Trim());

@@ -134,13 +134,13 @@ namespace Portal.LanriZo.Services
 
                 var client = _httpClientFactory.CreateClient();
 
-                // This is a password-grant form body. The request carries neither the Basic header
-                // nor X-Client.
+                // This is a password-grant form body with the UsuarioApiIxvinia and SenhaApiIxvinia
+                // settings. The request carries neither the Basic header nor X-Client.
                 var formContent = new FormUrlEncodedContent(new[]
                    {
                         new KeyValuePair<string, string>("grant_type", "password"),
-                        new KeyValuePair<string, string>("username", "api_usuario"),
-                        new KeyValuePair<string, string>("password", "<password>"),
+                        new KeyValuePair<string, string>("username", _configLanriZo.UsuarioApiIxvinia),
+                        new KeyValuePair<string, string>("password", _configLanriZo.SenhaApiIxvinia),
                         new KeyValuePair<string, string>("origem", "ixvinia-api")
                     });
                 var response = await client.PostAsync(requestUri, formContent);

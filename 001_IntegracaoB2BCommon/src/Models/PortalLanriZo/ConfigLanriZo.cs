@@ -25,6 +25,8 @@ namespace IntegracaoB2B.Common.Models.PortalLanriZo
         public short CodCondPagtoPadrao { get; set; }
         public int CodOperacao { get; set; }
         public string UrlApiIntegracaoIxvinia { get; set; }
+        public string UsuarioApiIxvinia { get; set; }
+        public string SenhaApiIxvinia { get; set; }
         /// <summary>
         /// Nullable, so an unset value stays distinct from false.
         /// </summary>

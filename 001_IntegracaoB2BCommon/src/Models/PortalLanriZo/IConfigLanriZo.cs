@@ -24,6 +24,8 @@ namespace IntegracaoB2B.Common.Models.PortalLanriZo
         short CodCondPagtoPadrao { get; set; }
         int CodOperacao { get; set; }
         string UrlApiIntegracaoIxvinia { get; set; }
+        string UsuarioApiIxvinia { get; set; }
+        string SenhaApiIxvinia { get; set; }
         bool? ForcarAtualizacaoEntidade { get; set; }
         string TipoEntidade { get; set; }
         bool LancarFreteEmDespesas { get; set; }
