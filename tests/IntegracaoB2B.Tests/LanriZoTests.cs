@@ -35,12 +35,16 @@ namespace IntegracaoB2B.Tests
             using var amb = Novo();
             Produtos(amb);
             amb.Executar("Insert into plSincProduto(IdProduto, IdPlataforma, FlagAtualizado) values (1, 1, 0), (2, 1, 0), (3, 1, 0)");
+            // Título com polegada, descrição com aspas tipográficas e a última imagem sem arquivo.
+            amb.Executar(@"Update prProdutoAnuncio Set Titulo = 'Chave B 1/2""', Descricao = 'Chave “cromo”' where IdProdutoAnuncio = 12;
+                Insert into tbImagem(RefTipoOrigem, RefIdOrigem, NomeArquivo) values (1, 2, 'b1.jpg'), (1, 2, '')");
 
             var r = amb.Get("LanriZo/Produto/SincronizarProdutos");
             Assert.Equal((3, 2, true), ((int)r["QuantidadeRegistros"], (int)r["TotalAtualizados"], (bool)r["ExisteProximaPagina"]));
             var produtos = amb.Dados("lanrizo", "produtos");
             Assert.Equal(new[] { "1", "2" }, produtos.Select(p => (string)p["SKU"]));
             Assert.Equal(("CHAVE A", "Ferramentas > Manuais", "10.00", "7"), ((string)produtos[0]["Titulo"], (string)produtos[0]["Categoria"], (string)produtos[0]["Preco"], (string)produtos[0]["Estoque"]));
+            Assert.Equal(("Chave B 1/2\"", "Chave \"cromo\"", "b1.jpg"), ((string)produtos[1]["Titulo"], (string)produtos[1]["Descricao"], (string)produtos[1]["Imagens"].AsArray().Single()["url"]));
             // Só o produto que já tinha RefProdutoSite leva o preço aos marketplaces (1 = PrecoVenda1, 2 = PrecoVenda5).
             Assert.Equal(new[] { "1:2:20.00", "2:2:22.00" }, amb.Dados("lanrizo", "precos").Select(p => $"{p["integracao_id"]}:{p["SKU"]}:{p["Preco"]}"));
             Assert.Equal("1", amb.Consultar("Select RefProdutoSite from prProdutoAnuncio where IdProdutoAnuncio = 11")[0].RefProdutoSite);
@@ -141,7 +145,7 @@ namespace IntegracaoB2B.Tests
             // O pedido 100, enviado do ERP, recebeu na plataforma o id 1, o mesmo número do pedido do ERP gerado pelo 5001|1.
             amb.Executar(@"Insert into tbLogIntegracao(IdUsuario, DataIntegracao, TipoIntegracao, FlagSucesso, MensagemErro, DadosEntrada, IdRegistroGerado, CodOrigem)
                      values (0, GetDate(), 0, 1, '', '', 1, '100'), (0, GetDate(), 0, 1, '', '', 1, '5001|1'), (0, GetDate(), 0, 1, '', '', 2, '7001|2'), (0, GetDate(), 0, 1, '', '', 3, '101');
-                Insert into tbEntidade(IdEntidade, NumCNPJ, NumInscricaoEstadual, RazaoSocial) values ('C000001', '1', 'ISENTO', 'MARIA'), ('T000001', '2', '', 'TRANSPORTES');
+                Insert into tbEntidade(IdEntidade, NumCNPJ, NumInscricaoEstadual, RazaoSocial) values ('C000001', '1', 'ISENTO', 'MARIA'), ('T000001', '2', '', 'EXPRESSO ""SUL""');
                 Insert into fiNotaFiscal(IdNotaFiscal, IdEmpresa, Serie, NumeroDocumento, Especie, DataEmissao, NFeChaveAcesso, IdEntidade, IdTransportadora, TipoMovimento)
                      values (901, 1, '1', 1001, 'NFE', '2026-03-05', '35260300000000000000550010000010011000000001', 'C000001', 'T000001', 2),
                             (902, 1, '1', 1002, 'NFE', '2026-03-06', '35260300000000000000550010000010021000000002', 'C000001', 'T000001', 2),
@@ -156,7 +160,7 @@ namespace IntegracaoB2B.Tests
             // 903 (pedido enviado do ERP à plataforma) e 904 (sem log) não vieram da plataforma: marcadas sem envio.
             var notas = amb.Dados("lanrizo", "notas");
             Assert.Equal(new[] { "5001:1001:05/03/2026:PGEvPg==", "7001:1002:06/03/2026:PGIvPg==" }, notas.Select(n => $"{n["pedido_id"]}:{n["nf"]}:{n["data"]}:{n["xmlNFE"]}"));
-            Assert.Equal(("ISENTO", "TRANSPORTES"), ((string)notas[0]["ie"], (string)notas[0]["transportadora"]));
+            Assert.Equal(("ISENTO", "EXPRESSO \"SUL\""), ((string)notas[0]["ie"], (string)notas[0]["transportadora"]));
             Assert.All(amb.Dados("lanrizo", "pedidos"), p => Assert.Equal("Faturado", (string)p["status"]));
             Assert.Equal(4, amb.Consultar("Select IdNotaFiscal from plSincNotaFiscal where FlagAtualizado = 1").Count);
         }

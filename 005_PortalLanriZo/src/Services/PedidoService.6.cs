@@ -19,28 +19,29 @@ namespace Portal.LanriZo.Services
         }
 
         /// <summary>
-        /// Builds the invoice text by hand. Every string field except NumeroDocumento and Status is
-        /// trimmed, so each of those must be non-null or Trim throws.
+        /// Builds the invoice text by hand; the trimmed fields are quoted and escaped as JSON strings.
+        /// Every string field except NumeroDocumento and Status is trimmed, so each of those must be
+        /// non-null or Trim throws.
         /// </summary>
         private static string MontarDadosNota(NotaFiscalDTO notaFiscal)
         {
             StringBuilder dadosNota = new StringBuilder();
             dadosNota.Append("{ ");
-            dadosNota.Append("\"rastreio\": " + "\"" + notaFiscal.CodRastreio.Trim() + "\"" + ", ");
-            dadosNota.Append("\"serie\": " + "\"" + notaFiscal.Serie.Trim() + "\"" + ", ");
+            dadosNota.Append("\"rastreio\": " + JsonConvert.ToString(notaFiscal.CodRastreio.Trim()) + ", ");
+            dadosNota.Append("\"serie\": " + JsonConvert.ToString(notaFiscal.Serie.Trim()) + ", ");
             dadosNota.Append("\"nf\": " + "\"" + notaFiscal.NumeroDocumento + "\"" + ", ");
-            dadosNota.Append("\"especie\": " + "\"" + notaFiscal.Especie.Trim() + "\"" + ", ");
+            dadosNota.Append("\"especie\": " + JsonConvert.ToString(notaFiscal.Especie.Trim()) + ", ");
             // ToShortDateString follows the current thread culture, so the date format changes
             // with the server's locale.
             dadosNota.Append("\"data\": " + "\"" + notaFiscal.DataEmissao.ToShortDateString() + "\"" + ", ");
-            dadosNota.Append("\"chaveNFE\": " + "\"" + notaFiscal.ChaveDeAcesso.Trim() + "\"" + ", ");
+            dadosNota.Append("\"chaveNFE\": " + JsonConvert.ToString(notaFiscal.ChaveDeAcesso.Trim()) + ", ");
             // produtoCFOP is always sent as an empty string.
             dadosNota.Append("\"produtoCFOP\": " + "\"\"" + ", ");
-            dadosNota.Append("\"ie\": " + "\"" + notaFiscal.NumInscricao.Trim() + "\"" + ", ");
-            dadosNota.Append("\"xmlNFE\": " + "\"" + notaFiscal.NFeXml.Trim() + "\"" + ", ");
-            dadosNota.Append("\"transportadora\": " + "\"" + notaFiscal.NomeTransportadora.Trim() + "\"" + ", ");
-            dadosNota.Append("\"formaEnvio\": " + "\"" + notaFiscal.FormaEnvio.Trim() + "\"" + ", ");
-            dadosNota.Append("\"rastreioURL\": " + "\"" + notaFiscal.UrlRastreio.Trim() + "\"" + ", ");
+            dadosNota.Append("\"ie\": " + JsonConvert.ToString(notaFiscal.NumInscricao.Trim()) + ", ");
+            dadosNota.Append("\"xmlNFE\": " + JsonConvert.ToString(notaFiscal.NFeXml.Trim()) + ", ");
+            dadosNota.Append("\"transportadora\": " + JsonConvert.ToString(notaFiscal.NomeTransportadora.Trim()) + ", ");
+            dadosNota.Append("\"formaEnvio\": " + JsonConvert.ToString(notaFiscal.FormaEnvio.Trim()) + ", ");
+            dadosNota.Append("\"rastreioURL\": " + JsonConvert.ToString(notaFiscal.UrlRastreio.Trim()) + ", ");
             // Status is the last field, so it takes no trailing comma.
             dadosNota.Append("\"status\": " + "\"" + notaFiscal.Status + "\"" + " ");
             dadosNota.Append("}");

@@ -369,11 +369,10 @@ public class ProdutoService : IProdutoService
                     throw new Exception(msgErro);
                 }
 
-                // An empty response ends the whole method with return, so integrations later in
-                // the list are not read.
+                // An empty response skips only this integration; the later ones are still read.
                 if (string.IsNullOrEmpty(ret.JsonRetorno))
                 {
-                    return;
+                    continue;
                 }
 
                 JArray categorias = (JArray)JObject.Parse(ret.JsonRetorno)["registros"];
@@ -413,12 +412,12 @@ public class ProdutoService : IProdutoService
 
         postString.Append("[{ ");
         postString.Append($"\"SKU\": \"{produto.IdProduto}\", ");
-        postString.Append($"\"Titulo\": \"{produto.Titulo.Trim()}\", ");
-        postString.Append($"\"Marca\": \"{produto.NomeMarca}\", ");
-        postString.Append($"\"Categoria\": \"{categoria.ToString().Trim()}\", ");
-        postString.Append($"\"Descricao\": \"{cleanDescricao.Trim()}\", ");
-        postString.Append($"\"Ncm\": \"{produto.NCM.Trim()}\", ");
-        postString.Append($"\"CEST\": \"{produto.CEST.Trim()}\", ");
+        postString.Append($"\"Titulo\": {JsonConvert.ToString(produto.Titulo.Trim())}, ");
+        postString.Append($"\"Marca\": {JsonConvert.ToString(produto.NomeMarca)}, ");
+        postString.Append($"\"Categoria\": {JsonConvert.ToString(categoria.ToString().Trim())}, ");
+        postString.Append($"\"Descricao\": {JsonConvert.ToString(cleanDescricao.Trim())}, ");
+        postString.Append($"\"Ncm\": {JsonConvert.ToString(produto.NCM.Trim())}, ");
+        postString.Append($"\"CEST\": {JsonConvert.ToString(produto.CEST.Trim())}, ");
         // The invariant culture keeps a dot as the decimal separator whatever the server culture
         // is. For example, 12.5 becomes "12.50".
         postString.Append($"\"Preco\": \"{produto.PrecoVenda.ToString("0.00", CultureInfo.InvariantCulture)}\", ");
@@ -439,12 +438,12 @@ public class ProdutoService : IProdutoService
 
         if (!string.IsNullOrEmpty(produto.UrlVideo))
         {
-            postString.Append($"\"Video\": \"{produto.UrlVideo.Trim()}\", ");
+            postString.Append($"\"Video\": {JsonConvert.ToString(produto.UrlVideo.Trim())}, ");
         }
 
-        postString.Append($"\"Garantia\": \"{produto.Garantia.Trim()}\", ");
+        postString.Append($"\"Garantia\": {JsonConvert.ToString(produto.Garantia.Trim())}, ");
         postString.Append($"\"PrecoCusto\": \"{produto.PrecoCusto.ToString("0.00", CultureInfo.InvariantCulture)}\", ");
-        postString.Append($"\"Fabricante\": \"{produto.NumFabricante.Trim()}\", ");
+        postString.Append($"\"Fabricante\": {JsonConvert.ToString(produto.NumFabricante.Trim())}, ");
         postString.Append($"\"Kit\": \"{(produto.EhKit ? 1 : 0)}\", ");
 
         if (produto.EhKit)
@@ -452,13 +451,13 @@ public class ProdutoService : IProdutoService
             postString.Append($"\"KitSKU\": \"Gerar id do Kit\", ");
         }
 
-        postString.Append($"\"Ean\": \"{produto.CodBarras.Trim()}\", ");
+        postString.Append($"\"Ean\": {JsonConvert.ToString(produto.CodBarras.Trim())}, ");
         postString.Append($"\"LarguraCm\": \"{produto.Largura}\", ");
         postString.Append($"\"AlturaCm\": \"{produto.Altura}\", ");
         postString.Append($"\"ComprimentoCm\": \"{produto.Comprimento}\", ");
         // Weight and package sizes use three decimals. For example, 1.25 becomes "1.250".
         postString.Append($"\"PesoKg\": \"{produto.PesoLiquido.ToString("0.000", CultureInfo.InvariantCulture)}\", ");
-        postString.Append($"\"unidade_medida\": \"{produto.IdUniVenda.Trim()}\", ");
+        postString.Append($"\"unidade_medida\": {JsonConvert.ToString(produto.IdUniVenda.Trim())}, ");
 
         postString.Append($"\"LarguraEmbalagemCm\" : \"{produto.LarguraEmb.ToString("0.000", CultureInfo.InvariantCulture)}\", ");
         postString.Append($"\"AlturaEmbalagemCm\" : \"{produto.AlturaEmb.ToString("0.000", CultureInfo.InvariantCulture)}\", ");
@@ -466,11 +465,11 @@ public class ProdutoService : IProdutoService
 
         // DescricaoCurta is the last fixed field, so it has no trailing comma. The optional
         // MetaTag and Imagens blocks below open with their own leading comma instead.
-        postString.Append($"\"DescricaoCurta\": \"{produto.DescricaoCurta.Trim()}\" ");
+        postString.Append($"\"DescricaoCurta\": {JsonConvert.ToString(produto.DescricaoCurta.Trim())} ");
 
         if (!string.IsNullOrEmpty(produto.PalavrasChave))
         {
-            postString.Append($", \"MetaTag\": \"{produto.PalavrasChave}\" ");
+            postString.Append($", \"MetaTag\": {JsonConvert.ToString(produto.PalavrasChave)} ");
         }
 
         if (produto.UrlImagens != null && produto.UrlImagens.Count() > 0)
@@ -483,11 +482,11 @@ public class ProdutoService : IProdutoService
                 if (!string.IsNullOrEmpty(url))
                 {
                     postString.Append("{ ");
-                    postString.Append($"\"url\": \"{url.Trim()}\"");
-                    // The counter includes empty URLs that were skipped, and the comparison is
-                    // against the full count. Whether a separator follows therefore depends on the
-                    // position in the whole list, not among the written entries.
-                    if (i < produto.UrlImagens.Count())
+                    postString.Append($"\"url\": {JsonConvert.ToString(url.Trim())}");
+                    // The counter includes empty URLs that were skipped. A separator follows only
+                    // when a non-empty URL comes later in the list, so empty entries at the end
+                    // leave no trailing comma.
+                    if (produto.UrlImagens.Skip(i).Any(u => !string.IsNullOrEmpty(u)))
                     {
                         postString.Append(" }, ");
                     }
@@ -498,9 +497,11 @@ public class ProdutoService : IProdutoService
                 }
             }
 
+            // No variations block is written (the ERP read gives none), so nothing follows the
+            // images and no separator is added.
             if (produto.Variacoes != null && produto.Variacoes.Any())
             {
-                postString.Append(" ], ");
+                postString.Append(" ] ");
             }
             else
             {
