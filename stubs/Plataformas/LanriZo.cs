@@ -14,7 +14,7 @@
 //     POST /pedidos/{pedido}/integracao/{integracao} (a nota do pedido) guarda a nota em "notas" e põe o status
 //     enviado no pedido; pedido desconhecido ou sem nf/chaveNFE: 404/400 {message}.
 //     POST /clientes/integracao ({codigo, documento, nome, ie}) guarda o cliente em "clientes" pelo documento e
-//     responde o id em texto puro; sem documento ou nome, 400 [{"Message": "..."}].
+//     responde o id em texto puro; sem documento ou nome, 400 [{"Message": "..."}, ...] (um por campo que falta).
 //     POST /pedidos ({cliente, codigo, produtos}) guarda o pedido do ERP em "pedidos_erp" e responde {id, chave}
 //     (chave = codigo); cliente desconhecido ou pedido sem produtos: 400 {message}.
 using System.Globalization;
@@ -111,12 +111,11 @@ namespace Plataformas
                 if (!AutorizadoV2(armazem, req))
                     return Results.Text("[{\"Message\": \"Não autorizado\"}]", "application/json", statusCode: 401);
                 var documento = Armazem.Texto(cliente?["documento"]);
-                var erro = cliente == null ? "JSON inválido"
-                    : string.IsNullOrWhiteSpace(documento) || !documento.All(char.IsDigit) ? "O documento (CPF/CNPJ) do cliente é obrigatório"
-                    : string.IsNullOrWhiteSpace(Armazem.Texto(cliente["nome"])) ? "O nome do cliente é obrigatório"
-                    : null;
-                if (erro != null)
-                    return Results.Text(new JsonArray(new JsonObject { ["Message"] = erro }).ToJsonString(), "application/json", statusCode: 400);
+                var erros = cliente == null ? new[] { "JSON inválido" } : new[] {
+                    string.IsNullOrWhiteSpace(documento) || !documento.All(char.IsDigit) ? "O documento (CPF/CNPJ) do cliente é obrigatório" : null,
+                    string.IsNullOrWhiteSpace(Armazem.Texto(cliente["nome"])) ? "O nome do cliente é obrigatório" : null }.Where(e => e != null).ToArray();
+                if (erros.Length > 0)
+                    return Results.Text(new JsonArray(erros.Select(e => (JsonNode)new JsonObject { ["Message"] = e }).ToArray()).ToJsonString(), "application/json", statusCode: 400);
                 var salvo = Salvar(armazem, "clientes", cliente, x => Armazem.Texto(x["documento"]) == documento);
                 return Results.Text(Armazem.Texto(salvo["id"]), "text/plain");
             });

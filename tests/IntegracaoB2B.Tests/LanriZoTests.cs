@@ -80,7 +80,7 @@ namespace IntegracaoB2B.Tests
         public void SincronizarPedidos_cadastra_clientes_e_envia_pedidos_do_erp()
         {
             using var amb = Novo();
-            amb.Executar(@"Insert into tbEntidade(IdEntidade, NumCNPJ, NumInscricaoEstadual, RazaoSocial) values ('C000001', '12345678000199', '123', 'ACME LTDA'), ('C000002', '12345678901', '', 'JOSE'), ('C000003', '', '', 'SEM DOC'), ('C000004', '', '', 'SEM DOC 2');
+            amb.Executar(@"Insert into tbEntidade(IdEntidade, NumCNPJ, NumInscricaoEstadual, RazaoSocial) values ('C000001', '12345678000199', '123', 'ACME LTDA'), ('C000002', '12345678901', '', 'JOSE'), ('C000003', '', '', 'SEM DOC'), ('C000004', '', '', '');
                 Insert into ftPedido(IdPedido, IdEmpresa, IdEntidade) values (100, 1, 'C000001'), (101, 1, 'C000002'), (102, 1, 'C000003'), (103, 1, 'C000004');
                 Insert into ftPedidoItem(IdPedidoItem, IdPedido, IdProduto, QuantPedida, ValorBruto) values (1, 100, 1, 2, 10.5), (2, 100, 2, 1, 20), (3, 101, 1, 1, 10.5), (4, 102, 1, 1, 10.5), (5, 103, 1, 1, 10.5);
                 Insert into plSincPedido(IdPedido, IdPlataforma, FlagAtualizado) values (100, 1, 0), (101, 1, 0), (102, 1, 0), (103, 1, 0)");
@@ -95,10 +95,14 @@ namespace IntegracaoB2B.Tests
             var logs = amb.Consultar("Select CodOrigem, FlagSucesso, IdRegistroGerado, MensagemErro from tbLogIntegracao where TipoIntegracao = 0 order by IdLogIntegracao");
             Assert.Equal(new[] { "100:True:1", "101:True:2", "C000003:False:0", "C000004:False:0" }, logs.Select(l => $"{l.CodOrigem}:{l.FlagSucesso}:{l.IdRegistroGerado}"));
             Assert.Contains("documento", (string)logs[2].MensagemErro);
-            Assert.Equal(logs[2].MensagemErro, logs[3].MensagemErro);
+            // Os erros do cadastro de um cliente vão juntos a um só log, sem os do pedido anterior.
+            Assert.Equal(logs[2].MensagemErro + ", O nome do cliente é obrigatório", logs[3].MensagemErro);
 
-            Assert.Equal(2, (int)amb.Get("LanriZo/Pedido/SincronizarPedidos")["QuantidadeRegistros"]);
-            Assert.Equal(2, amb.Dados("lanrizo", "pedidos_erp").Count);
+            // Com os cadastros completos, só os dois pendentes seguem, e a execução toda é um sucesso.
+            amb.Executar("Update tbEntidade Set NumCNPJ = '11122233344', RazaoSocial = 'ANA' where IdEntidade = 'C000003'; Update tbEntidade Set NumCNPJ = '55566677788', RazaoSocial = 'RUI' where IdEntidade = 'C000004'");
+            r = amb.Get("LanriZo/Pedido/SincronizarPedidos");
+            Assert.Equal((2, 2, true), ((int)r["QuantidadeRegistros"], (int)r["TotalAtualizados"], (bool)r["Sucesso"]));
+            Assert.Equal(new[] { "100", "101", "102", "103" }, amb.Dados("lanrizo", "pedidos_erp").Select(p => (string)p["codigo"]));
         }
 
         [Fact]
@@ -163,6 +167,20 @@ namespace IntegracaoB2B.Tests
             Assert.Equal(("ISENTO", "EXPRESSO \"SUL\""), ((string)notas[0]["ie"], (string)notas[0]["transportadora"]));
             Assert.All(amb.Dados("lanrizo", "pedidos"), p => Assert.Equal("Faturado", (string)p["status"]));
             Assert.Equal(4, amb.Consultar("Select IdNotaFiscal from plSincNotaFiscal where FlagAtualizado = 1").Count);
+
+            // Duas notas de pedidos que a plataforma não tem: cada log leva só a recusa da sua.
+            amb.Executar(@"Insert into tbLogIntegracao(IdUsuario, DataIntegracao, TipoIntegracao, FlagSucesso, MensagemErro, DadosEntrada, IdRegistroGerado, CodOrigem)
+                     values (0, GetDate(), 0, 1, '', '', 5, '8001|1'), (0, GetDate(), 0, 1, '', '', 6, '8002|1');
+                Insert into fiNotaFiscal(IdNotaFiscal, IdEmpresa, Serie, NumeroDocumento, Especie, DataEmissao, NFeChaveAcesso, IdEntidade, IdTransportadora, TipoMovimento)
+                     values (905, 1, '1', 1005, 'NFE', '2026-03-08', '35260300000000000000550010000010051000000005', 'C000001', 'T000001', 2),
+                            (906, 1, '1', 1006, 'NFE', '2026-03-08', '35260300000000000000550010000010061000000006', 'C000001', 'T000001', 2);
+                Insert into fiNotaFiscalPedido(IdNotaFiscal, IdPedido) values (905, 5), (906, 6);
+                Insert into fiNotaFiscalEletronica(IdNotaFiscal, NFeXML, TipoProtocolo) values (905, '<e/>', 1), (906, '<f/>', 1);
+                Insert into plSincNotaFiscal(IdNotaFiscal, IdPlataforma, FlagAtualizado) values (905, 1, 0), (906, 1, 0)");
+            r = amb.Get("LanriZo/Pedido/SincronizarNotas");
+            Assert.Equal((2, 0, false), ((int)r["QuantidadeRegistros"], (int)r["TotalAtualizados"], (bool)r["Sucesso"]));
+            Assert.Equal(new[] { "8001|1:Pedido 8001 não encontrado na integração 1", "8002|1:Pedido 8002 não encontrado na integração 1" },
+                amb.Consultar("Select CodOrigem, MensagemErro from tbLogIntegracao where TipoIntegracao = 1 order by IdLogIntegracao").Select(l => $"{l.CodOrigem}:{l.MensagemErro}"));
         }
     }
 }

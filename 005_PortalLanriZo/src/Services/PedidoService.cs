@@ -321,7 +321,8 @@ namespace Portal.LanriZo.Services
                             var erros = JsonConvert.DeserializeObject<List<RetornoErroApi>>(ret_post);
                             if (erros != null && erros.Count > 0)
                             {
-                                // The log is shared by every order: the message starts empty for each reply.
+                                // The log is shared by every order: the message starts empty for each reply,
+                                // and the reply's errors, joined with ", ", go to one entry.
                                 logIntegracao.MensagemErro = string.Empty;
                                 foreach (var erro in erros)
                                 {
@@ -337,9 +338,9 @@ namespace Portal.LanriZo.Services
                                     {
                                         logIntegracao.MensagemErro = logIntegracao.MensagemErro + ", " + erro.Message;
                                     }
-
-                                    this.logIntegracaoRepository.AddLogIntegracao(logIntegracao);
                                 }
+
+                                this.logIntegracaoRepository.AddLogIntegracao(logIntegracao);
                             }
                         }
                         else
