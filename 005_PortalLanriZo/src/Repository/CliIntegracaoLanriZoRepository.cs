@@ -36,7 +36,7 @@ namespace Portal.LanriZo.Repository
 
                 sql.Append("Select * from Cli_IntegracaoLanriZo where IdPlataforma = @IdPlataforma");
 
-                cols.Add("@IdPlataforma", _configLanriZo.IdPlataforma);
+                cols.Add("@IdPlataforma", idPlataforma);
 
                 // Opened only when closed. The finally block closes it on every exit, even if the
                 // caller had it open before the call.

@@ -39,12 +39,12 @@ namespace Portal.LanriZo.Repository
                 par.Add("@TipoIntegracao", (int)log.TipoIntegracao);
                 par.Add("@Sucesso", log.Sucesso);
                 // All text fields are trimmed before storage, so leading and trailing whitespace
-                // in the JSON payloads and ids is not kept.
-                par.Add("@MensagemErro", log.MensagemErro.Trim());
-                par.Add("@JsonEnviado", log.JsonEnviado.Trim());
-                par.Add("@JsonRecebido", log.JsonRecebido.Trim());
-                par.Add("@IdGerado", log.IdRegistroGerado.Trim());
-                par.Add("@IdEnviado", log.IdRegistroEnviado.Trim());
+                // in the JSON payloads and ids is not kept. A null field is stored as NULL.
+                par.Add("@MensagemErro", log.MensagemErro?.Trim());
+                par.Add("@JsonEnviado", log.JsonEnviado?.Trim());
+                par.Add("@JsonRecebido", log.JsonRecebido?.Trim());
+                par.Add("@IdGerado", log.IdRegistroGerado?.Trim());
+                par.Add("@IdEnviado", log.IdRegistroEnviado?.Trim());
 
                 if (_dbConnection.State == ConnectionState.Closed) _dbConnection.Open();
 
@@ -52,7 +52,7 @@ namespace Portal.LanriZo.Repository
             }
             catch
             {
-                return true;
+                return false;
             }
         }
     }
