@@ -107,6 +107,15 @@ namespace Portal.TrayEcommerce
                                     ? configuration["ConfiguracaoApi:TrayEcommerce:UrlApiIntegracaoIxvinia"]
                                        : null;
 
+            //USUÁRIO E SENHA API INTEGRAÇÃO IXVINIA
+            config.UsuarioApiIxvinia = !string.IsNullOrEmpty(configuration["ConfiguracaoApi:TrayEcommerce:UsuarioApiIxvinia"])
+                                    ? configuration["ConfiguracaoApi:TrayEcommerce:UsuarioApiIxvinia"]
+                                       : null;
+
+            config.SenhaApiIxvinia = !string.IsNullOrEmpty(configuration["ConfiguracaoApi:TrayEcommerce:SenhaApiIxvinia"])
+                                    ? configuration["ConfiguracaoApi:TrayEcommerce:SenhaApiIxvinia"]
+                                       : null;
+
             //NÃO ENVIAR DESCRIÇÃO DETALHADA
             config.NaoEnviarDescricaoDetalhada = configuration["ConfiguracaoApi:TrayEcommerce:NaoEnviarDescricaoDetalhada"] != null &&
                                                  Convert.ToBoolean(configuration["ConfiguracaoApi:TrayEcommerce:NaoEnviarDescricaoDetalhada"]);

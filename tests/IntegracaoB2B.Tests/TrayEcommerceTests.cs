@@ -11,10 +11,10 @@ namespace IntegracaoB2B.Tests
         private static readonly object[] Consumidores = { new { consumer_key = "chave-consumidor-tray", consumer_secret = "segredo-consumidor-tray", code = "codigo-loja-tray", store_id = "1" } };
 
         /// <summary>A API num processo novo: sem a chave de acesso que a loja de um teste anterior emitiu.</summary>
-        private static Ambiente Iniciar(string modo = "TrayEcommerce", bool comChave = true)
+        private static Ambiente Iniciar(string modo = "TrayEcommerce", bool comChave = true, Action<JsonObject> ajustar = null)
         {
             Utils.ChaveAcessoAtual = null;
-            var amb = new Ambiente(modo);
+            var amb = new Ambiente(modo, ajustar);
             if (comChave)
                 amb.Carregar("tray", "consumidores", Consumidores);
             return amb;
@@ -212,11 +212,12 @@ namespace IntegracaoB2B.Tests
         }
 
         [Fact]
-        public void ObterToken_devolve_o_token_da_web_api_do_erp()
+        public void ObterToken_devolve_o_token_da_web_api_do_erp_com_o_usuario_da_configuracao()
         {
-            using var amb = Iniciar();
+            using var amb = Iniciar(ajustar: c => c["UsuarioApiIxvinia"] = "integracao_loja_2");
             var codigos = amb.Get("TrayEcommerce/Pedido/ObterToken")["CodigosAtualizados"].AsArray();
-            Assert.Equal("Token=" + (string)amb.Dados("erp", "tokens").Single()["access_token"], (string)codigos[1]);
+            var token = amb.Dados("erp", "tokens").Single();
+            Assert.Equal(("Token=" + (string)token["access_token"], "integracao_loja_2"), ((string)codigos[1], (string)token["username"]));
         }
     }
 }

@@ -1,3 +1,4 @@
+using IntegracaoB2B.Common.Models.PortalTrayEcommerce;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
 using System;
@@ -24,12 +25,14 @@ namespace Portal.TrayEcommerce.Services
     /// </summary>
     public class UtilService : IUtilService
     {
-        public UtilService(IHttpClientFactory httpClientFactory)
+        public UtilService(IHttpClientFactory httpClientFactory, IConfigTrayEcommerce configTrayEcommerce)
         {
             _httpClientFactory = httpClientFactory;
+            _configTrayEcommerce = configTrayEcommerce;
         }
 
         private readonly IHttpClientFactory _httpClientFactory;
+        private readonly IConfigTrayEcommerce _configTrayEcommerce;
 
         /// <summary>
         /// Sends an update. Any HTTP status other than 200 goes through the body's "code" field. A
@@ -445,8 +448,8 @@ namespace Portal.TrayEcommerce.Services
             return cepCorreios;
         }
         /// <summary>
-        /// Requests an access token with a password grant. It never throws, and on success the
-        /// token is returned in IdSite.
+        /// Requests an access token with a password grant, with the user and password of the
+        /// settings. It never throws, and on success the token is returned in IdSite.
         /// </summary>
         public async Task<RetornosApiIXVINIA> GetToken(string url)
         {
@@ -459,8 +462,8 @@ namespace Portal.TrayEcommerce.Services
                 var form = new FormUrlEncodedContent(new List<KeyValuePair<string, string>>
                 {
                     new KeyValuePair<string, string>("grant_type", "password"),
-                    new KeyValuePair<string, string>("username", "integracao_tray"),
-                    new KeyValuePair<string, string>("password", "<PASSWORD>"),
+                    new KeyValuePair<string, string>("username", _configTrayEcommerce.UsuarioApiIxvinia),
+                    new KeyValuePair<string, string>("password", _configTrayEcommerce.SenhaApiIxvinia),
                     new KeyValuePair<string, string>("origem", "ixvinia-api")
                 });
 

@@ -16,6 +16,8 @@ namespace IntegracaoB2B.Common.Models.PortalTrayEcommerce
         public int? PrecoVendaSelecionado { get; set; }
         public string UrlApiTray { get; set; }
         public string UrlApiIntegracaoIxvinia { get; set; }
+        public string UsuarioApiIxvinia { get; set; }
+        public string SenhaApiIxvinia { get; set; }
         public bool NaoEnviarDescricaoDetalhada { get; set; }
         public bool NaoEnviarImagens { get; set; }
         public int CategoriaPrincipal { get; set; }

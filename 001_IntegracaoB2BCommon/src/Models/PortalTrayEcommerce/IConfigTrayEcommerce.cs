@@ -16,6 +16,8 @@ namespace IntegracaoB2B.Common.Models.PortalTrayEcommerce
         int? PrecoVendaSelecionado { get; set; }
         string UrlApiTray { get; set; }
         string UrlApiIntegracaoIxvinia { get; set; }
+        string UsuarioApiIxvinia { get; set; }
+        string SenhaApiIxvinia { get; set; }
         bool NaoEnviarDescricaoDetalhada { get; set; }
         bool NaoEnviarImagens { get; set; }
         int CategoriaPrincipal { get; set; }
