@@ -857,6 +857,7 @@ CREATE TABLE fiNotaFiscalItem (
 
 CREATE TABLE fiNotaFiscalItemImposto (
     IdNotaFiscalItemImposto int NOT NULL PRIMARY KEY,
+    IdNotaFiscalItem int NOT NULL,
     IdCFOP varchar(5) NULL DEFAULT ''
 );
 

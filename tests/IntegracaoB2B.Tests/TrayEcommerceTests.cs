@@ -193,18 +193,19 @@ namespace IntegracaoB2B.Tests
                 insert into ftPedidoItem(IdPedidoItem, IdPedido, IdProduto) values(601, 501, 10), (602, 502, 11);
                 insert into fiNotaFiscal(IdNotaFiscal, IdEmpresa, NumeroDocumento, Serie, DataEmissao, ValorTotalNota, NFeChaveAcesso, ValorProdutos)
                   values(9001, 1, 1234, '1', '2026-02-01', 35, '3526-1234', 25), (9002, 1, 1235, '1', '2026-02-02', 3.2, '3526-1235', 3.2);
-                insert into fiNotaFiscalEletronica(IdNotaFiscal, NFeXML) values(9001, '<nfeProc versao=""4.00""/>'), (9002, '<nfeProc/>');
+                insert into fiNotaFiscalEletronica(IdNotaFiscal, NFeXML) values(9001, @Xml), (9002, '<nfeProc/>');
                 insert into fiNotaFiscalPedido(IdNotaFiscal, IdPedido) values(9001, 501), (9002, 502);
                 insert into fiNotaFiscalItem(IdNotaFiscalItem, IdNotaFiscal, IdProduto, IdPedidoItem) values(701, 9001, 10, 601), (702, 9002, 11, 602);
-                insert into fiNotaFiscalItemImposto(IdNotaFiscalItemImposto, IdCFOP) values(701, '5.102'), (702, '5.102');
-                insert into plSincNotaFiscal(IdNotaFiscal, IdPlataforma, DataCriacao, FlagAtualizado) values(9001, 1, '2026-02-01 10:00:00', 0), (9002, 1, '2026-02-02 10:00:00', 0);");
+                insert into fiNotaFiscalItemImposto(IdNotaFiscalItemImposto, IdNotaFiscalItem, IdCFOP) values(701, 702, '6.108'), (702, 701, '5.102');
+                insert into plSincNotaFiscal(IdNotaFiscal, IdPlataforma, DataCriacao, FlagAtualizado) values(9001, 1, '2026-02-01 10:00:00', 0), (9002, 1, '2026-02-02 10:00:00', 0);",
+                new { Xml = "<nfeProc versao=\"4.00\">\n<infCpl>Pedido 201\\2026</infCpl></nfeProc>" });
             amb.Carregar("tray", "pedidos", new[] { new { id = "201" }, new { id = "202" } });
             amb.Carregar("tray", "notas", new[] { new { order_id = "202", issue_date = "2026-02-02", number = "1235", serie = "1", value = "3.20", key = "3526-1235" } });
 
             Assert.Equal("", (string)amb.Get("TrayEcommerce/Pedido/SincronizarNotas")["MensagemErro"]);
             var notas = amb.Dados("tray", "notas");
             Assert.Equal(2, notas.Count);
-            Assert.Equal(("201", "2026-02-01", "1234", "35.00", "<nfeProc versao='4.00'/>", "30", "5102"),
+            Assert.Equal(("201", "2026-02-01", "1234", "35.00", "<nfeProc versao='4.00'><infCpl>Pedido 201\\2026</infCpl></nfeProc>", "30", "5102"),
                 ((string)notas[1]["order_id"], (string)notas[1]["issue_date"], (string)notas[1]["number"], (string)notas[1]["value"], (string)notas[1]["xml_danfe"],
                  (string)notas[1]["ProdutoCfop"][0]["product_id"], (string)notas[1]["ProdutoCfop"][0]["cfop"]));
             Assert.Empty(amb.Consultar("select * from plSincNotaFiscal where FlagAtualizado = 0"));

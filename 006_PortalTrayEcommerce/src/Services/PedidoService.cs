@@ -1015,10 +1015,10 @@ namespace Portal.TrayEcommerce.Services
                 jsonData += string.Format(System.Globalization.CultureInfo.GetCultureInfo("en-US"), "\"value\":\"{0}\",", nota.ValorTotalNota);
                 jsonData = jsonData + "\"key\":\"" + nota.NFeChaveAcesso + "\", ";
                 jsonData += "\"link\":\"\", ";
-                // The XML is placed inside a hand-built JSON string. AjustarXmlParaEnvio removes
-                // tabs and newlines and turns double quotes into single quotes so the string is
-                // not closed early.
-                jsonData = jsonData + "  \"xml_danfe\": \"" + nfeXml + "\"";
+                // AjustarXmlParaEnvio removes tabs and newlines and turns double quotes into
+                // single quotes; JsonConvert.ToString quotes and escapes what is left (line feeds,
+                // carriage returns, backslashes) for the JSON body.
+                jsonData = jsonData + "  \"xml_danfe\": " + Newtonsoft.Json.JsonConvert.ToString(nfeXml);
 
                 if (nota.ItensNota != null && nota.ItensNota.Count > 0)
                 {
@@ -1066,7 +1066,8 @@ namespace Portal.TrayEcommerce.Services
         }
         private string AjustarXmlParaEnvio(string xmlEnvio)
         {
-            // Only Environment.NewLine is removed, so on Windows a lone "\n" in the XML stays.
+            // Only Environment.NewLine is removed, so on Windows a lone "\n" in the XML stays (and
+            // is escaped in the JSON body).
             return xmlEnvio.Replace("\t", "").Replace(System.Environment.NewLine, "").Replace('"', '\'');
         }
 

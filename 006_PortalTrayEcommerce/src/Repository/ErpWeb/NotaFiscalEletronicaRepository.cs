@@ -103,7 +103,7 @@ namespace Portal.TrayEcommerce.Repository.ErpWeb
                 sql.AppendLine($"           where IdProdutoIXVINIA = NFI.IdProduto");
                 sql.AppendLine($"             and IdRegistroPedido = PedidoTray.IdRegistro), 0) as IdProdutoSite ");
                 sql.AppendLine($"from fiNotaFiscalItem NFI ");
-                sql.AppendLine($"left join fiNotaFiscalItemImposto NFII on NFII.IdNotaFiscalItemImposto = NFI.IdNotaFiscalItem ");
+                sql.AppendLine($"left join fiNotaFiscalItemImposto NFII on NFII.IdNotaFiscalItem = NFI.IdNotaFiscalItem ");
                 sql.AppendLine($"left join ftPedidoItem ItPed on ItPed.IdPedidoItem = NFI.IdPedidoItem ");
                 sql.AppendLine($"left join Cli_TrayIntegracaoPedido PedidoTray on PedidoTray.IdPedidoGerado = ItPed.IdPedido");
                 sql.AppendLine($"                                             and PedidoTray.IdPlataforma = @IdPlataforma ");
