@@ -78,12 +78,14 @@ namespace IntegracaoB2B.Tests
             Assert.Equal((0, false), ((int)fim["QuantidadeRegistros"], (bool)fim["ExisteProximaPagina"]));
         }
 
-        [Fact]
-        public void SincronizarProdutos_OrigemWeb_cria_ou_atualiza_na_loja_os_pendentes()
+        [Theory]
+        [InlineData("OrigemWeb")]
+        [InlineData("Acelerado")]
+        public void SincronizarProdutos_cria_ou_atualiza_na_loja_os_pendentes(string modoFuncionamento)
         {
-            using var amb = Iniciar();
+            using var amb = Iniciar(ajustar: c => c["ModoFuncionamento"] = modoFuncionamento);
             ProdutosErp(amb);
-            amb.Executar(@"insert into plSincProduto(IdProduto, IdPlataforma, DataCriacao, FlagAtualizado) values(10, 1, '2026-01-05 10:00:00', 0), (11, 1, '2026-01-05 10:00:00', 0);
+            amb.Executar(@"insert into plSincProduto(IdProduto, IdPlataforma, DataCriacao, FlagAtualizado) values(10, 1, '2026-01-05 10:00:00.250', 0), (11, 1, '2026-01-05 10:00:00', 0);
                 insert into plSincEstoque(IdProduto, IdEmpresaEstoque, IdPlataforma, DataCriacao, FlagAtualizado) values(11, 1, 1, '2026-01-05 11:00:00', 0);
                 insert into tbImagem(IdImagem, RefTipoOrigem, RefIdOrigem, FlagPrincipal, NomeArquivo)
                   values(1, 1, 10, 1, 'http://img.example/caneta.jpg'), (2, 1, 10, 0, 'http://img.example/caneta-2.jpg');");

@@ -175,7 +175,8 @@ namespace Portal.TrayEcommerce.Helpers
             }
             try
             {
-                return Convert.ToDateTime(strValue);
+                // A DateTime comes back as it is, milliseconds included; its text would drop them.
+                return value is DateTime data ? data : Convert.ToDateTime(strValue);
             }
             catch (Exception e)
             {

@@ -36,8 +36,7 @@ namespace Portal.TrayEcommerce.Repository.ErpWeb
 
         #region Métodos
         /// <summary>
-        /// Returns up to 100 active listings with pending product or stock changes, or the product
-        /// set by the Acelerado filter.
+        /// Returns up to 100 active listings with pending product or stock changes.
         /// </summary>
         public async Task<List<Produto>> GetLayoutProdutos()
         {
@@ -218,11 +217,10 @@ namespace Portal.TrayEcommerce.Repository.ErpWeb
                 query.AppendLine("Update plSincProduto Set FlagAtualizado = 1 ");
                 query.AppendLine("Where IdProduto = @IdProduto ");
                 query.AppendLine("  and IdPlataforma = @IdPlataforma ");
-                // DataCriacao is cut to whole seconds with style 120 (yyyy-mm-dd hh:mi:ss) before
-                // it is compared with the timestamp read during export. For example, 10:15:30.457
-                // becomes 10:15:30 and so matches a @DataCriacao of 10:15:30. Rows created after
-                // the read stay at FlagAtualizado = 0 and are picked up on the next run.
-                query.AppendLine("  and Convert(DateTime, Convert(Varchar(20), DataCriacao, 120)) <= @DataCriacao");
+                // DataCriacao is compared with the timestamp read during export, milliseconds
+                // included. Rows created after the read stay at FlagAtualizado = 0 and are picked
+                // up on the next run.
+                query.AppendLine("  and DataCriacao <= @DataCriacao");
 
                 // Both updates run as one batch, and the affected count covers both statements.
                 // The method therefore returns true when either the product table or the stock
@@ -230,7 +228,7 @@ namespace Portal.TrayEcommerce.Repository.ErpWeb
                 query.AppendLine("Update plSincEstoque Set FlagAtualizado = 1 ");
                 query.AppendLine("Where IdProduto = @IdProduto ");
                 query.AppendLine("  and IdPlataforma = @IdPlataforma ");
-                query.AppendLine("  and Convert(DateTime, Convert(Varchar(20), DataCriacao, 120)) <= @DataCriacao");
+                query.AppendLine("  and DataCriacao <= @DataCriacao");
                 // Stock sync rows are flagged only for the stock location of the configured
                 // company, the same filter the pending-list query uses.
                 query.AppendLine("  and IdEmpresaEstoque = (Select IdEmpresaEstoque from tbEmpresa");
@@ -499,7 +497,7 @@ namespace Portal.TrayEcommerce.Repository.ErpWeb
             sbProduto.AppendLine("  IsNull(Max(P.Altura), 0) as Altura, IsNull(Max(P.Largura), 0) as Largura, ");
             sbProduto.AppendLine("  IsNull(Max(P.Comprimento), 0) as Comprimento ");
 
-            if (_configTrayEcommerce.ModoFuncionamento == IConfigTrayEcommerce.EnumModoFuncionamento.Acelerado || idProdutoEspecificio.HasValue)
+            if (idProdutoEspecificio.HasValue)
                 sbProduto.AppendLine("from prProduto P ");
             else
             {
@@ -542,9 +540,9 @@ namespace Portal.TrayEcommerce.Repository.ErpWeb
 
             sbProduto.AppendLine("Left join ceEstoqueProduto Est on Est.IdProduto = p.IdProduto");
             sbProduto.AppendLine("                              and Est.IdEmpresaEstoque = emp.IdEmpresaEstoque ");
-            // A given product (and Acelerado mode) narrows the query to that product read straight
-            // from prProduto; in Acelerado mode idProdutoEspecificio must have a value or .Value throws.
-            if (_configTrayEcommerce.ModoFuncionamento == IConfigTrayEcommerce.EnumModoFuncionamento.Acelerado || idProdutoEspecificio.HasValue)
+            // A given product narrows the query to that product read straight from prProduto;
+            // without one, in any mode, the pending products are listed.
+            if (idProdutoEspecificio.HasValue)
                 sbProduto.AppendLine("Where P.IdProduto = " + idProdutoEspecificio.Value.ToString());
             else
             {
