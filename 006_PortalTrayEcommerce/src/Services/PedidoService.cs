@@ -374,6 +374,7 @@ namespace Portal.TrayEcommerce.Services
 
                             retorno.Mensagens.Add(log.Mensagem);
                             RegistrarLog(log);
+                            totalErros++;
                             continue;
                         }
 
@@ -431,12 +432,15 @@ namespace Portal.TrayEcommerce.Services
                     }
                     else
                     {
-                        // A failed detail request only adds its messages; the next order is still
-                        // tried.
+                        // A failed detail request only adds its messages and counts as an error;
+                        // the next order is still tried.
                         retorno.Mensagens.AddRange(retornoApiTray.Mensagens);
+                        totalErros++;
                     }
                 }
 
+                // The run succeeds when no order failed; orders already integrated are no failure.
+                retorno.Sucesso = totalErros == 0;
             }
             catch (Exception ex)
             {

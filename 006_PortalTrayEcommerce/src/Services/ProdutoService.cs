@@ -275,6 +275,21 @@ public class ProdutoService : IProdutoService
 
                 _integracaoTrayRepository.Salvar(integracaoTray);
             }
+            else
+            {
+                // A refused update is logged with the store's messages, like the skips above.
+                var integracaoTray = new IntegracaoTray
+                {
+                    DataHora = DateTime.Now,
+                    TipoIntegracao = "Produto",
+                    IdRegistroTray = produtoTray.id,
+                    IdRegistroIxvinia = Convert.ToInt32(produtoIxvinia.IdProduto).ToString(),
+                    Mensagem =
+                        $"ItemTray: {produtoTray.id} referência: '{produtoTray.reference}' não foi atualizado: {string.Join(" - ", retorno.Mensagens)}"
+                };
+
+                _integracaoTrayRepository.Salvar(integracaoTray);
+            }
 
             return retorno;
         }

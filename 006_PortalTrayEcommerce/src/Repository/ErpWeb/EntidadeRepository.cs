@@ -159,7 +159,8 @@ namespace Portal.TrayEcommerce.Repository.ErpWeb
         }
 
         /// <summary>
-        /// Returns 0 when no tbTipoEntidade row matches and 1 on any exception.
+        /// Returns 0 when no tbTipoEntidade row matches; an error is rethrown wrapped, as in the
+        /// other methods.
         /// </summary>
         public int GetObterProximoCodigo(string tipoEntidade)
         {
@@ -187,8 +188,7 @@ namespace Portal.TrayEcommerce.Repository.ErpWeb
             }
             catch (Exception ex)
             {
-                _ = ex.Message;
-                return 1;
+                throw new Exception("Erro ao obter próximo código de Entidade: " + ex.Message);
             }
         }
 
