@@ -11,10 +11,10 @@ namespace IntegracaoB2B.Tests
         private static readonly object[] Consumidores = { new { consumer_key = "chave-consumidor-tray", consumer_secret = "segredo-consumidor-tray", code = "codigo-loja-tray", store_id = "1" } };
 
         /// <summary>A API num processo novo: sem a chave de acesso que a loja de um teste anterior emitiu.</summary>
-        private static Ambiente Iniciar(string modo = "TrayEcommerce", bool comChave = true)
+        private static Ambiente Iniciar(string modo = "TrayEcommerce", bool comChave = true, Action<JsonObject> ajustar = null)
         {
             Utils.ChaveAcessoAtual = null;
-            var amb = new Ambiente(modo);
+            var amb = new Ambiente(modo, ajustar);
             if (comChave)
                 amb.Carregar("tray", "consumidores", Consumidores);
             return amb;
@@ -78,12 +78,14 @@ namespace IntegracaoB2B.Tests
             Assert.Equal((0, false), ((int)fim["QuantidadeRegistros"], (bool)fim["ExisteProximaPagina"]));
         }
 
-        [Fact]
-        public void SincronizarProdutos_OrigemWeb_cria_ou_atualiza_na_loja_os_pendentes()
+        [Theory]
+        [InlineData("OrigemWeb")]
+        [InlineData("Acelerado")]
+        public void SincronizarProdutos_cria_ou_atualiza_na_loja_os_pendentes(string modoFuncionamento)
         {
-            using var amb = Iniciar();
+            using var amb = Iniciar(ajustar: c => c["ModoFuncionamento"] = modoFuncionamento);
             ProdutosErp(amb);
-            amb.Executar(@"insert into plSincProduto(IdProduto, IdPlataforma, DataCriacao, FlagAtualizado) values(10, 1, '2026-01-05 10:00:00', 0), (11, 1, '2026-01-05 10:00:00', 0);
+            amb.Executar(@"insert into plSincProduto(IdProduto, IdPlataforma, DataCriacao, FlagAtualizado) values(10, 1, '2026-01-05 10:00:00.250', 0), (11, 1, '2026-01-05 10:00:00', 0);
                 insert into plSincEstoque(IdProduto, IdEmpresaEstoque, IdPlataforma, DataCriacao, FlagAtualizado) values(11, 1, 1, '2026-01-05 11:00:00', 0);
                 insert into tbImagem(IdImagem, RefTipoOrigem, RefIdOrigem, FlagPrincipal, NomeArquivo)
                   values(1, 1, 10, 1, 'http://img.example/caneta.jpg'), (2, 1, 10, 0, 'http://img.example/caneta-2.jpg');");
@@ -193,18 +195,19 @@ namespace IntegracaoB2B.Tests
                 insert into ftPedidoItem(IdPedidoItem, IdPedido, IdProduto) values(601, 501, 10), (602, 502, 11);
                 insert into fiNotaFiscal(IdNotaFiscal, IdEmpresa, NumeroDocumento, Serie, DataEmissao, ValorTotalNota, NFeChaveAcesso, ValorProdutos)
                   values(9001, 1, 1234, '1', '2026-02-01', 35, '3526-1234', 25), (9002, 1, 1235, '1', '2026-02-02', 3.2, '3526-1235', 3.2);
-                insert into fiNotaFiscalEletronica(IdNotaFiscal, NFeXML) values(9001, '<nfeProc versao=""4.00""/>'), (9002, '<nfeProc/>');
+                insert into fiNotaFiscalEletronica(IdNotaFiscal, NFeXML) values(9001, @Xml), (9002, '<nfeProc/>');
                 insert into fiNotaFiscalPedido(IdNotaFiscal, IdPedido) values(9001, 501), (9002, 502);
                 insert into fiNotaFiscalItem(IdNotaFiscalItem, IdNotaFiscal, IdProduto, IdPedidoItem) values(701, 9001, 10, 601), (702, 9002, 11, 602);
-                insert into fiNotaFiscalItemImposto(IdNotaFiscalItemImposto, IdCFOP) values(701, '5.102'), (702, '5.102');
-                insert into plSincNotaFiscal(IdNotaFiscal, IdPlataforma, DataCriacao, FlagAtualizado) values(9001, 1, '2026-02-01 10:00:00', 0), (9002, 1, '2026-02-02 10:00:00', 0);");
+                insert into fiNotaFiscalItemImposto(IdNotaFiscalItemImposto, IdNotaFiscalItem, IdCFOP) values(701, 702, '6.108'), (702, 701, '5.102');
+                insert into plSincNotaFiscal(IdNotaFiscal, IdPlataforma, DataCriacao, FlagAtualizado) values(9001, 1, '2026-02-01 10:00:00', 0), (9002, 1, '2026-02-02 10:00:00', 0);",
+                new { Xml = "<nfeProc versao=\"4.00\">\n<infCpl>Pedido 201\\2026</infCpl></nfeProc>" });
             amb.Carregar("tray", "pedidos", new[] { new { id = "201" }, new { id = "202" } });
             amb.Carregar("tray", "notas", new[] { new { order_id = "202", issue_date = "2026-02-02", number = "1235", serie = "1", value = "3.20", key = "3526-1235" } });
 
             Assert.Equal("", (string)amb.Get("TrayEcommerce/Pedido/SincronizarNotas")["MensagemErro"]);
             var notas = amb.Dados("tray", "notas");
             Assert.Equal(2, notas.Count);
-            Assert.Equal(("201", "2026-02-01", "1234", "35.00", "<nfeProc versao='4.00'/>", "30", "5102"),
+            Assert.Equal(("201", "2026-02-01", "1234", "35.00", "<nfeProc versao='4.00'><infCpl>Pedido 201\\2026</infCpl></nfeProc>", "30", "5102"),
                 ((string)notas[1]["order_id"], (string)notas[1]["issue_date"], (string)notas[1]["number"], (string)notas[1]["value"], (string)notas[1]["xml_danfe"],
                  (string)notas[1]["ProdutoCfop"][0]["product_id"], (string)notas[1]["ProdutoCfop"][0]["cfop"]));
             Assert.Empty(amb.Consultar("select * from plSincNotaFiscal where FlagAtualizado = 0"));
@@ -212,11 +215,12 @@ namespace IntegracaoB2B.Tests
         }
 
         [Fact]
-        public void ObterToken_devolve_o_token_da_web_api_do_erp()
+        public void ObterToken_devolve_o_token_da_web_api_do_erp_com_o_usuario_da_configuracao()
         {
-            using var amb = Iniciar();
+            using var amb = Iniciar(ajustar: c => c["UsuarioApiIxvinia"] = "integracao_loja_2");
             var codigos = amb.Get("TrayEcommerce/Pedido/ObterToken")["CodigosAtualizados"].AsArray();
-            Assert.Equal("Token=" + (string)amb.Dados("erp", "tokens").Single()["access_token"], (string)codigos[1]);
+            var token = amb.Dados("erp", "tokens").Single();
+            Assert.Equal(("Token=" + (string)token["access_token"], "integracao_loja_2"), ((string)codigos[1], (string)token["username"]));
         }
     }
 }
