@@ -1,5 +1,5 @@
 // Substituto da API de lojas Wix (Stores v1/v2), sob o prefixo /wix do app das plataformas.
-// Só as rotas que o portal Wix (002) chama: cadastro, alteração e consulta de produtos (v1) e estoque (v2).
+// Só as rotas que o portal Wix (Portal.Wix) chama: cadastro, alteração e consulta de produtos (v1) e estoque (v2).
 // Autenticação como na Wix com chave de API: cabeçalho Authorization com a chave crua e wix-site-id com o id
 // do site; os sites e as suas chaves entram pela carga (coleção wix/sites: { "id": <site>, "apiKey": <chave> }).
 // Os produtos da loja ficam em wix/products (ids GUID), como a loja os devolve. Recusas vêm dos dados: campos
