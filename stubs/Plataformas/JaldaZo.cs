@@ -1,5 +1,5 @@
 // Substituto da API da plataforma JaldaZo, sob o prefixo /jaldazo do app das plataformas.
-// Rotas que o portal 003 chama: POST /marcas, POST /categorias, POST /produtos, PUT /produtos/{sku} e
+// Rotas que o portal JaldaZo (Portal.JaldaZo) chama: POST /marcas, POST /categorias, POST /produtos, PUT /produtos/{sku} e
 // PUT /produtos/lote/estoque. Coleções do armazém: jaldazo/marcas, jaldazo/categorias, jaldazo/produtos
 // (o que a loja já tem entra pela carga). Toda chamada pede os cabeçalhos X-Api-Key e X-User-Email (401).
 // Erros respondem { "descricao": "..." }: 400 para JSON inválido; 422 para marca ou categoria sem nome ou
