@@ -3,7 +3,7 @@ using Portal.TrayEcommerce.Helpers;
 
 namespace IntegracaoB2B.Tests
 {
-    /// <summary>Os jobs do modo TrayEcommerce (006) sobre o banco do ERP, a loja (/tray) e a web API do ERP (/erp).</summary>
+    /// <summary>Os jobs do modo TrayEcommerce (Portal.TrayEcommerce) sobre o banco do ERP, a loja (/tray) e a web API do ERP (/erp).</summary>
     [Collection("Api")]
     public class TrayEcommerceTests
     {
