@@ -1,5 +1,5 @@
 #!/usr/bin/env bash
-# Inicia, nesta máquina, a API (010) num modo, sobre os substitutos: o app das plataformas (stubs/Plataformas)
+# Inicia, nesta máquina, a API (IntegracaoB2B.Api) num modo, sobre os substitutos: o app das plataformas (stubs/Plataformas)
 # em segundo plano e, no modo CommercePlus com Firebird, o servidor Firebird do Debian.
 # Uso: stubs/iniciar-api.sh <Modo> [pasta de execução]   (Modo = nome de um arquivo de stubs/appsettings)
 # A pasta de execução (padrão /tmp/integracaob2b-<Modo>) recebe o appsettings.json e o banco erp.db.
@@ -22,4 +22,4 @@ dotnet "$raiz/stubs/Plataformas/bin/Debug/net10.0/Plataformas.dll" --urls "${PLA
 # O app das plataformas para junto com a API (Ctrl-C chega só à API: um job em segundo plano ignora o SIGINT).
 trap "kill $! 2>/dev/null" EXIT
 cd "$pasta"
-dotnet "$raiz/010_IntegracaoB2BApi/bin/Debug/net10.0/IntegracaoB2B.Api.dll"
+dotnet "$raiz/IntegracaoB2B.Api/bin/Debug/net10.0/IntegracaoB2B.Api.dll"

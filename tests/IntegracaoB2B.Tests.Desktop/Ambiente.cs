@@ -9,7 +9,7 @@ using IntegracaoB2B.Components;
 namespace IntegracaoB2B.Tests.Desktop
 {
     /// <summary>
-    /// Sobe o app das plataformas (stubs/Plataformas) e a API (010, porta 1250) como processos filhos, numa pasta
+    /// Sobe o app das plataformas (stubs/Plataformas) e a API (IntegracaoB2B.Api, porta 1250) como processos filhos, numa pasta
     /// de execução nova com o appsettings.json de stubs/appsettings/&lt;Modo&gt;.json (o banco do ERP, erp.db, nasce
     /// nela), e mostra o FormPrincipal numa thread STA com laço de mensagens (roda sob Xvfb).
     /// </summary>
@@ -44,7 +44,7 @@ namespace IntegracaoB2B.Tests.Desktop
             Esperar(() => Responde("http://127.0.0.1:1250/api/status") == null, 120, "porta 1250 livre");
             Plataformas = Executar("dotnet", $"\"{Path.Combine(Raiz, "stubs", "Plataformas", "bin", "Debug", "net10.0", "Plataformas.dll")}\" --urls {UrlPlataformas} --carga \"{Path.Combine(Raiz, "stubs", "appsettings", "carga.json")}\"", Pasta);
             Esperar(() => Responde(UrlPlataformas + "/_dados/x/y") == HttpStatusCode.OK, 60, "Plataformas");
-            Api = Executar("dotnet", $"\"{Path.Combine(Raiz, "010_IntegracaoB2BApi", "bin", "Debug", "net10.0", "IntegracaoB2B.Api.dll")}\"", Pasta);
+            Api = Executar("dotnet", $"\"{Path.Combine(Raiz, "IntegracaoB2B.Api", "bin", "Debug", "net10.0", "IntegracaoB2B.Api.dll")}\"", Pasta);
             Esperar(() => Responde("http://127.0.0.1:1250/api/status") == HttpStatusCode.OK, 90, "API");
         }
 
