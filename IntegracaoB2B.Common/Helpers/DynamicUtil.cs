@@ -6,7 +6,7 @@ namespace IntegracaoB2B.Common.Helpers
     public static class DynamicUtil
     {
         /// <summary>
-        /// Essa funRtion foi feita para retornar o valor de um decimal do VB formatado
+        /// Essa function foi feita para retornar o valor de um decimal do VB formatado
         /// </summary>
         public static string ToFixedDecimal(decimal value, int size, int decimalPlaces)
         {
@@ -139,8 +139,7 @@ namespace IntegracaoB2B.Common.Helpers
             {
                 // This converts the original value, not its string form, so a numeric input is
                 // converted directly without text parsing.
-                decimal? result = System.Convert.ToDecimal( dynValue );
-                return result;
+                return System.Convert.ToDecimal( dynValue );
             }
             catch ( Exception ex )
             {
@@ -148,9 +147,9 @@ namespace IntegracaoB2B.Common.Helpers
             }
         }
 
-        public static bool ToBool( dynamic dynValue, bool musReturn = false )
+        public static bool ToBool( dynamic dynValue, bool mustReturn = false )
         {
-            if ( dynValue == null && ! musReturn )
+            if ( dynValue == null && ! mustReturn )
                 return false;
 
             // Null yields false whatever the flag, since the result is not nullable.
@@ -165,8 +164,7 @@ namespace IntegracaoB2B.Common.Helpers
             {
                 // Convert.ToBoolean accepts "True"/"False" in any case, or numbers, where non-zero
                 // is true.
-                bool result = System.Convert.ToBoolean( dynValue );
-                return result;
+                return System.Convert.ToBoolean( dynValue );
             }
             catch ( Exception ex )
             {
@@ -223,14 +221,13 @@ namespace IntegracaoB2B.Common.Helpers
         public static char? ToChar( dynamic dynValue, bool mustReturn = false )
         {
             if ( dynValue == null & mustReturn )
-                return new char?( default( char ) );
+                return default( char );
 
             if ( dynValue == null )
                 return null;
 
             // A string input must be exactly one character long, or Convert.ToChar throws.
-            char? result = System.Convert.ToChar( dynValue );
-            return result;
+            return System.Convert.ToChar( dynValue );
         }
     }
 }
