@@ -15,7 +15,7 @@ namespace IntegracaoB2B.Common.Services
         {
             _httpClientFactory = httpClientFactory;
         }
-        public async Task<EmailResponse> EnviarEmail(EmailRequestIxvinia emailRe)
+        public async Task<EmailResponse> EnviarEmail(EmailRequestIxvinia emailRequest)
         {
             try
             {
@@ -30,29 +30,28 @@ namespace IntegracaoB2B.Common.Services
                     // Newtonsoft.
                     var request = new HttpRequestMessage(HttpMethod.Post, new Uri(url))
                     {
-                        Content = JsonContent.Create(emailRe),
+                        Content = JsonContent.Create(emailRequest),
                     };
-                    var r = await httpClient.SendAsync(request);
+                    var httpResponse = await httpClient.SendAsync(request);
 
-                    if (r.IsSuccessStatusCode)
+                    if (httpResponse.IsSuccessStatusCode)
                     {
-                        response = JsonConvert.DeserializeObject<EmailResponse>(await r.Content.ReadAsStringAsync());
+                        response = JsonConvert.DeserializeObject<EmailResponse>(await httpResponse.Content.ReadAsStringAsync());
                         return response;
                     }
                     else
                     {
                         // A 500 reply still carries an EmailResponse body, so it is returned as a
                         // result and the caller must check IsSucesso.
-                        if(r.StatusCode == System.Net.HttpStatusCode.InternalServerError)
+                        if(httpResponse.StatusCode == System.Net.HttpStatusCode.InternalServerError)
                         {
-                            var err = await r.Content.ReadAsStringAsync();
-                            response = JsonConvert.DeserializeObject<EmailResponse>(err);
+                            response = JsonConvert.DeserializeObject<EmailResponse>(await httpResponse.Content.ReadAsStringAsync());
                             return response;
                         }
                         else
                         {
                             // Any other failure status throws here.
-                            r.EnsureSuccessStatusCode();
+                            httpResponse.EnsureSuccessStatusCode();
                             return response;
                         }    
                     }
