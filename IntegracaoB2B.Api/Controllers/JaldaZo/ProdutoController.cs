@@ -178,13 +178,13 @@ namespace IntegracaoB2B.Api.Controllers.JaldaZo
 
             try {
                 
-                var ret2 = await _produtoService.TesteJson(json.ToString());
+                var retTeste = await _produtoService.TesteJson(json.ToString());
 
-                ret.Sucesso = ret2.Sucesso;
-                foreach(var msg in ret2.Mensagens) {
+                ret.Sucesso = retTeste.Sucesso;
+                foreach(var msg in retTeste.Mensagens) {
                     mensagens.AppendLine(msg);
                 }
-                mensagens.AppendLine($"Id retornado: {ret2.IdSite}");
+                mensagens.AppendLine($"Id retornado: {retTeste.IdSite}");
                 ret.MensagemRetorno = mensagens.ToString();
                 ret.QuantidadeRegistros = 1;
                 ret.TotalAtualizados = ret.Sucesso ? ret.QuantidadeRegistros : 0;

@@ -28,22 +28,22 @@ namespace IntegracaoB2B.Api.Controllers.Obdador
 				return Unauthorized();
 
 			dynamic result = new ExpandoObject();
-			dynamic r = await _pedidoService.GerarPedidoIxvinia(jsonPedido);
+			dynamic retorno = await _pedidoService.GerarPedidoIxvinia(jsonPedido);
 
-			if ((int)r.Status == 200)
+			if ((int)retorno.Status == 200)
 			{
-				result.NumeroPedido = r.NumeroPedido;
-				result.Mensagem = r.Mensagem;
+				result.NumeroPedido = retorno.NumeroPedido;
+				result.Mensagem = retorno.Mensagem;
 				return Ok(result);
 			}
-			else if ((int)r.Status == 204)
+			else if ((int)retorno.Status == 204)
 			{
 				return NoContent();
 			}
 			else
 			{
-				result.NumeroPedido = r.NumeroPedido;
-				result.Mensagem = r.Mensagem;
+				result.NumeroPedido = retorno.NumeroPedido;
+				result.Mensagem = retorno.Mensagem;
 				return BadRequest(result);
 			}
 		}

@@ -37,25 +37,25 @@ namespace IntegracaoB2B.Api.Controllers.Obdador
 				return Unauthorized();
 
 			dynamic result = new ExpandoObject();
-			dynamic r = _produtoService.ObterEstoqueProduto(IdErp);
+			dynamic retorno = _produtoService.ObterEstoqueProduto(IdErp);
 
-			if ((int)r.Status == 200)
+			if ((int)retorno.Status == 200)
 			{
-				result.CodProduto = r.CodProduto;
-				result.QuantDisponivel = r.QuantDisponivel;
-				result.Mensagem = r.Mensagem;
+				result.CodProduto = retorno.CodProduto;
+				result.QuantDisponivel = retorno.QuantDisponivel;
+				result.Mensagem = retorno.Mensagem;
 				return Ok(result);
 			}
-			else if ((int)r.Status == 404)
+			else if ((int)retorno.Status == 404)
 			{
-				result.CodProduto = r.CodProduto;
-				result.Mensagem = r.Mensagem;
+				result.CodProduto = retorno.CodProduto;
+				result.Mensagem = retorno.Mensagem;
 				return NotFound(result);
 			}
 			else
 			{
-				result.CodProduto = r.CodProduto;
-				result.Mensagem = r.Mensagem;
+				result.CodProduto = retorno.CodProduto;
+				result.Mensagem = retorno.Mensagem;
 				return BadRequest(result);
 			}
 		}

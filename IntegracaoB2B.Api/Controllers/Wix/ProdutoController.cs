@@ -30,8 +30,7 @@ namespace IntegracaoB2B.Api.Controllers.Wix
         [HttpGet]
         [Route("ListarProdutosSite")]
         public async Task<ResultIntegracaoWix> ListarProdutosSite() {
-            var retorno = await _produtoService.GetProdutosSite();
-            return retorno;
+            return await _produtoService.GetProdutosSite();
         }
 
         [HttpGet]
