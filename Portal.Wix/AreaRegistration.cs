@@ -25,7 +25,7 @@ namespace Portal.Wix
             services.AddScoped<IUtilService, UtilService>();
         }
 
-        public static IConfigWix GeConfiguracaoWix(IConfiguration configuration)
+        public static IConfigWix GetConfiguracaoWix(IConfiguration configuration)
         {
             var configWix = new ConfigWix();
             var descriptCryptoDbConnection = configuration["ConfiguracaoApi:Wix:DbConnectionString"];

@@ -46,7 +46,7 @@ namespace IntegracaoB2B.Api.Services
                 }
                 case IConfiguracaoApi.EnumModoFuncionamento.Wix:
                 {
-                    configuracao.ConfigWix = AreaRegistrationWix.GeConfiguracaoWix(configuration);
+                    configuracao.ConfigWix = AreaRegistrationWix.GetConfiguracaoWix(configuration);
                     break;
                 }
                 case IConfiguracaoApi.EnumModoFuncionamento.JaldaZo:
