@@ -13,9 +13,9 @@ public class EmpresaRepository : IEmpresaRepository
     private readonly IConfigWix _configWix;
     private readonly ICli_LogIntegracaoWixRepository _logIntegracaoRepository;
 
-    public EmpresaRepository(IDbConnection dbConnection, IConfigWix confiWix, ICli_LogIntegracaoWixRepository logIntegracaoRepository) {
+    public EmpresaRepository(IDbConnection dbConnection, IConfigWix configWix, ICli_LogIntegracaoWixRepository logIntegracaoRepository) {
         _dbConnection=dbConnection;
-        _configWix=confiWix;
+        _configWix=configWix;
         _logIntegracaoRepository=logIntegracaoRepository;
     }
     public Empresa GetEmpresa(int id) {

@@ -13,12 +13,12 @@ namespace Portal.Wix.Repository.ErpWeb
     /// </summary>
     public class ProdutoRepository : IProdutoRepository
     {
-        private readonly IDbConnection _dbConnetion;
+        private readonly IDbConnection _dbConnection;
         private readonly IConfigWix _configWix;
         private readonly ICli_LogIntegracaoWixRepository _cliLogIntegracaoWixRepository;
         public ProdutoRepository(IDbConnection dbConnection, IConfigWix configWix, ICli_LogIntegracaoWixRepository cli_LogIntegracaoWixRepository)
         {
-            _dbConnetion = dbConnection;
+            _dbConnection = dbConnection;
             _configWix = configWix;
             _cliLogIntegracaoWixRepository = cli_LogIntegracaoWixRepository;
         }
@@ -43,12 +43,12 @@ namespace Portal.Wix.Repository.ErpWeb
 
                 // The injected connection is opened only when Closed and is never closed here, so
                 // later calls reuse it.
-                if (_dbConnetion.State == ConnectionState.Closed)
+                if (_dbConnection.State == ConnectionState.Closed)
                 {
-                    _dbConnetion.Open();
+                    _dbConnection.Open();
                 }
 
-                var dynProdutos = await _dbConnetion.QueryAsync<dynamic>(sqlSelect.ToString(), dicParametros);
+                var dynProdutos = await _dbConnection.QueryAsync<dynamic>(sqlSelect.ToString(), dicParametros);
 
                 return await Task.FromResult(GetDadosListaProduto(dynProdutos));
             }
@@ -81,11 +81,11 @@ namespace Portal.Wix.Repository.ErpWeb
             try
             {
                 var sqlUpdate = new StringBuilder();
-                var dicParamatros = new Dictionary<string, object>();
+                var dicParametros = new Dictionary<string, object>();
 
-                if (_dbConnetion.State == ConnectionState.Closed)
+                if (_dbConnection.State == ConnectionState.Closed)
                 {
-                    _dbConnetion.Open();
+                    _dbConnection.Open();
                 }
 
                 //Monta SQL para atualizar a referência do produto no site WIX na tabela de Anúncio de Produto do ERP Web
@@ -96,12 +96,12 @@ namespace Portal.Wix.Repository.ErpWeb
 
                 // RefProdutoSite must not be null, because Trim is called on it. A null value
                 // raises inside the try block and is logged like any other failure.
-                dicParamatros.Add("@RefSite", produto.RefProdutoSite.Trim());
-                dicParamatros.Add("@IdProduto", produto.IdProduto);
-                dicParamatros.Add("@IdAnuncio", produto.IdAnuncio);
-                dicParamatros.Add("@IdPlataforma", produto.IdPlataforma);
+                dicParametros.Add("@RefSite", produto.RefProdutoSite.Trim());
+                dicParametros.Add("@IdProduto", produto.IdProduto);
+                dicParametros.Add("@IdAnuncio", produto.IdAnuncio);
+                dicParametros.Add("@IdPlataforma", produto.IdPlataforma);
 
-                var retorno = _dbConnetion.Execute(sqlUpdate.ToString(), dicParamatros);
+                var retorno = _dbConnection.Execute(sqlUpdate.ToString(), dicParametros);
 
                 // The result is false when no prProdutoAnuncio row matches all three keys. In that
                 // case nothing is written.

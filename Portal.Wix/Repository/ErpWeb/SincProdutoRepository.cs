@@ -11,12 +11,12 @@ namespace Portal.Wix.Repository.ErpWeb
     /// </summary>
     public class SincProdutoRepository : ISincProdutoRepository
     {
-        private readonly IDbConnection _dbConnetion;
+        private readonly IDbConnection _dbConnection;
         private readonly IConfigWix _configWix;
         private readonly ICli_LogIntegracaoWixRepository _cliLogIntegracaoWixRepository;
         public SincProdutoRepository(IDbConnection dbConnection, IConfigWix configWix, ICli_LogIntegracaoWixRepository cli_LogIntegracaoWixRepository)
         {
-            _dbConnetion = dbConnection;
+            _dbConnection = dbConnection;
             _configWix = configWix;
             _cliLogIntegracaoWixRepository = cli_LogIntegracaoWixRepository;
         }
@@ -32,9 +32,9 @@ namespace Portal.Wix.Repository.ErpWeb
                 var sqlUpdate = new StringBuilder();
                 var dicParametros = new Dictionary<string, object>();
 
-                if (_dbConnetion.State == ConnectionState.Closed)
+                if (_dbConnection.State == ConnectionState.Closed)
                 {
-                    _dbConnetion.Open();
+                    _dbConnection.Open();
                 }
 
                 sqlUpdate.AppendLine("Update plSincProduto Set FlagAtualizado = @FlagAtualizado ");
@@ -58,7 +58,7 @@ namespace Portal.Wix.Repository.ErpWeb
                 dicParametros.Add("@IdEmpresa", _configWix.IdEmpresa);
                 dicParametros.Add("@DataCriacao", dataCriacao);
 
-                var retorno = _dbConnetion.Execute(sqlUpdate.ToString(), dicParametros);
+                var retorno = _dbConnection.Execute(sqlUpdate.ToString(), dicParametros);
 
                 return retorno > 0;
             }
