@@ -86,7 +86,7 @@ namespace Portal.Wix.Services
             catch (WebException e)
             {
                 if (e.Response != null)
-                    throw new Exception(Utils.TratarWebExcetion(e)!);
+                    throw new Exception(Utils.TratarWebException(e)!);
                 // The two catch clauses are siblings, so an exception thrown here is not caught
                 // again by the general catch below.
                 throw new Exception(e.Message);
@@ -158,7 +158,7 @@ namespace Portal.Wix.Services
             catch (WebException e)
             {
                 if (e.Response != null)
-                    throw new Exception(Utils.TratarWebExcetion(e)!);
+                    throw new Exception(Utils.TratarWebException(e)!);
                 throw new Exception(e.Message);
             }
             catch (Exception e)
@@ -221,7 +221,7 @@ namespace Portal.Wix.Services
             catch (WebException e)
             {
                 if (e.Response != null)
-                    throw new Exception(Utils.TratarWebExcetion(e)!);
+                    throw new Exception(Utils.TratarWebException(e)!);
                 throw new Exception(e.Message);
             }
             catch (Exception e)
@@ -287,7 +287,7 @@ namespace Portal.Wix.Services
             catch (WebException e)
             {
                 if (e.Response != null)
-                    throw new Exception(Utils.TratarWebExcetion(e)!);
+                    throw new Exception(Utils.TratarWebException(e)!);
                 throw new Exception(e.Message);
             }
             catch (Exception e)
