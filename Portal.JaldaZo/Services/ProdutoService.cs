@@ -44,7 +44,7 @@ public class ProdutoService : IProdutoService
                 ret.Sucesso = false;
                 ret.Status = 900;
                 log.Observacoes = $"Produto {produto.IdProduto} não será cadastrado porque a Marca {produto.CodMarca} não foi encontrada";
-                log.Operacao = 0;
+                log.Operacao = (int)OperacaoLogEnum.Consulta;
                 log.Tabela = "ProdutosAnuncio";
                 log.DataLog = DateTime.Now;
                 log.Chave = produto.IdProduto.ToString();
