@@ -122,10 +122,10 @@ public class ProdutoService : IProdutoService
                 RetornoApiJaldaZo retGrupo = CadastrarCategoria(grupo);
                 if (retGrupo.Sucesso)
                 {
-                    var params1 = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(retGrupo.IdSite);
+                    var dadosCategoria = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(retGrupo.IdSite);
                     // The "id" value must parse as an integer, otherwise Convert throws into the
                     // outer catch.
-                    grupo.IdSite = Convert.ToInt32(params1["id"].ToString());
+                    grupo.IdSite = Convert.ToInt32(dadosCategoria["id"].ToString());
                     _produtoRepository.AtualizarGrupo(grupo);
                 }
                 else
