@@ -44,7 +44,7 @@ public class ProdutoService : IProdutoService
                 ret.Sucesso = false;
                 ret.Status = 900;
                 log.Observacoes = $"Produto {produto.IdProduto} não será cadastrado porque a Marca {produto.CodMarca} não foi encontrada";
-                log.Operacao = 0;
+                log.Operacao = (int)OperacaoLogEnum.Consulta;
                 log.Tabela = "ProdutosAnuncio";
                 log.DataLog = DateTime.Now;
                 log.Chave = produto.IdProduto.ToString();
@@ -122,10 +122,10 @@ public class ProdutoService : IProdutoService
                 RetornoApiJaldaZo retGrupo = CadastrarCategoria(grupo);
                 if (retGrupo.Sucesso)
                 {
-                    var params1 = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(retGrupo.IdSite);
+                    var dadosCategoria = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(retGrupo.IdSite);
                     // The "id" value must parse as an integer, otherwise Convert throws into the
                     // outer catch.
-                    grupo.IdSite = Convert.ToInt32(params1["id"].ToString());
+                    grupo.IdSite = Convert.ToInt32(dadosCategoria["id"].ToString());
                     _produtoRepository.AtualizarGrupo(grupo);
                 }
                 else
