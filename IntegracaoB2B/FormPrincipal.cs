@@ -59,8 +59,7 @@ namespace IntegracaoB2B
             ComboTempoSincronizar.SelectedIndex = 4;
             AjustaTela(false);
 #if !NETFRAMEWORK
-            var host = Api.Program.ObterWebhost("Development");
-            Currenthost = host;
+            Currenthost = Api.Program.ObterWebhost("Development");
             // RunAsync is not awaited, so Load continues while the host keeps running in the
             // background.
             _ = Currenthost.RunAsync();
@@ -260,8 +259,7 @@ namespace IntegracaoB2B
         {
             // The list includes this process, so a count above 1 means another instance with this
             // name is running.
-            var currentProcess = Process.GetProcessesByName("IntegracaoB2B");
-            return (currentProcess.Count() > 1);
+            return (Process.GetProcessesByName("IntegracaoB2B").Count() > 1);
         }
 
         void ObterConfiguracao(bool Iniciar)
@@ -294,7 +292,7 @@ namespace IntegracaoB2B
             using (var httpClient = new HttpClient())
             {
                 var email = new { Mensagem = mensagemCorpo, Destinatario = _configuracaoApi.DestinatarioEmail };
-                var request = new HttpRequestMessage(HttpMethod.Post, new Uri("http://127.0.0.1:1250/api/BlingEstoque/EnviarEmailSincronizacao"))
+                var request = new HttpRequestMessage(HttpMethod.Post, new Uri($"{UrlApiBase}BlingEstoque/EnviarEmailSincronizacao"))
                 {
                     Content = JsonContent.Create(email)
                 };
