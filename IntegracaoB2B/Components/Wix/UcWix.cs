@@ -82,7 +82,7 @@ namespace IntegracaoB2B.Components.Wix
         private ResultIntegracaoWix? SincronizarProdutos(DoWorkEventArgs e)
         {           
             ResultIntegracaoWix? ret = null;
-            DateTime iniciaro = DateTime.Now;
+            DateTime inicio = DateTime.Now;
             int pagina = 0;            
             int totalErrosPagina = 0;
 
@@ -104,7 +104,7 @@ namespace IntegracaoB2B.Components.Wix
                 try
                 {
                     pagina++;
-                    iniciaro = DateTime.Now;
+                    inicio = DateTime.Now;
 
                     // The URL has no page number, so the service is left to choose each page.
                     string url = $"{_urlApiBase}Wix/Produto/SincronizarProdutos";
@@ -119,7 +119,7 @@ namespace IntegracaoB2B.Components.Wix
                         // with 97 updated gives 3. Failed pages are counted apart.
                         var totalErros = ret.QuantidadeRegistros - ret.TotalAtualizados;
 
-                        EnviarMensagem("Produtos", pagina, ret.QuantidadeRegistros, ret.TotalAtualizados, totalErros, iniciaro);
+                        EnviarMensagem("Produtos", pagina, ret.QuantidadeRegistros, ret.TotalAtualizados, totalErros, inicio);
                     }
                     else
                     {
@@ -136,7 +136,7 @@ namespace IntegracaoB2B.Components.Wix
                 }
                 catch (Exception ex)
                 {
-                    this.SendLogEvent($"Erro na sincronização da Página: {pagina}. Início: {iniciaro.ToLongTimeString()} - Mensagem: {ex.Message}", false);
+                    this.SendLogEvent($"Erro na sincronização da Página: {pagina}. Início: {inicio.ToLongTimeString()} - Mensagem: {ex.Message}", false);
                     totalErrosPagina++;
 
                     // Once the counter reaches three the loop ends and e.Cancel is set, so the
