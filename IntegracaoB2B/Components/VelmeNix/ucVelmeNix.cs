@@ -109,10 +109,10 @@ namespace IntegracaoB2B.Components.VelmeNix
                             break;
                         }
                     }
-                    catch (Exception exErv)
+                    catch (Exception ex)
                     {
                         SendLogEvent($"ERRO na Sincronização página {pages} Início: {dataInicial.ToShortDateString()} " +
-                            $"- {dataInicial.ToLongTimeString()} - Mensagem: {exErv.Message} ", false);
+                            $"- {dataInicial.ToLongTimeString()} - Mensagem: {ex.Message} ", false);
                         totalErros++;
                         // Errors accumulate over the whole run and never reset on success, so any
                         // three failed pages abort it, even if they are not consecutive.
