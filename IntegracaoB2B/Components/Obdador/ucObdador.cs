@@ -247,9 +247,9 @@ namespace IntegracaoB2B.Components.Obdador
                             var totReg = result.QuantidadeRegistros;
                             var totAtu = result.TotalAtualizados;
                             // For example, 100 registros with 80 atualizados gives 20.
-                            var totSemAlteraceos = totReg - totAtu;
+                            var totSemAlteracoes = totReg - totAtu;
 
-                            EnviarMensagem("Clientes", pagina, totReg, totAtu, totSemAlteraceos, inicio);
+                            EnviarMensagem("Clientes", pagina, totReg, totAtu, totSemAlteracoes, inicio);
                         }
                         else
                         {
@@ -319,9 +319,9 @@ namespace IntegracaoB2B.Components.Obdador
 
                             var totReg = result.QuantidadeRegistros;
                             var totAtu = result.TotalAtualizados;
-                            var totSemAlteraceos = totReg - totAtu;
+                            var totSemAlteracoes = totReg - totAtu;
 
-                            EnviarMensagem("Fornecedores", pagina, totReg, totAtu, totSemAlteraceos, inicio);
+                            EnviarMensagem("Fornecedores", pagina, totReg, totAtu, totSemAlteracoes, inicio);
                         }
                         else
                         {
