@@ -14,10 +14,10 @@ namespace IntegracaoB2B.Components.CommercePlus
         /// </summary>
         private readonly string _urlApiBase;
 
-        public ucCommercePlus(IConfigCommercePlus configCommmercePlus, string urlApiBase)
+        public ucCommercePlus(IConfigCommercePlus configCommercePlus, string urlApiBase)
         {
             InitializeComponent();
-            _configCommercePlus = configCommmercePlus;
+            _configCommercePlus = configCommercePlus;
             _urlApiBase = urlApiBase;
 
             LblUrlApi.Text = _configCommercePlus.UrlApiCommercePlus;
