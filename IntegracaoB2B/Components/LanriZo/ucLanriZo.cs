@@ -133,7 +133,7 @@ namespace IntegracaoB2B.Components.LanriZo
             ResultLanriZo? resultado = null;
 
             var inicio = DateTime.Now;
-            int pagina = 0, errosConsecutivos = 0, ultimas5paginasErro = 0;
+            int pagina = 0, requisicoesComFalha = 0, paginasComErroRegistro = 0;
 
             using (var cliente = new HttpClient())
             {
@@ -182,7 +182,7 @@ namespace IntegracaoB2B.Components.LanriZo
                                 // example, 50 records with 47 updated gives 3 errors.
                                 var totalErros = resultado.QuantidadeRegistros - resultado.TotalAtualizados;
                                 EnviarMensagem("Produtos", pagina, resultado.QuantidadeRegistros, resultado.TotalAtualizados, totalErros, inicio, resultado.MensagemRetorno);
-                                if (totalErros > 0) ultimas5paginasErro++;
+                                if (totalErros > 0) paginasComErroRegistro++;
                             }
                             else
                             {
@@ -198,15 +198,15 @@ namespace IntegracaoB2B.Components.LanriZo
                         SendLogEvent($"Erro na sincronização da Página: {pagina}. Início: {inicio.ToLongTimeString()} - Mensagem: {ex.Message}", false);
                         // No successful page resets this counter, so three failed requests
                         // anywhere in the product run abort it, even if they are not in a row.
-                        errosConsecutivos++;
-                        if (errosConsecutivos >= 3)
+                        requisicoesComFalha++;
+                        if (requisicoesComFalha >= 3)
                         {
-                            SendLogEvent($"Operação Abortada. {errosConsecutivos} Páginas com erros", false);
+                            SendLogEvent($"Operação Abortada. {requisicoesComFalha} Páginas com erros", false);
                             e.Cancel = true;
                             break;
                         }
                     }
-                } while (resultado == null || (resultado.ExisteProximaPagina != null && resultado.ExisteProximaPagina.Value && ultimas5paginasErro < 3));
+                } while (resultado == null || (resultado.ExisteProximaPagina != null && resultado.ExisteProximaPagina.Value && paginasComErroRegistro < 3));
                 
             }
 
@@ -219,7 +219,7 @@ namespace IntegracaoB2B.Components.LanriZo
             ResultLanriZo? resultado = null;
             
             var inicio = DateTime.Now;
-            int pagina = 0, errosConsecutivos = 0, ultimas5paginasErro = 0;
+            int pagina = 0, requisicoesComFalha = 0, paginasComErroRegistro = 0;
 
             using (var cliente = new HttpClient())
             {
@@ -255,7 +255,7 @@ namespace IntegracaoB2B.Components.LanriZo
 
                                 var totalErros = resultado.QuantidadeRegistros - resultado.TotalAtualizados;
                                 EnviarMensagem("Estoque", pagina, resultado.QuantidadeRegistros, resultado.TotalAtualizados, totalErros, inicio, resultado.MensagemRetorno);
-                                if (totalErros > 0) ultimas5paginasErro++;
+                                if (totalErros > 0) paginasComErroRegistro++;
                             }
                             else
                             {
@@ -266,15 +266,15 @@ namespace IntegracaoB2B.Components.LanriZo
                     catch (Exception ex)
                     {
                         SendLogEvent($"Erro na sincronização da Página: {pagina}. Início: {inicio.ToLongTimeString()} - Mensagem: {ex.Message}", false);
-                        errosConsecutivos++;
-                        if (errosConsecutivos >= 3)
+                        requisicoesComFalha++;
+                        if (requisicoesComFalha >= 3)
                         {
-                            SendLogEvent($"Operação Abortada. {errosConsecutivos} Páginas com erros", false);
+                            SendLogEvent($"Operação Abortada. {requisicoesComFalha} Páginas com erros", false);
                             e.Cancel = true;
                             break;
                         }
                     }
-                } while (resultado == null || (resultado.ExisteProximaPagina != null && (bool)resultado.ExisteProximaPagina && ultimas5paginasErro < 3));
+                } while (resultado == null || (resultado.ExisteProximaPagina != null && (bool)resultado.ExisteProximaPagina && paginasComErroRegistro < 3));
             }
 
             SendLogEvent("Sincronização de Estoque encerrada...", true);
@@ -289,7 +289,7 @@ namespace IntegracaoB2B.Components.LanriZo
         {
             ResultLanriZo? resultado = null;
 
-            int pagina = 0, totalErros = 0, errosConsecutivos = 0;
+            int pagina = 0, totalErros = 0, requisicoesComFalha = 0;
 
             using (var cliente = new HttpClient())
             {
@@ -329,8 +329,8 @@ namespace IntegracaoB2B.Components.LanriZo
                 catch (Exception ex)
                 {
                     SendLogEvent($"Erro na sincronização de Pedido. Início: {inicio.ToLongTimeString()} - Mensagem: {ex.Message}", false);
-                    errosConsecutivos++;
-                    if (errosConsecutivos >= 3)
+                    requisicoesComFalha++;
+                    if (requisicoesComFalha >= 3)
                     {
                         SendLogEvent("Operação Abortada por excesso de erros", false);
                         e.Cancel = true;
@@ -349,7 +349,7 @@ namespace IntegracaoB2B.Components.LanriZo
         {
             ResultLanriZo? resultado = null;
 
-            int pagina = 0, totalErros = 0, errosConsecutivos = 0;
+            int pagina = 0, totalErros = 0, requisicoesComFalha = 0;
 
             using (var cliente = new HttpClient())
             {
@@ -389,8 +389,8 @@ namespace IntegracaoB2B.Components.LanriZo
                 catch (Exception ex)
                 {
                     SendLogEvent($"Erro na sincronização de Notas. Início: {inicio.ToLongTimeString()} - Mensagem: {ex.Message}", false);
-                    errosConsecutivos++;
-                    if (errosConsecutivos >= 3)
+                    requisicoesComFalha++;
+                    if (requisicoesComFalha >= 3)
                     {
                         SendLogEvent("Operação Abortada por excesso de erros", false);
                         e.Cancel = true;
