@@ -211,10 +211,10 @@ namespace IntegracaoB2B.Components.JaldaZo
             ResultIntegracaoJaldaZo? resultIntegracao = null;
             var inicio = DateTime.Now;
             var pagina = 0;
-            // The stock loop keeps two counters. pagErroAnos counts only failed requests, and
+            // The stock loop keeps two counters. requisicoesComFalha counts only failed requests, and
             // pagComErro counts pages with record errors, so each limit of three is reached
             // independently.
-            var pagErroAnos = 0;
+            var requisicoesComFalha = 0;
             var pagComErro = 0;
 
             using var httpClient = new HttpClient();
@@ -270,10 +270,10 @@ namespace IntegracaoB2B.Components.JaldaZo
 
                     // Only failed requests count here. Pages with record errors do not bring this
                     // abort closer.
-                    pagErroAnos++;
-                    if (pagErroAnos >= 3)
+                    requisicoesComFalha++;
+                    if (requisicoesComFalha >= 3)
                     {
-                        this.SendLogEvent($"Operação Abortada. {pagErroAnos} Páginas com erros", false);
+                        this.SendLogEvent($"Operação Abortada. {requisicoesComFalha} Páginas com erros", false);
                         e.Cancel = true;
                         break;
                     }
