@@ -58,7 +58,7 @@ namespace IntegracaoB2B.Components.TrayEcommerce
 
         private void BWTrayECommerce_DoWork(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
-            var paginaInicial = 0;
+            var paginaProdutos = 0;
             var errosPaginaOrigemTray = 0;
             var totalProdutos = 0;
             var totalProdutosAtualizados = 0;
@@ -87,7 +87,7 @@ namespace IntegracaoB2B.Components.TrayEcommerce
                             // The page number is raised before the request, so the first page
                             // asked for is 1. A page that failed is not retried; the next turn
                             // asks for the following page.
-                            paginaInicial++;
+                            paginaProdutos++;
 
                             // Cancellation is checked only between pages. A request already in
                             // flight runs until it finishes or reaches its 100-minute timeout.
@@ -100,7 +100,7 @@ namespace IntegracaoB2B.Components.TrayEcommerce
 
                             try
                             {
-                                var result = ProcessarPaginaOrigemTray(paginaInicial);
+                                var result = ProcessarPaginaOrigemTray(paginaProdutos);
                                 if (!string.IsNullOrEmpty(result.MensagemErro))
                                 {
                                     // A message from the service is turned into an exception, so
@@ -113,7 +113,7 @@ namespace IntegracaoB2B.Components.TrayEcommerce
 
                                 // Inicio is the start of the whole product pass, not of this page,
                                 // because `startTimeProduto` is set once before the loop.
-                                var logMessage = $"Página: {paginaInicial}: Inicio: {startTimeProduto.ToLongTimeString()} Termino: {DateTime.Now.ToLongTimeString()} ->  ";
+                                var logMessage = $"Página: {paginaProdutos}: Inicio: {startTimeProduto.ToLongTimeString()} Termino: {DateTime.Now.ToLongTimeString()} ->  ";
                                 logMessage += result.CodigosAtualizados.Count > 0 ?
                                     $" {result.CodigosAtualizados.Count} Produtos Atualizados, Códigos: {string.Join(",", result.CodigosAtualizados)}" :
                                      "Nenhum item pendente";
@@ -133,7 +133,7 @@ namespace IntegracaoB2B.Components.TrayEcommerce
                             }
                             catch (Exception ex)
                             {
-                                SendLogEvent($"ERRO na Sincronização página {paginaInicial} Início: {DateTime.Now.ToLongTimeString()} - Mensagem: {ex.Message} ", false);
+                                SendLogEvent($"ERRO na Sincronização página {paginaProdutos} Início: {DateTime.Now.ToLongTimeString()} - Mensagem: {ex.Message} ", false);
                                 // This counts failed pages over the whole pass and is never reset
                                 // by a successful page. For example, failures on pages 2, 5 and 9
                                 // abort the run at page 9.
@@ -199,7 +199,7 @@ namespace IntegracaoB2B.Components.TrayEcommerce
                     SendLogEvent("Início Sincronização Produto: " + startTimeProduto.ToLongTimeString(), true);
                     while (true)
                     {
-                        paginaInicial++;
+                        paginaProdutos++;
 
                         if (BWTrayECommerce.CancellationPending)
                         {
@@ -225,7 +225,7 @@ namespace IntegracaoB2B.Components.TrayEcommerce
                                 totalProdutos += quantidadeRegistros;
                                 totalProdutosAtualizados += CodigosAtualizadosQuantidade;
 
-                                var logMessage = $"Página: {paginaInicial}: Inicio: {startTimeProduto.ToLongTimeString()} Termino: {DateTime.Now.ToLongTimeString()} ->  ";
+                                var logMessage = $"Página: {paginaProdutos}: Inicio: {startTimeProduto.ToLongTimeString()} Termino: {DateTime.Now.ToLongTimeString()} ->  ";
                                 logMessage += result.CodigosAtualizados.Count > 0 ?
                                     $" {result.CodigosAtualizados.Count} Produtos Atualizados, Códigos: {string.Join(",", result.CodigosAtualizados)}" :
                                      "Nenhum item pendente";
@@ -241,7 +241,7 @@ namespace IntegracaoB2B.Components.TrayEcommerce
                         }
                         catch (Exception ex)
                         {
-                            SendLogEvent($"ERRO na Sincronização página {paginaInicial} Início: {DateTime.Now.ToLongTimeString()} - Mensagem: {ex.Message} ", false);
+                            SendLogEvent($"ERRO na Sincronização página {paginaProdutos} Início: {DateTime.Now.ToLongTimeString()} - Mensagem: {ex.Message} ", false);
                             errosPaginaOrigemTray++;
                             if (errosPaginaOrigemTray >= 3)
                             {
@@ -319,10 +319,9 @@ namespace IntegracaoB2B.Components.TrayEcommerce
             // `.Result` throws, and the caller logs that as a failed page.
             client.Timeout = TimeSpan.FromMinutes(100);
 
-            var response = client.GetAsync(_urlApiBase + $"TrayEcommerce/Produto/IntegrarProduto/{pagina}");
             // Blocking on `.Result` runs on the BackgroundWorker thread, not the UI thread, so the
             // panel stays responsive while it waits.
-            using var result = response.Result;
+            using var result = client.GetAsync(_urlApiBase + $"TrayEcommerce/Produto/IntegrarProduto/{pagina}").Result;
             var jsonString = result.Content.ReadAsStringAsync().Result;
             if (result.IsSuccessStatusCode)
             {
@@ -343,10 +342,9 @@ namespace IntegracaoB2B.Components.TrayEcommerce
             client.Timeout = TimeSpan.FromMinutes(100);
 
             //  Autenticar //
-            var responseAutenticacao = client.GetAsync(_urlApiBase + $"TrayEcommerce/ChaveAcesso/Autenticar");
             // The authentication response is disposed before the sync call. If authentication
             // fails, the sync request is never sent.
-            using (var resultAutenticacao = responseAutenticacao.Result)
+            using (var resultAutenticacao = client.GetAsync(_urlApiBase + $"TrayEcommerce/ChaveAcesso/Autenticar").Result)
             {
                 if (!resultAutenticacao.IsSuccessStatusCode)
                 {
@@ -355,8 +353,7 @@ namespace IntegracaoB2B.Components.TrayEcommerce
                 }
             }
 
-            var response = client.GetAsync(_urlApiBase + $"TrayEcommerce/Produto/SincronizarProdutos");
-            using var result = response.Result;
+            using var result = client.GetAsync(_urlApiBase + $"TrayEcommerce/Produto/SincronizarProdutos").Result;
             
             if (result.IsSuccessStatusCode)
             {
@@ -375,8 +372,7 @@ namespace IntegracaoB2B.Components.TrayEcommerce
             using var client = new HttpClient();
             client.Timeout = TimeSpan.FromMinutes(100);
 
-            var response = client.GetAsync(_urlApiBase + $"TrayEcommerce/Entidade/IntegrarEntidade");
-            using var result = response.Result;
+            using var result = client.GetAsync(_urlApiBase + $"TrayEcommerce/Entidade/IntegrarEntidade").Result;
             var jsonString = result.Content.ReadAsStringAsync().Result;
             if (result.IsSuccessStatusCode)
             {
@@ -394,8 +390,7 @@ namespace IntegracaoB2B.Components.TrayEcommerce
             client.Timeout = TimeSpan.FromMinutes(100);
 
             //  Autenticar //
-            var responseAutenticacao = client.GetAsync(_urlApiBase + $"TrayEcommerce/ChaveAcesso/Autenticar");
-            using (var resultAutenticacao = responseAutenticacao.Result)
+            using (var resultAutenticacao = client.GetAsync(_urlApiBase + $"TrayEcommerce/ChaveAcesso/Autenticar").Result)
             {
                 if (!resultAutenticacao.IsSuccessStatusCode)
                 {
@@ -404,8 +399,7 @@ namespace IntegracaoB2B.Components.TrayEcommerce
                 }
             }
 
-            var response = client.GetAsync(_urlApiBase + $"TrayEcommerce/Pedido/SincronizarPedidos");
-            using var result = response.Result;
+            using var result = client.GetAsync(_urlApiBase + $"TrayEcommerce/Pedido/SincronizarPedidos").Result;
             if (result.IsSuccessStatusCode)
             {
                 var jsonString = result.Content.ReadAsStringAsync().Result;
