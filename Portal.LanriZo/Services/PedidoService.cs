@@ -162,7 +162,7 @@ namespace Portal.LanriZo.Services
                 IdRegistroGerado = 0
             };
 
-            var totalStr = new List<int>();
+            var notasAtualizadas = new List<int>();
             try
             {
                 
@@ -194,7 +194,7 @@ namespace Portal.LanriZo.Services
                     {
                         this.sincNotaFiscalRepository.AtualizarSincNotaFiscal(item.IdNotaFiscal, item.DataCriacao, true);
                         ret.TotalAtualizados++;
-                        totalStr.Add(item.NumeroDocumento);
+                        notasAtualizadas.Add(item.NumeroDocumento);
 
                     }
                     else
@@ -228,11 +228,11 @@ namespace Portal.LanriZo.Services
                 if (ret.QuantidadeRegistros == ret.TotalAtualizados)
                 {
                     ret.Sucesso = true;
-                    ret.MensagemRetorno = "Notas Integradas com sucesso. Relação: " + string.Join(',', totalStr);
+                    ret.MensagemRetorno = "Notas Integradas com sucesso. Relação: " + string.Join(',', notasAtualizadas);
                 }
                 else
                 {
-                    ret.MensagemRetorno = "Notas integradas com erros. Relação: " + string.Join(',', totalStr);
+                    ret.MensagemRetorno = "Notas integradas com erros. Relação: " + string.Join(',', notasAtualizadas);
                 }
 
             }
