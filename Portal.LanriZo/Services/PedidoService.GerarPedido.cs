@@ -33,11 +33,11 @@ namespace Portal.LanriZo.Services
             decimal totalCupom = 0;
             decimal totalAcrescimo = 0;
             decimal totalPedido = 0;
-            RetornoApiLanriZo request = new RetornoApiLanriZo();
-            request.JsonRetorno = jsonRecebido;
-            request.Status = 0;
-            request.Sucesso = false;
-            request.Mensagens = new List<string>();
+            RetornoApiLanriZo retorno = new RetornoApiLanriZo();
+            retorno.JsonRetorno = jsonRecebido;
+            retorno.Status = 0;
+            retorno.Sucesso = false;
+            retorno.Mensagens = new List<string>();
             string url = configLanriZo.UrlApiIntegracaoIxvinia + "/v1/faturamento/pedido/add";
 
             try
@@ -61,8 +61,8 @@ namespace Portal.LanriZo.Services
                     logIntegracao.CodOrigem = codOrigemDadosIntegracao;
                     logIntegracaoRepository.AddLogIntegracao(logIntegracao);
 
-                    request.Mensagens.Add(logIntegracao.MensagemErro);
-                    return request;
+                    retorno.Mensagens.Add(logIntegracao.MensagemErro);
+                    return retorno;
                 }
 
                 dynamic? comprador = dadosPedido.comprador;
@@ -173,7 +173,7 @@ namespace Portal.LanriZo.Services
                     }
                     catch (Exception ex)
                     {
-                        request.Mensagens.Add($"Erro ao montar item {produto.sequencia} - {produto.descricao}: {ex.Message}");
+                        retorno.Mensagens.Add($"Erro ao montar item {produto.sequencia} - {produto.descricao}: {ex.Message}");
                     }
                 }
 
@@ -192,8 +192,8 @@ namespace Portal.LanriZo.Services
                     logIntegracao.CodOrigem = codOrigemDadosIntegracao;
                     logIntegracaoRepository.AddLogIntegracao(logIntegracao);
 
-                    request.Mensagens.Add(logIntegracao.MensagemErro);
-                    return request;
+                    retorno.Mensagens.Add(logIntegracao.MensagemErro);
+                    return retorno;
                 }
 
                 // Null properties are left out of the JSON, so Entidade is not sent when the
@@ -210,7 +210,7 @@ namespace Portal.LanriZo.Services
                     {
                         // On success, IdSite holds the ERP reply as JSON. Its IdPedido becomes the
                         // generated record id.
-                        dynamic? dynamicObject = JsonConvert.DeserializeObject<System.Dynamic.ExpandoObject>(result.IdSite);
+                        dynamic? pedidoCriado = JsonConvert.DeserializeObject<System.Dynamic.ExpandoObject>(result.IdSite);
 
                         // A log that was passed in is updated to success. When none was passed, a
                         // new success entry is stored, so later runs skip the order.
@@ -220,18 +220,18 @@ namespace Portal.LanriZo.Services
                             logIntegracao.DataIntegracao = DateTime.Now;
                             logIntegracao.DadosEntrada = json;
                             logIntegracao.MensagemErro = string.Empty;
-                            logIntegracao.IdRegistroGerado = Convert.ToInt32(dynamicObject.IdPedido.ToString());
+                            logIntegracao.IdRegistroGerado = Convert.ToInt32(pedidoCriado.IdPedido.ToString());
                             logIntegracao.CodOrigem = codOrigemDadosIntegracao;
                             logIntegracaoRepository.UpdateLogIntegracao(logIntegracao);
                         }
                         else
                         {
-                            logIntegracaoRepository.AddLogIntegracao(CriarLogIntegracaoPedido(json, pedido, dynamicObject));
+                            logIntegracaoRepository.AddLogIntegracao(CriarLogIntegracaoPedido(json, pedido, pedidoCriado));
                         }
 
-                        request.Sucesso = true;
-                        request.Mensagens.Add($"Pedido {pedido.NumPedCliente} gerado com sucesso com número IXVINIA: {dynamicObject.IdPedido}!");
-                        request.Status = 201;
+                        retorno.Sucesso = true;
+                        retorno.Mensagens.Add($"Pedido {pedido.NumPedCliente} gerado com sucesso com número IXVINIA: {pedidoCriado.IdPedido}!");
+                        retorno.Status = 201;
                     }
                     catch (Exception ex)
                     {
@@ -247,9 +247,9 @@ namespace Portal.LanriZo.Services
                         logIntegracao.CodOrigem = codOrigemDadosIntegracao;
                         logIntegracaoRepository.AddLogIntegracao(logIntegracao);
 
-                        request.Sucesso = false;
-                        request.Mensagens.Add(logIntegracao.MensagemErro);
-                        return request;
+                        retorno.Sucesso = false;
+                        retorno.Mensagens.Add(logIntegracao.MensagemErro);
+                        return retorno;
                     }
                 }
                 else
@@ -269,9 +269,9 @@ namespace Portal.LanriZo.Services
                     logIntegracaoRepository.AddLogIntegracao(logIntegracao);
 
 
-                    request.Sucesso = false;
-                    request.Mensagens.Add(logIntegracao.MensagemErro);
-                    return request;
+                    retorno.Sucesso = false;
+                    retorno.Mensagens.Add(logIntegracao.MensagemErro);
+                    return retorno;
                 }
             }
             catch (Exception ex)
@@ -290,11 +290,11 @@ namespace Portal.LanriZo.Services
                 logIntegracao.MensagemErro = ex.Message;
                 logIntegracaoRepository.AddLogIntegracao(logIntegracao);
 
-                request.Sucesso = false;
-                request.Mensagens.Add(logIntegracao.MensagemErro);
+                retorno.Sucesso = false;
+                retorno.Mensagens.Add(logIntegracao.MensagemErro);
             }
 
-            return request;
+            return retorno;
         }
     }
 }
