@@ -12,9 +12,9 @@ namespace Portal.LanriZo.Services
         Task<string> PostAsync(string url, string postString);
         Task<RetornoApiLanriZo> PostAsyncBody(string url, string postString);
         Task<RetornosApiIXVINIA> PostPedidoNovo(string url, string postString, string tabela, string token);
-        Task<RetornoApiLanriZo> PutAsync(string url, string posString);
+        Task<RetornoApiLanriZo> PutAsync(string url, string postString);
         Task<List<IntegracaoDTO>> GetIntegracoes();
-        Task<RetornoApiLanriZo> GetCategorias(int integrado_id, int plataforma_id);
+        Task<RetornoApiLanriZo> GetCategorias(int integracao_id, int plataforma_id);
         Task<RetornoApiLanriZo> PostMarketPlaces(string url, string postString);
     }
 }

@@ -503,7 +503,7 @@ namespace Portal.LanriZo.Services
 
        
 
-        public async Task<RetornoApiLanriZo> PutAsync(string url, string posString)
+        public async Task<RetornoApiLanriZo> PutAsync(string url, string postString)
         {
 
             var ret = new RetornoApiLanriZo
@@ -521,7 +521,7 @@ namespace Portal.LanriZo.Services
                 {
                 { "email", _configLanriZo.Email },
                 { "senha", _configLanriZo.Senha },
-                { "produtos", posString }
+                { "produtos", postString }
                 });
                 
                 Uri requestUri = new Uri(url);
@@ -667,7 +667,7 @@ namespace Portal.LanriZo.Services
             }
         }
 
-        public async Task<RetornoApiLanriZo> GetCategorias(int integrado_id, int plataforma_id)
+        public async Task<RetornoApiLanriZo> GetCategorias(int integracao_id, int plataforma_id)
         {
             var ret = new RetornoApiLanriZo
             {
@@ -682,7 +682,7 @@ namespace Portal.LanriZo.Services
                 {
                     { "email", _configLanriZo.Email },
                     { "senha", _configLanriZo.Senha },
-                    { "IntegracaoID", integrado_id.ToString() },
+                    { "IntegracaoID", integracao_id.ToString() },
                     { "PlataformaID", plataforma_id.ToString() }
 
                 });
