@@ -111,8 +111,7 @@ namespace Portal.LanriZo
             if (configuration.GetSection($"{procurar}{nameof(configLanriZo.MarketPlaces)}") is not null)
             {
                 // Get returns null when the section has no entries, so MarketPlaces is then null.
-                IConfigLanriZo.MarketPlace[] listaMarketPlacesConfigurados = configuration.GetSection($"{procurar}{nameof(configLanriZo.MarketPlaces)}").Get<IConfigLanriZo.MarketPlace[]>();
-                configLanriZo.MarketPlaces = listaMarketPlacesConfigurados;
+                configLanriZo.MarketPlaces = configuration.GetSection($"{procurar}{nameof(configLanriZo.MarketPlaces)}").Get<IConfigLanriZo.MarketPlace[]>();
             }
 
             return configLanriZo;

@@ -307,9 +307,7 @@ namespace Portal.LanriZo.Repository
                     _dbConnection.Open();
                 };
 
-                var url = _dbConnection.QueryAsync<string>(sqlSelect, param).Result;
-
-                return url;
+                return _dbConnection.QueryAsync<string>(sqlSelect, param).Result;
             }
 
             var idProduto = DynamicUtil.ToInt(dynProduto.IdProduto);

@@ -45,8 +45,7 @@ namespace Portal.LanriZo.Services
             // Status is the last field, so it takes no trailing comma.
             dadosNota.Append("\"status\": " + "\"" + notaFiscal.Status + "\"" + " ");
             dadosNota.Append("}");
-            string txtDados = dadosNota.ToString();
-            return txtDados;
+            return dadosNota.ToString();
         }
 
         /// <summary>
