@@ -109,8 +109,8 @@ namespace Portal.TrayEcommerce.Helpers
             List<T> lista = new List<T>();
             foreach (var item in source)
             {
-                var x = (item as Dictionary<string, object>).Values;
-                Dictionary<string, object> dicionario = (Dictionary<string, object>)x.ToList()[0];
+                var valores = (item as Dictionary<string, object>).Values;
+                Dictionary<string, object> dicionario = (Dictionary<string, object>)valores.ToList()[0];
 
                 lista.Add(ToObject<T>(dicionario));
             }

@@ -41,12 +41,12 @@ namespace Portal.TrayEcommerce.Helpers
             }
             else
             {
-                var obj = new string(value.ToCharArray().Reverse().ToArray());
+                var invertido = new string(value.ToCharArray().Reverse().ToArray());
                 diferenca = (diferenca * -1);
                 // Reversing, skipping the surplus and reversing back keeps the first length
                 // characters, so "abcdef" with length 4 gives "abcd". A negative length makes
                 // Substring throw.
-                return new string(obj.ToString().Substring(diferenca, value.Length - diferenca).ToCharArray().Reverse().ToArray());
+                return new string(invertido.Substring(diferenca, value.Length - diferenca).ToCharArray().Reverse().ToArray());
             }
         }
         public static string ToString(dynamic dynValue, bool mustReturn = false)
@@ -132,10 +132,10 @@ namespace Portal.TrayEcommerce.Helpers
             }
         }
 
-        public static bool ToBool(dynamic dynValue, bool musReturn = false)
+        public static bool ToBool(dynamic dynValue, bool mustReturn = false)
         {
-            // Null or empty always gives false, whatever musReturn is.
-            if (dynValue == null || (dynValue == null && !musReturn))
+            // Null or empty always gives false, whatever mustReturn is.
+            if (dynValue == null || (dynValue == null && !mustReturn))
             {
                 return false;
             }
