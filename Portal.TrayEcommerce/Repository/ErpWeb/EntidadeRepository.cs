@@ -182,9 +182,7 @@ namespace Portal.TrayEcommerce.Repository.ErpWeb
                 sql.AppendLine($"exec ProximaEntidade @idTipoEntidade");
                 sql.AppendLine($"Select SequenciaAtual from tbTipoEntidade where idTipoEntidade = @idTipoEntidade");
 
-                int proxEntidade = _dbConnection.Query<int>(sql.ToString(), parameters).FirstOrDefault();
-
-                return proxEntidade;
+                return _dbConnection.Query<int>(sql.ToString(), parameters).FirstOrDefault();
             }
             catch (Exception ex)
             {

@@ -76,7 +76,7 @@ namespace Portal.TrayEcommerce.Repository.ErpWeb
         /// </summary>
         public Produto GetLayoutProduto(int idProduto)
         {
-            var sbProduto = ObterSelectProdutoNovo(idProdutoEspecificio: idProduto);
+            var sbProduto = ObterSelectProdutoNovo(idProdutoEspecifico: idProduto);
             
             try
             {
@@ -127,9 +127,7 @@ namespace Portal.TrayEcommerce.Repository.ErpWeb
                     _dbConnection.Open();
 
                 // Query<int>().FirstOrDefault() yields 0, not null, when no listing matches.
-                var idProduto = _dbConnection.Query<int>(query.ToString(), dicParametros).FirstOrDefault();
-
-                return idProduto;
+                return _dbConnection.Query<int>(query.ToString(), dicParametros).FirstOrDefault();
 
             }
             catch (Exception e)
@@ -304,7 +302,7 @@ namespace Portal.TrayEcommerce.Repository.ErpWeb
             // Padded to 13 digits, so id 4521 becomes "0000000004521".
             codBarras = codBarras.PadLeft(13, '0');
 
-            var produtoIxvinia = new Produto
+            return new Produto
             {
                 IdProduto = DynamicUtil.ToInt(dynProduto.IdProduto),
                 IdProdutoAnuncio = DynamicUtil.ToInt(dynProduto.IdProdutoAnuncio),
@@ -333,8 +331,6 @@ namespace Portal.TrayEcommerce.Repository.ErpWeb
                 Largura = largura,
                 Comprimento = comprimento
             };
-
-            return produtoIxvinia;
         }
 
         private StringBuilder ObterSelectProduto(int? idProdutoEspecifico)
@@ -435,7 +431,7 @@ namespace Portal.TrayEcommerce.Repository.ErpWeb
             return sbProduto;
         }
 
-        private StringBuilder ObterSelectProdutoNovo(int? idProdutoEspecificio = null)
+        private StringBuilder ObterSelectProdutoNovo(int? idProdutoEspecifico = null)
         {
             var sbProduto = new StringBuilder();
 
@@ -473,7 +469,7 @@ namespace Portal.TrayEcommerce.Repository.ErpWeb
             sbProduto.AppendLine("  Case When Max(Prom.PrecoPromocao) is not null Then 1 else 0 End as FlagPromocao,");
             sbProduto.AppendLine("  Max(IsNull(Est.ValorCustomed, 0)) as CustoMedio, Max(IsNull(Est.ValorCustoUlt, 0)) as CustoUltCompra,");
             sbProduto.AppendLine("  Max(IsNull(Pre.ValorCustoLiquido, 0)) as CustoLiquido, Max(Anuncio.RefProdutoSite) as RefSiteIntegracao,");
-            if (_configTrayEcommerce.ModoFuncionamento == IConfigTrayEcommerce.EnumModoFuncionamento.Acelerado || idProdutoEspecificio.HasValue)
+            if (_configTrayEcommerce.ModoFuncionamento == IConfigTrayEcommerce.EnumModoFuncionamento.Acelerado || idProdutoEspecifico.HasValue)
                 sbProduto.AppendLine("  GetDate() as DataCriacao,");
             else
                 sbProduto.AppendLine("  Max(Sinc.DataCriacao) as DataCriacao,");
@@ -497,7 +493,7 @@ namespace Portal.TrayEcommerce.Repository.ErpWeb
             sbProduto.AppendLine("  IsNull(Max(P.Altura), 0) as Altura, IsNull(Max(P.Largura), 0) as Largura, ");
             sbProduto.AppendLine("  IsNull(Max(P.Comprimento), 0) as Comprimento ");
 
-            if (idProdutoEspecificio.HasValue)
+            if (idProdutoEspecifico.HasValue)
                 sbProduto.AppendLine("from prProduto P ");
             else
             {
@@ -542,8 +538,8 @@ namespace Portal.TrayEcommerce.Repository.ErpWeb
             sbProduto.AppendLine("                              and Est.IdEmpresaEstoque = emp.IdEmpresaEstoque ");
             // A given product narrows the query to that product read straight from prProduto;
             // without one, in any mode, the pending products are listed.
-            if (idProdutoEspecificio.HasValue)
-                sbProduto.AppendLine("Where P.IdProduto = " + idProdutoEspecificio.Value.ToString());
+            if (idProdutoEspecifico.HasValue)
+                sbProduto.AppendLine("Where P.IdProduto = " + idProdutoEspecifico.Value.ToString());
             else
             {
                 sbProduto.AppendLine("Where Anuncio.IdProdutoAnuncio is not null");

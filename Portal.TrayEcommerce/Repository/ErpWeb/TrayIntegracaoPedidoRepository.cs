@@ -196,8 +196,7 @@ namespace Portal.TrayEcommerce.Repository.ErpWeb
                     _dbConnection.Open();
                 }
 
-                var idRegistro = _dbConnection.ExecuteScalar<int>(sbQuery.ToString(), dictParameters);
-                integracaoPedido.IdRegistro = idRegistro;
+                integracaoPedido.IdRegistro = _dbConnection.ExecuteScalar<int>(sbQuery.ToString(), dictParameters);
 
                 // Items are written only when a positive identity came back.
                 if (integracaoPedido.IdRegistro > 0)
