@@ -56,9 +56,9 @@ namespace Portal.TrayEcommerce.Services
                 requestWriter.Close();
 
                 StreamReader responseReader = new StreamReader(httpWReq.GetResponse().GetResponseStream());
-                string html = responseReader.ReadToEnd();
+                string json = responseReader.ReadToEnd();
 
-                var chaveAcesso = JsonSerializer.Deserialize<ChaveAcessoWebApi>(html);
+                var chaveAcesso = JsonSerializer.Deserialize<ChaveAcessoWebApi>(json);
 
                 // When typed deserialization leaves Access_Token null, the fields are read by key
                 // from the raw JSON. Any code other than 200 or 201 returns the object with a null
@@ -66,19 +66,19 @@ namespace Portal.TrayEcommerce.Services
                 // are parsed with the current culture.
                 if (chaveAcesso.Access_Token == null)
                 {
-                    var aux = JsonSerializer.Deserialize<Dictionary<string, object>>(html);
-                    int.TryParse(aux["code"].ToString(), out var codigo);
+                    var camposJson = JsonSerializer.Deserialize<Dictionary<string, object>>(json);
+                    int.TryParse(camposJson["code"].ToString(), out var codigo);
 
                     if (codigo == 200 || codigo == 201)
                     {
-                        chaveAcesso.Access_Token = aux["access_token"].ToString();
-                        chaveAcesso.Refresh_Token = aux["refresh_token"].ToString();
-                        chaveAcesso.Code = Convert.ToInt32(aux["code"].ToString());
-                        chaveAcesso.Message = aux["message"].ToString();
-                        chaveAcesso.Date_Expiration_Access_Token = Convert.ToDateTime(aux["date_expiration_access_token"].ToString());
-                        chaveAcesso.Date_Expiration_Refresh_Token = Convert.ToDateTime(aux["date_expiration_refresh_token"].ToString());
-                        chaveAcesso.Date_Activation_Access_Token = Convert.ToDateTime(aux["date_activated"].ToString());
-                        chaveAcesso.Store_Id = Convert.ToInt32(aux["store_id"].ToString());
+                        chaveAcesso.Access_Token = camposJson["access_token"].ToString();
+                        chaveAcesso.Refresh_Token = camposJson["refresh_token"].ToString();
+                        chaveAcesso.Code = Convert.ToInt32(camposJson["code"].ToString());
+                        chaveAcesso.Message = camposJson["message"].ToString();
+                        chaveAcesso.Date_Expiration_Access_Token = Convert.ToDateTime(camposJson["date_expiration_access_token"].ToString());
+                        chaveAcesso.Date_Expiration_Refresh_Token = Convert.ToDateTime(camposJson["date_expiration_refresh_token"].ToString());
+                        chaveAcesso.Date_Activation_Access_Token = Convert.ToDateTime(camposJson["date_activated"].ToString());
+                        chaveAcesso.Store_Id = Convert.ToInt32(camposJson["store_id"].ToString());
                     }
                 }
 
@@ -130,26 +130,26 @@ namespace Portal.TrayEcommerce.Services
                 WebResponse response = request.GetResponse();
 
                 StreamReader responseReader = new StreamReader(response.GetResponseStream());
-                string html = responseReader.ReadToEnd();
+                string json = responseReader.ReadToEnd();
 
-                var chaveAcesso = JsonSerializer.Deserialize<ChaveAcessoWebApi>(html);
+                var chaveAcesso = JsonSerializer.Deserialize<ChaveAcessoWebApi>(json);
                 // Same fallback as in GerarChaveAcessoApi: fields are read by key, and only codes
                 // 200 and 201 fill the token.
                 if (chaveAcesso.Access_Token == null)
                 {
-                    var aux = JsonSerializer.Deserialize<Dictionary<string, object>>(html);
-                    int.TryParse(aux["code"].ToString(), out var codigo);
+                    var camposJson = JsonSerializer.Deserialize<Dictionary<string, object>>(json);
+                    int.TryParse(camposJson["code"].ToString(), out var codigo);
 
                     if (codigo == 200 || codigo == 201)
                     {
-                        chaveAcesso.Access_Token = aux["access_token"].ToString();
-                        chaveAcesso.Refresh_Token = aux["refresh_token"].ToString();
-                        chaveAcesso.Code = Convert.ToInt32(aux["code"].ToString());
-                        chaveAcesso.Message = aux["message"].ToString();
-                        chaveAcesso.Date_Expiration_Access_Token = Convert.ToDateTime(aux["date_expiration_access_token"].ToString());
-                        chaveAcesso.Date_Expiration_Refresh_Token = Convert.ToDateTime(aux["date_expiration_refresh_token"].ToString());
-                        chaveAcesso.Date_Activation_Access_Token = Convert.ToDateTime(aux["date_activated"].ToString());
-                        chaveAcesso.Store_Id = Convert.ToInt32(aux["store_id"].ToString());
+                        chaveAcesso.Access_Token = camposJson["access_token"].ToString();
+                        chaveAcesso.Refresh_Token = camposJson["refresh_token"].ToString();
+                        chaveAcesso.Code = Convert.ToInt32(camposJson["code"].ToString());
+                        chaveAcesso.Message = camposJson["message"].ToString();
+                        chaveAcesso.Date_Expiration_Access_Token = Convert.ToDateTime(camposJson["date_expiration_access_token"].ToString());
+                        chaveAcesso.Date_Expiration_Refresh_Token = Convert.ToDateTime(camposJson["date_expiration_refresh_token"].ToString());
+                        chaveAcesso.Date_Activation_Access_Token = Convert.ToDateTime(camposJson["date_activated"].ToString());
+                        chaveAcesso.Store_Id = Convert.ToInt32(camposJson["store_id"].ToString());
                     }
                 }
 
