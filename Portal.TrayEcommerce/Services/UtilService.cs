@@ -72,7 +72,7 @@ namespace Portal.TrayEcommerce.Services
                         {
                             // This replaces the whole result object, so the Sucesso flag set just
                             // above is discarded.
-                            retornoApiIxvinia = UtilService.TratarErroEnvio(jsonResult.ToString(), tabela);
+                            retornoApiIxvinia = UtilService.TratarErroEnvio(jsonResult, tabela);
                         }
                         else
                         {
@@ -173,7 +173,7 @@ namespace Portal.TrayEcommerce.Services
 
                             if (resultadoCode != 200)
                             {
-                                retornoApiIxvinia = UtilService.TratarErroEnvio(jsonResult.ToString(), tabela);
+                                retornoApiIxvinia = UtilService.TratarErroEnvio(jsonResult, tabela);
                             }
                             else
                             {
@@ -350,7 +350,7 @@ namespace Portal.TrayEcommerce.Services
                             int.TryParse(resultado["code"].ToString(), out int resultadoCode);
                             if (resultadoCode != 200)
                             {
-                                retornoApi = UtilService.TratarErroEnvio(jsonResult.ToString(), tabela);
+                                retornoApi = UtilService.TratarErroEnvio(jsonResult, tabela);
                             }
                             else
                             {
