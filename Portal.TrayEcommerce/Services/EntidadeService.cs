@@ -251,13 +251,13 @@ namespace Portal.TrayEcommerce.Services
                 };
 
                 //tentar percorrer os endereços do cliente para salvar em IXVINIA
-                foreach (var custAdrr in customer.CustomerAddress)
+                foreach (var custAddr in customer.CustomerAddress)
                 {
                     // Errors while fetching or reading a single address are swallowed, so one
                     // failing address never aborts the client import.
                     try
                     {
-                        CustomerAddress objCustAdd = await GetCustomerAddressPorId(custAdrr.id);
+                        CustomerAddress objCustAdd = await GetCustomerAddressPorId(custAddr.id);
                         // Only type "0" addresses are copied into the billing fields. With several
                         // such addresses, the last one fetched wins.
                         if((objCustAdd != null) && (objCustAdd.type != null) && objCustAdd.type.Equals("0")) //Customer Addresses: 0 - Cobrança / 1- Entrega
@@ -347,12 +347,12 @@ namespace Portal.TrayEcommerce.Services
             {
                 // This blocks on the async call. The int CEP has no leading zeros, so 01310100 is
                 // sent as "1310100".
-                EnderecoCepCorreios objCidade = _utilService.GetEnderecoAsync(cep.ToString()).Result;
+                EnderecoCepCorreios enderecoCep = _utilService.GetEnderecoAsync(cep.ToString()).Result;
 
                 // An unsuccessful CEP lookup yields null instead of an exception.
-                if (objCidade.Sucesso)
+                if (enderecoCep.Sucesso)
                 {
-                    return _cidadeRepository.GetLayoutCidadePorNomeUF(objCidade.Dados.Cidade, objCidade.Dados.Uf);
+                    return _cidadeRepository.GetLayoutCidadePorNomeUF(enderecoCep.Dados.Cidade, enderecoCep.Dados.Uf);
                 }
                 else
                     return null;
@@ -409,8 +409,7 @@ namespace Portal.TrayEcommerce.Services
                 json = reader.ReadToEnd();
                 reader.Close();
                 response.Close();
-                CustomersTray objTray = JsonSerializer.Deserialize<CustomersTray>(json)!;
-                return objTray;
+                return JsonSerializer.Deserialize<CustomersTray>(json)!;
             }
             catch (Exception ex)
             {
