@@ -134,26 +134,26 @@ public class ProdutoService : IProdutoService
                 "Produto"
             );
         }
-        catch (WebException ex01)
+        catch (WebException webEx)
         {
             var retornosApiIXVINIA = new RetornosApiIXVINIA();
-            if (ex01.Response != null)
+            if (webEx.Response != null)
             {
                 retornosApiIXVINIA.Status = (int)HttpStatusCode.InternalServerError;
-                retornosApiIXVINIA.Mensagens.Add(Utils.TratarWebException(ex01));
+                retornosApiIXVINIA.Mensagens.Add(Utils.TratarWebException(webEx));
             }
             else
             {
                 retornosApiIXVINIA.Status = (int)HttpStatusCode.InternalServerError;
-                retornosApiIXVINIA.Mensagens.Add(ex01.Message);
+                retornosApiIXVINIA.Mensagens.Add(webEx.Message);
             }
 
             return retornosApiIXVINIA;
         }
-        catch (Exception ex02)
+        catch (Exception ex)
         {
             // Status 900 separates local exceptions from the 500 used for web errors.
-            return new RetornosApiIXVINIA { Status = 900, Mensagens = { ex02.Message } };
+            return new RetornosApiIXVINIA { Status = 900, Mensagens = { ex.Message } };
         }
     }
 
@@ -372,29 +372,29 @@ public class ProdutoService : IProdutoService
 
             #endregion
         }
-        catch (WebException ex01)
+        catch (WebException webEx)
         {
             var retornosApiIXVINIA = new RetornosApiIXVINIA { Sucesso = false };
-            if (ex01.Response != null)
+            if (webEx.Response != null)
             {
                 retornosApiIXVINIA.Status = (int)HttpStatusCode.InternalServerError;
-                retornosApiIXVINIA.Mensagens.Add(Utils.TratarWebException(ex01));
+                retornosApiIXVINIA.Mensagens.Add(Utils.TratarWebException(webEx));
             }
             else
             {
                 retornosApiIXVINIA.Status = (int)HttpStatusCode.InternalServerError;
-                retornosApiIXVINIA.Mensagens.Add(ex01.Message);
+                retornosApiIXVINIA.Mensagens.Add(webEx.Message);
             }
 
             return retornosApiIXVINIA;
         }
-        catch (Exception ex02)
+        catch (Exception ex)
         {
             return new RetornosApiIXVINIA
             {
                 Sucesso = false,
                 Status = 900,
-                Mensagens = { ex02.Message }
+                Mensagens = { ex.Message }
             };
         }
     }
@@ -476,29 +476,29 @@ public class ProdutoService : IProdutoService
 
             #endregion
         }
-        catch (WebException ex01)
+        catch (WebException webEx)
         {
             var retornosApiIXVINIA = new RetornosApiIXVINIA { Sucesso = false };
-            if (ex01.Response != null)
+            if (webEx.Response != null)
             {
                 retornosApiIXVINIA.Status = (int)HttpStatusCode.InternalServerError;
-                retornosApiIXVINIA.Mensagens.Add(Utils.TratarWebException(ex01));
+                retornosApiIXVINIA.Mensagens.Add(Utils.TratarWebException(webEx));
             }
             else
             {
                 retornosApiIXVINIA.Status = (int)HttpStatusCode.InternalServerError;
-                retornosApiIXVINIA.Mensagens.Add(ex01.Message);
+                retornosApiIXVINIA.Mensagens.Add(webEx.Message);
             }
 
             return retornosApiIXVINIA;
         }
-        catch (Exception ex02)
+        catch (Exception ex)
         {
             return new RetornosApiIXVINIA
             {
                 Sucesso = false,
                 Status = 900,
-                Mensagens = { ex02.Message }
+                Mensagens = { ex.Message }
             };
         }
     }
@@ -765,17 +765,15 @@ public class ProdutoService : IProdutoService
             reader.Close();
             response.Close();
 
-            var productsTray = JsonSerializer.Deserialize<ProductsTray>(responseFromServer);
-
-            return productsTray;
+            return JsonSerializer.Deserialize<ProductsTray>(responseFromServer);
         }
-        catch (Exception ex01)
+        catch (Exception ex)
         {
             // The inner exception's message is appended so its cause survives the rethrow, e.g.
             // "outer - inner".
-            if (ex01.InnerException != null) throw new Exception(ex01.Message + " - " + ex01.InnerException.Message);
+            if (ex.InnerException != null) throw new Exception(ex.Message + " - " + ex.InnerException.Message);
 
-            throw new Exception(ex01.Message);
+            throw new Exception(ex.Message);
         }
     }
 
