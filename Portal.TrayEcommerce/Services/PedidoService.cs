@@ -82,7 +82,7 @@ namespace Portal.TrayEcommerce.Services
                     _accessTokenApiIxvinia = tokenRet.IdSite;
 
                     var page = 0;
-                    var pages = 1;
+                    var total = 1;
                     var offset = 0;
                     var statusPedEmSeparacao = _configTrayEcommerce.StatusPedidosTray.Split(',');
 
@@ -93,7 +93,7 @@ namespace Portal.TrayEcommerce.Services
                             // Paging for one status continues while the returned offset is below
                             // the returned total. The values from each response replace the local
                             // counters.
-                            while (offset < pages)
+                            while (offset < total)
                             {
                                 page += 1;
                                 var orders = ObterPedidosPendentesTray(page, statusPedEmSeparacao[loops]);
@@ -101,7 +101,7 @@ namespace Portal.TrayEcommerce.Services
                                 if (orders != null)
                                 {
                                     page = orders.Paging.page;
-                                    pages = orders.Paging.total;
+                                    total = orders.Paging.total;
                                     offset = orders.Paging.offset;
                                     TratarRetornoApi(orders);
                                 }
@@ -116,7 +116,7 @@ namespace Portal.TrayEcommerce.Services
 
                             // Paging is reset so each status starts again at the first page.
                             page = 0;
-                            pages = 1;
+                            total = 1;
                             offset = 0;
                         }
                     }
@@ -294,8 +294,7 @@ namespace Portal.TrayEcommerce.Services
             {
                 if (webEx.Response != null)
                 {
-                    var responseText = Utils.TratarWebException(webEx);
-                    throw new Exception(responseText);
+                    throw new Exception(Utils.TratarWebException(webEx));
                 }
                 throw new Exception(webEx.Message);
             }
@@ -357,11 +356,11 @@ namespace Portal.TrayEcommerce.Services
                     if (retornoApiTray.Sucesso && !string.IsNullOrEmpty(retornoApiTray.IdSite))
                     {
                         var orderOut = Newtonsoft.Json.JsonConvert.DeserializeObject<TrayDadosPedidoObj>(retornoApiTray.IdSite);
-                        var order1 = orderOut.Order;
+                        var orderCompleta = orderOut.Order;
 
                         // TryParse leaves 0 for a missing or non-numeric id, so 0 stands for "no
                         // valid store order id".
-                        int.TryParse(order1.Id, out var codPedidoTray);
+                        int.TryParse(orderCompleta.Id, out var codPedidoTray);
                         if (codPedidoTray == 0)
                         {
                             var log = new IntegracaoTray
@@ -410,7 +409,7 @@ namespace Portal.TrayEcommerce.Services
                             _mensagensErro.Clear();
                         }
 
-                        var retGer = GerarPedido(order1);
+                        var retGer = GerarPedido(orderCompleta);
 
                         if (retGer.Sucesso)
                         {
@@ -493,8 +492,7 @@ namespace Portal.TrayEcommerce.Services
             {
                 if (webEx.Response != null)
                 {
-                    var responseText = Utils.TratarWebException(webEx);
-                    throw new Exception(responseText);
+                    throw new Exception(Utils.TratarWebException(webEx));
                 }
                 throw new Exception(webEx.Message);
             }
@@ -873,8 +871,8 @@ namespace Portal.TrayEcommerce.Services
                 int.TryParse(productSold.Reference, out var idProduto);
                 if (string.IsNullOrEmpty(productSold.Reference))
                     idProduto = _produtoRepository.GetIdProdutoByIdTray(productSold.ProductId) ?? 0;
-                decimal.TryParse(productSold.Quantity.ToString().Replace('.', ','), out var quantidade);
-                decimal.TryParse(productSold.Price.ToString().Replace('.', ','), out var valorUnitario);
+                decimal.TryParse(productSold.Quantity.Replace('.', ','), out var quantidade);
+                decimal.TryParse(productSold.Price.Replace('.', ','), out var valorUnitario);
 
                 var itemIntegrado = new Cli_TrayIntegracaoPedidoItem
                 {
@@ -928,9 +926,7 @@ namespace Portal.TrayEcommerce.Services
                 // The status id comes from configuration, and the body is the store's order
                 // wrapper with only status_id.
                 var jsonData = "{ \"Order\" : {\"status_id\":\"" + _configTrayEcommerce.StatusTrayPedidoIntegrado.ToString() + "\" }}";
-                var retPut = _utilService.PutAsync(urlApi, jsonData, "Orders").Result;
-
-                return retPut;
+                return _utilService.PutAsync(urlApi, jsonData, "Orders").Result;
             }
             catch (Exception e)
             {
@@ -1030,15 +1026,15 @@ namespace Portal.TrayEcommerce.Services
 
                     // Items without IdProdutoSite are left out, so this flag only places the
                     // commas. If every item is skipped the array is sent empty.
-                    var isFirts = true;
+                    var isFirst = true;
                     foreach (var item in nota.ItensNota)
                     {
                         if (!string.IsNullOrEmpty(item.IdProdutoSite))
                         {
-                            if (isFirts)
+                            if (isFirst)
                             {
                                 jsonData += " {";
-                                isFirts = false;
+                                isFirst = false;
                             }
                             else
                             {
@@ -1088,8 +1084,7 @@ namespace Portal.TrayEcommerce.Services
             }
             catch (Exception ex)
             {
-                var msg = ex.Message;
-                log.Mensagem = msg;
+                log.Mensagem = ex.Message;
             }
         }
         #endregion
