@@ -189,26 +189,26 @@ namespace Portal.Obdador.Repository.IXVINIA2003
 
                 var estoque = await _dbConnection.QueryAsync(sbSql.ToString(), parameters);
 
-                dynamic reto = new System.Dynamic.ExpandoObject();
-                reto.CodProduto = codProduto;
-                reto.Status = HttpStatusCode.OK;
+                dynamic retorno = new System.Dynamic.ExpandoObject();
+                retorno.CodProduto = codProduto;
+                retorno.Status = HttpStatusCode.OK;
 
                 // If several stock rows match, the value from the last row is kept.
                 if (estoque.Count() > 0)
                 {
                     foreach (var item in estoque)
-                        reto.QuantDisponivel = DynamicUtil.ToDecimal(item.QuantDisponivel);
+                        retorno.QuantDisponivel = DynamicUtil.ToDecimal(item.QuantDisponivel);
 
-                    reto.Mensagem = "Consulta estoque realizada com sucesso!";
+                    retorno.Mensagem = "Consulta estoque realizada com sucesso!";
                 }
                 else
                 {
-                    reto.Status = HttpStatusCode.NotFound;
-                    reto.QuantDisponivel = 0;
-                    reto.Mensagem = "Produto não encontrado";
+                    retorno.Status = HttpStatusCode.NotFound;
+                    retorno.QuantDisponivel = 0;
+                    retorno.Mensagem = "Produto não encontrado";
                 }
 
-                return reto;
+                return retorno;
             }
             catch (Exception ex)
             {
