@@ -63,8 +63,7 @@ namespace Portal.Obdador.Services
                 {
                     var retornosApi = new RetornosApiIxvinia();
 
-                    var arrayIem = MontarJsonProduto(produto);
-                    arrayProdutos.Add(arrayIem);
+                    arrayProdutos.Add(MontarJsonProduto(produto));
                 }
 
                 var urlApi = $"{_configObdador.UrlApiObdador}/produtos/saveAll";
