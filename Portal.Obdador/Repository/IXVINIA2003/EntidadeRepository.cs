@@ -71,9 +71,7 @@ namespace Portal.Obdador.Repository.IXVINIA2003
 
                 var lista = await _dbConnection.QueryAsync<dynamic>(sqlComando.ToString(), parametros);
 
-                var listaRetorno = await Task.FromResult(GetLayoutEntidade(lista));
-
-                return listaRetorno;
+                return await Task.FromResult(GetLayoutEntidade(lista));
             }
             catch (Exception ex)
             {
@@ -128,9 +126,7 @@ namespace Portal.Obdador.Repository.IXVINIA2003
 
                 var lista = await _dbConnection.QueryAsync<dynamic>(sqlComando.ToString(), parametros);
 
-                var listaRetorno = await Task.FromResult(GetLayoutEntidade(lista));
-
-                return listaRetorno;
+                return await Task.FromResult(GetLayoutEntidade(lista));
             }
             catch (Exception ex)
             {
