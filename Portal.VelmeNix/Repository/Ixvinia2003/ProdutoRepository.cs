@@ -76,9 +76,7 @@ namespace Portal.VelmeNix.Repository.Ixvinia2003
                 // Blocks on the async query and yields null when no listed product matches the id.
                 object dynProduto = _dbConnection.QueryFirstOrDefaultAsync<dynamic>(strProduto.ToString(), keysParam).Result;
 
-                object produtoIxvinia = ObterProdutoIxvinia(dynProduto);
-
-                return (Produto)produtoIxvinia;
+                return ObterProdutoIxvinia(dynProduto);
             }
             catch (Exception ex)
             {
@@ -398,10 +396,10 @@ namespace Portal.VelmeNix.Repository.Ixvinia2003
 
             foreach (var dynProduto in listaProdutos)
             {
-                object produtoIxvinia = ObterProdutoIxvinia(dynProduto);
+                Produto produtoIxvinia = ObterProdutoIxvinia(dynProduto);
 
                 if (produtoIxvinia != null)
-                    listProdutoIxvinia.Add((Produto)produtoIxvinia);
+                    listProdutoIxvinia.Add(produtoIxvinia);
             }
 
             return listProdutoIxvinia;
