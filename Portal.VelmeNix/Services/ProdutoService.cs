@@ -259,10 +259,10 @@ namespace Portal.VelmeNix.Services
                 // The tax ID is stripped of '.', '/' and '-' before parsing, e.g.
                 // "12.345.678/0001-90" becomes 12345678000190. A failed parse leaves 0, which is
                 // rejected below.
-                long cnpjCnfCliente = 0;
-                long.TryParse(objRequest.cliente.ToString().Replace(".", "").Replace("/", "").Replace("-", ""), out cnpjCnfCliente);
+                long cnpjCpfCliente = 0;
+                long.TryParse(objRequest.cliente.ToString().Replace(".", "").Replace("/", "").Replace("-", ""), out cnpjCpfCliente);
 
-                if (cnpjCnfCliente == 0)
+                if (cnpjCpfCliente == 0)
 				{
 					retCalc.mensagem = "Número do CNPJ/CPF do cliente inválido ou não informado!";
 					retCalc.status = "error";
@@ -270,7 +270,7 @@ namespace Portal.VelmeNix.Services
 					return retCalc;
 				}
 
-				var entidade = _entidadeRepository.GetEntidadeByCnpj(cnpjCnfCliente);
+				var entidade = _entidadeRepository.GetEntidadeByCnpj(cnpjCpfCliente);
 
 				if (entidade == null)
 				{
@@ -502,9 +502,9 @@ namespace Portal.VelmeNix.Services
 			{
 				string json = MontarJsonProduto(produto);
 
-				var apiBaseUrl = _configVelmeNix.UrlApiVelmeNix + "/stocks";
+				var url = _configVelmeNix.UrlApiVelmeNix + "/stocks";
 
-				var response = await _utilService.PostAsync(apiBaseUrl, json, "Produto");
+				var response = await _utilService.PostAsync(url, json, "Produto");
 
 				if(response != null)
                 {
@@ -514,8 +514,8 @@ namespace Portal.VelmeNix.Services
 
 						if (!string.IsNullOrEmpty(produto.IdSite) && produto.IdSite.Contains("{"))
 						{
-							dynamic algo = JsonConvert.DeserializeObject(produto.IdSite);
-							idRegistroPRITAVIK = algo.ProductId.ToString();
+							dynamic idSiteJson = JsonConvert.DeserializeObject(produto.IdSite);
+							idRegistroPRITAVIK = idSiteJson.ProductId.ToString();
 						}
 
 						var integracaoLog = new IntegracaoPRITAVIKLog
@@ -551,8 +551,8 @@ namespace Portal.VelmeNix.Services
 
 				if (!string.IsNullOrEmpty(produto.IdSite) && produto.IdSite.Contains("{"))
 				{
-					dynamic algo = JsonConvert.DeserializeObject(produto.IdSite);
-					prodId = algo.ProductId.ToString();
+					dynamic idSiteJson = JsonConvert.DeserializeObject(produto.IdSite);
+					prodId = idSiteJson.ProductId.ToString();
 				}
 				else
 					prodId = produto.IdSite;
@@ -585,7 +585,7 @@ namespace Portal.VelmeNix.Services
 			{
 				var intQtdEstoque = produto.QuantEstoque ?? 0;
 
-				var qtddEstoque = intQtdEstoque.ToString();
+				var qtdEstoque = intQtdEstoque.ToString();
 
 				dynamic roProdUpdated = JsonConvert.DeserializeObject(produto.IdSite);
 				var idProduct = roProdUpdated.ProductId;
@@ -595,7 +595,7 @@ namespace Portal.VelmeNix.Services
 
 				var json = new StringBuilder();
 
-				json.Append("{ \"quantity\" : " + $"{qtddEstoque}" + ", ");
+				json.Append("{ \"quantity\" : " + $"{qtdEstoque}" + ", ");
 				json.Append("\"price\": " + $"{produto.PrecoVenda?.ToString("0.00", CultureInfo.InvariantCulture)}" + ", ");
 				json.Append("\"virtualQuantity\": 0, ");
 				json.Append("\"leadTime\": 0,");
