@@ -324,10 +324,10 @@ namespace Portal.VelmeNix.Services
                         {
                             if (dicRetorno["causes"] != null && dicRetorno["causes"] is Newtonsoft.Json.Linq.JObject)
                             {
-                                var dicRetorno2 = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(dicRetorno["causes"].ToString()!)!;
-                                if (dicRetorno2 != null && dicRetorno2.Count > 0 && dicRetorno2.ContainsKey("Product"))
+                                var causasJson = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(dicRetorno["causes"].ToString()!)!;
+                                if (causasJson != null && causasJson.Count > 0 && causasJson.ContainsKey("Product"))
                                 {
-                                    var dicProd = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(dicRetorno2["Product"].ToString()!);
+                                    var dicProd = Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<string, object>>(causasJson["Product"].ToString()!);
                                     if (dicProd != null)
                                     {
                                         foreach (var item in dicProd)
@@ -339,11 +339,11 @@ namespace Portal.VelmeNix.Services
                                 }
                             }
 
-                            var dicRetorno3 = dicRetorno["causes"] as Dictionary<string, object>;
-                            if (dicRetorno3 != null && dicRetorno3.Count > 0 && dicRetorno3.ContainsKey("Product"))
+                            var causasDicionario = dicRetorno["causes"] as Dictionary<string, object>;
+                            if (causasDicionario != null && causasDicionario.Count > 0 && causasDicionario.ContainsKey("Product"))
                             {
                                 retorno.Mensagens.Add("Causa Provável: Produto");
-                                var dicProd = dicRetorno3["Product"] as Dictionary<string, object>;
+                                var dicProd = causasDicionario["Product"] as Dictionary<string, object>;
                                 if (dicProd != null && dicProd.Count > 0)
                                 {
                                     foreach (var item in dicProd)
@@ -354,10 +354,10 @@ namespace Portal.VelmeNix.Services
                                 }
                             }
 
-                            var dicRetorno4 = dicRetorno["causes"] as Newtonsoft.Json.Linq.JArray;
-                            if (dicRetorno4 != null && dicRetorno4.Count > 0)
+                            var causasLista = dicRetorno["causes"] as Newtonsoft.Json.Linq.JArray;
+                            if (causasLista != null && causasLista.Count > 0)
                             {
-                                foreach (var item in dicRetorno4)
+                                foreach (var item in causasLista)
                                 {
                                     retorno.Mensagens.Add(item.ToString()!);
                                 }
