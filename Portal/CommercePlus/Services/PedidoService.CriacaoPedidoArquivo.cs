@@ -48,32 +48,32 @@ namespace Portal.CommercePlus.Services
                         if (quantidadePacote == 0)
                             continue;
 
-                        foreach (dynamic produtoPcote in kit)
+                        foreach (dynamic produtoPacote in kit)
                         {
-                            var skuPcote = DynamicUtil.ToInt(produtoPcote.sku, true);
-                            if (skuPcote == 0)
+                            var skuPacote = DynamicUtil.ToInt(produtoPacote.sku, true);
+                            if (skuPacote == 0)
                                 continue;
 
-                            decimal qtdProdutoPcote = DynamicUtil.ToDecimal(produtoPcote.qtd, true);
+                            decimal qtdProdutoPacote = DynamicUtil.ToDecimal(produtoPacote.qtd, true);
                             // Each part's quantity is scaled by the kit count, e.g. 3 kits × 2
                             // units = 6. The price list is chosen for that total quantity.
-                            decimal quantidadeTotal = quantidadePacote * qtdProdutoPcote;
+                            decimal quantidadeTotal = quantidadePacote * qtdProdutoPacote;
 
-                            var codListaPreco = ObterCodigoListaPreco(entidade, skuPcote, quantidadeTotal);
-                            var itemPedidoDto = _pedidoRepository.GetLayoutItemPedidoDto(skuPcote, quantidadeTotal, codListaPreco);
+                            var codListaPreco = ObterCodigoListaPreco(entidade, skuPacote, quantidadeTotal);
+                            var itemPedidoDto = _pedidoRepository.GetLayoutItemPedidoDto(skuPacote, quantidadeTotal, codListaPreco);
                             if (itemPedidoDto == null)
                                 continue;
 
-                            var precoUnitPcote = DynamicUtil.ToDecimal(produtoPcote.precounit, true);
+                            var precoUnitPacote = DynamicUtil.ToDecimal(produtoPacote.precounit, true);
                             itensConvertidos++;
-                            var itemPedidoValor = MontarMovEstoque(itemPedidoDto, quantidadeTotal, precoUnitPcote);
+                            var itemPedidoValor = MontarMovEstoque(itemPedidoDto, quantidadeTotal, precoUnitPacote);
 
                             // itensConvertidos − 1 is this item's position in ListaItens only if
                             // the list was empty before this call. The comparison uses the stored
                             // ValorBruto, so ties keep the earlier item.
                             if (indiceItemMaiorValor == -1)
                                 indiceItemMaiorValor = itensConvertidos - 1;
-                            else if (precoUnitPcote > pedidoIxvinia.ListaItens[indiceItemMaiorValor].ValorBruto)
+                            else if (precoUnitPacote > pedidoIxvinia.ListaItens[indiceItemMaiorValor].ValorBruto)
                                 indiceItemMaiorValor = itensConvertidos - 1;
 
                             pedidoIxvinia.ListaItens.Add(itemPedidoValor);
@@ -81,22 +81,22 @@ namespace Portal.CommercePlus.Services
                     }
                     else
                     {
-                        var skuPacote = DynamicUtil.ToInt(itemPedido.sku, true);
+                        var skuItem = DynamicUtil.ToInt(itemPedido.sku, true);
                         // A plain item with sku 0 or no layout row is skipped; the other items are
                         // still added.
-                        if (skuPacote == 0)
+                        if (skuItem == 0)
                             continue;
 
-                        var qtdPacote = DynamicUtil.ToDecimal(itemPedido.qtd);
+                        var qtdItem = DynamicUtil.ToDecimal(itemPedido.qtd);
 
-                        var codListaPreco = ObterCodigoListaPreco(entidade, skuPacote, qtdPacote);
-                        var itemPedidoDto = _pedidoRepository.GetLayoutItemPedidoDto(skuPacote, qtdPacote, codListaPreco);
+                        var codListaPreco = ObterCodigoListaPreco(entidade, skuItem, qtdItem);
+                        var itemPedidoDto = _pedidoRepository.GetLayoutItemPedidoDto(skuItem, qtdItem, codListaPreco);
                         if (itemPedidoDto == null)
                             continue;
 
                         var precoUnit = DynamicUtil.ToDecimal(itemPedido.precounit);
                         itensConvertidos++;
-                        var itemPedidoValor = MontarMovEstoque(itemPedidoDto, qtdPacote, precoUnit);
+                        var itemPedidoValor = MontarMovEstoque(itemPedidoDto, qtdItem, precoUnit);
 
                         if (indiceItemMaiorValor == -1)
                             indiceItemMaiorValor = itensConvertidos - 1;
@@ -133,7 +133,7 @@ namespace Portal.CommercePlus.Services
                 itemPedido.Quantidade = quantidade;
                 itemPedido.ValorVenda = valorVenda;
 
-                var movEstoque = new MovEstoque
+                return new MovEstoque
                 {
                     NumLancamento = 0,
                     EmpresaEstoque = _configCommercePlus.IdEmpresa,
@@ -155,8 +155,6 @@ namespace Portal.CommercePlus.Services
                     IpiSobreVenda = itemPedido.IpiSobreVenda,
                     EstoqueAux = null
                 };
-
-                return movEstoque;
             }
 
             // Price list precedence: customer promo list (product present and promo valid for this
@@ -206,8 +204,8 @@ namespace Portal.CommercePlus.Services
                 decimal frete = DynamicUtil.ToDecimal(pedidoSite.precofrete.ToString().Replace('.', ','), true);
                 decimal envio = DynamicUtil.ToDecimal(pedidoSite.custofrete.ToString().Replace('.', ','), true);
                 decimal comissao = DynamicUtil.ToDecimal(pedidoSite.comissao.ToString().Replace('.', ','), true);
-                decimal subtotalAux = frete;
-                decimal freteTransp = envio;
+                decimal freteTransp = frete;
+                decimal freteCom = envio;
                 var data = DynamicUtil.ToDateTime(Utils.RemoverBarraInvertida(pedidoSite.dt.ToString()), true);
                 var dataEntrega = DynamicUtil.ToDateTime(Utils.RemoverBarraInvertida(pedidoSite.dtentrega.ToString()), false);
 
@@ -239,20 +237,20 @@ namespace Portal.CommercePlus.Services
 
                 // "tid" selects the transaction id, and any other setting selects idpedido. With
                 // no setting, the customer order number is empty.
-                var codigoPedidoVtex = _configCommercePlus.TagNumPedidoCliente != null
+                var numPedidoCliente = _configCommercePlus.TagNumPedidoCliente != null
                     ? (_configCommercePlus.TagNumPedidoCliente.Equals("tid") ? tid : idPedido) : string.Empty;
-                codigoPedidoVtex = Utils.RemoverSeparadores(codigoPedidoVtex);
+                numPedidoCliente = Utils.RemoverSeparadores(numPedidoCliente);
                 // Over 15 characters, only the last 14 are kept. A 15-character number is kept
                 // whole.
-                if (codigoPedidoVtex.Length > 15)
-                    codigoPedidoVtex = codigoPedidoVtex.Substring(codigoPedidoVtex.Length - 14, codigoPedidoVtex.Length - (codigoPedidoVtex.Length - 14));
+                if (numPedidoCliente.Length > 15)
+                    numPedidoCliente = numPedidoCliente.Substring(numPedidoCliente.Length - 14, numPedidoCliente.Length - (numPedidoCliente.Length - 14));
 
                 // For the "Mercadolivre" channel, both freight figures become frete + envio, e.g.
                 // 10 + 15 = 25. Other channels keep frete and envio apart.
                 if (!string.IsNullOrEmpty(canal.Nome) && canal.Nome.Equals("Mercadolivre"))
                 {
-                    subtotalAux += envio;
-                    freteTransp += frete;
+                    freteTransp += envio;
+                    freteCom += frete;
                 }
 
                 var pedidoIxvinia = new Pedido
@@ -267,13 +265,13 @@ namespace Portal.CommercePlus.Services
                     CodVendedorExterno = canal.VendedorExterno ?? 0,
                     CodStatusPed = _configCommercePlus.CodStatusPedido,
                     TipoModFrete = 0,
-                    NumPedidoCliente = codigoPedidoVtex,
+                    NumPedidoCliente = numPedidoCliente,
                     CodBanco = canal.CodigoBanco == null || canal.CodigoBanco == 0 ? _configCommercePlus.CodigoBanco : canal.CodigoBanco.Value,
                     Observacoes = observacoes,
                     ValorFrete = frete,
                     ValorDesconto = desconto,
                     ValorDespesas = taxas,
-                    ValorFreteTransp = subtotalAux,
+                    ValorFreteTransp = freteTransp,
                     CodDepartamento = string.Empty
                 };
                 // Individual ("PF") customers get an order; everyone else gets a quotation.
@@ -293,7 +291,7 @@ namespace Portal.CommercePlus.Services
                 if (_configCommercePlus.GerarVenctoPedido)
                 {
                     // Instalments all fall due 30 days after the order date. The first is the
-                    // total minus commission and carrier freight, and the commission and freight
+                    // total minus commission and freteCom, and the commission and freight
                     // follow as their own instalments. E.g. 200 − 20 − 25 gives 155, 20, 25 as
                     // parcels 1 to 3.
                     int parcela = 1;
@@ -304,7 +302,7 @@ namespace Portal.CommercePlus.Services
                         CodBanco = pedidoIxvinia.CodBanco,
                         Parcela = parcela,
                         Vencimento = pedidoIxvinia.DataMovimento.AddDays(30),
-                        Valor = totalpedido - comissao - freteTransp
+                        Valor = totalpedido - comissao - freteCom
                     };
                     pedidoIxvinia.ListaVenctos.Add(vencto);
 
@@ -324,7 +322,7 @@ namespace Portal.CommercePlus.Services
                         };
                         pedidoIxvinia.ListaVenctos.Add(vencto1);
                     }
-                    if (freteTransp > 0)
+                    if (freteCom > 0)
                     {
                         parcela++;
 
@@ -334,7 +332,7 @@ namespace Portal.CommercePlus.Services
                             CodBanco = pedidoIxvinia.CodBanco,
                             Parcela = parcela,
                             Vencimento = pedidoIxvinia.DataMovimento.AddDays(30),
-                            Valor = freteTransp
+                            Valor = freteCom
                         };
                         pedidoIxvinia.ListaVenctos.Add(vencto2);
                     }
