@@ -226,7 +226,7 @@ namespace Portal.CommercePlus.Services
         {
             try
             {
-                var idSite = pedidoSite.cliente;
+                var clienteSite = pedidoSite.cliente;
                 // The code is fetched before filling, so the new record is stored under it.
                 int? codEntidade = _entidadeRepository.GetProximoCodigo();
 

@@ -35,10 +35,10 @@ namespace Portal.CommercePlus.Services
                     Models.IXVINIA2003.IBGECidade vwCidade = _entidadeRepository.GetLayoutIbgeCidadePorNome(cidade, uf);
                     if (vwCidade != null)
                     {
-                        var c = _entidadeRepository.GetLayoutCidadePorIbge($"{vwCidade.CodigoIBGE}", vwCidade.UFMunicipio);
-                        if (c != null)
+                        var cidadeIxvinia = _entidadeRepository.GetLayoutCidadePorIbge($"{vwCidade.CodigoIBGE}", vwCidade.UFMunicipio);
+                        if (cidadeIxvinia != null)
                         {
-                            retorno = c.Codigo;
+                            retorno = cidadeIxvinia.Codigo;
                         }
                     }
 
@@ -50,10 +50,10 @@ namespace Portal.CommercePlus.Services
                         string nomeCidade = !string.IsNullOrEmpty(vwCidade.NomeMunicipio) ? $"{vwCidade.NomeMunicipio}" : string.Empty;
                         string ufCidade = !string.IsNullOrEmpty(vwCidade.UFMunicipio) ? $"{vwCidade.UFMunicipio}" : string.Empty;
                         string codigoIBGE = $"{vwCidade.CodigoIBGE}";
-                        var c = _entidadeRepository.CriarCidade(nomeCidade, ufCidade, codigoIBGE);
-                        if (c != null)
+                        var cidadeIxvinia = _entidadeRepository.CriarCidade(nomeCidade, ufCidade, codigoIBGE);
+                        if (cidadeIxvinia != null)
                         {
-                            retorno = c.Codigo;
+                            retorno = cidadeIxvinia.Codigo;
                         }
                     }
                 }

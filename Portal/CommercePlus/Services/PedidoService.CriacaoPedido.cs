@@ -40,7 +40,7 @@ namespace Portal.CommercePlus.Services
             {
                 int i = 0;
                 int seqProdutoKit = -1;
-                foreach (dynamic d in itensPed)
+                foreach (dynamic item in itensPed)
                 {
                     JArray kit = null;
                     bool haItemKit = false;
@@ -48,13 +48,13 @@ namespace Portal.CommercePlus.Services
                     {
                         // Any failure reading or casting kit counts as no kit, so the line is
                         // handled as a plain item.
-                        kit = d.kit;
+                        kit = item.kit;
                         haItemKit = kit != null && kit.Count > 0;
                     }
                     catch { }
                     if (haItemKit)
                     {
-                        decimal qtdKitPai = DynamicUtil.ToDecimal(d.qtd, true);
+                        decimal qtdKitPai = DynamicUtil.ToDecimal(item.qtd, true);
 
                         // A kit with quantity 0 adds nothing, not even its components.
                         if (qtdKitPai != 0)
@@ -99,19 +99,19 @@ namespace Portal.CommercePlus.Services
                     }
                     else
                     {
-                        var codProdu = DynamicUtil.ToInt(d.sku, true);
+                        var codProdu = DynamicUtil.ToInt(item.sku, true);
                         if (codProdu == 0)
                         {
                             continue;
                         }
-                        var qtd = DynamicUtil.ToDecimal(d.qtd);
+                        var qtd = DynamicUtil.ToDecimal(item.qtd);
                         var listaPrecoCustomizada = ObterCodigoListaPreco(entidade, codProdu, qtd);
                         var objItemPedido = _pedidoRepository.GetLayoutItemPedidoDto(codProdu, qtd, listaPrecoCustomizada);
                         if (objItemPedido == null)
                         {
                             continue;
                         }
-                        var precoUnit = DynamicUtil.ToDecimal(d.precounit);
+                        var precoUnit = DynamicUtil.ToDecimal(item.precounit);
                         i++;
                         var movEstoque = MontarMovEstoque(objItemPedido, qtd, precoUnit);
                         if (seqProdutoKit == -1)
@@ -194,7 +194,7 @@ namespace Portal.CommercePlus.Services
 
                 foreach (var texto in listaObsFinal)
                 {
-                    var t = new ObsPedido()
+                    var obsPedido = new ObsPedido()
                     {
                         Sequencia = ++seqObs,
                         Observacoes = texto.Trim(),
@@ -202,7 +202,7 @@ namespace Portal.CommercePlus.Services
                         FlagImpNota = 1,
                         FlagImpPedido = 1,
                     };
-                    ListaObsPed.Add(t);
+                    ListaObsPed.Add(obsPedido);
                 }
             }
 
@@ -245,10 +245,10 @@ namespace Portal.CommercePlus.Services
                 decimal desconto = DynamicUtil.ToDecimal(pedidoSite.precodesconto.ToString().Replace('.', ','), true);
                 decimal despesas = DynamicUtil.ToDecimal(pedidoSite.precotaxas.ToString().Replace('.', ','), true);
                 decimal totalfrete = DynamicUtil.ToDecimal(pedidoSite.precofrete.ToString().Replace('.', ','), true);
-                decimal customizadofrete = DynamicUtil.ToDecimal(pedidoSite.custofrete.ToString().Replace('.', ','), true);
+                decimal custofrete = DynamicUtil.ToDecimal(pedidoSite.custofrete.ToString().Replace('.', ','), true);
                 decimal comissao = DynamicUtil.ToDecimal(pedidoSite.comissao.ToString().Replace('.', ','), true);
                 decimal totalFreteTransp = totalfrete;
-                decimal totalFreteCom = customizadofrete;
+                decimal totalFreteCom = custofrete;
 
                 bool.TryParse(pedidoSite.mlfull.ToString(), out mlFull);
 
@@ -336,7 +336,7 @@ namespace Portal.CommercePlus.Services
                     // 15 give 35 each.
                     if (!string.IsNullOrEmpty(canalConfig.Nome) && canalConfig.Nome.Equals("Mercadolivre"))
                     {
-                        totalFreteTransp += customizadofrete;
+                        totalFreteTransp += custofrete;
                         totalFreteCom += totalfrete;
                     }
 

@@ -67,7 +67,7 @@ namespace Portal.CommercePlus.Services
 
                         var responseApiGarsaVio = await _utilService.PutAsync(urlUtil, requestBody, "NotasFiscais");
 
-                        var cricaoLogIntegracaoGarsaVio = new LogIntegracaoCommercePlus
+                        var logIntegracaoGarsaVio = new LogIntegracaoCommercePlus
                         {
                             DataHora = DateTime.Now,
                             TipoIntegracao = "NotasFiscais",
@@ -82,13 +82,13 @@ namespace Portal.CommercePlus.Services
                             // b".
                             foreach (var msg in responseApiGarsaVio.Mensagens)
                             {
-                                if (string.IsNullOrEmpty(cricaoLogIntegracaoGarsaVio.Mensagem))
+                                if (string.IsNullOrEmpty(logIntegracaoGarsaVio.Mensagem))
                                 {
-                                    cricaoLogIntegracaoGarsaVio.Mensagem = msg;
+                                    logIntegracaoGarsaVio.Mensagem = msg;
                                 }
                                 else
                                 {
-                                    cricaoLogIntegracaoGarsaVio.Mensagem = string.Format("{0} - {1}", cricaoLogIntegracaoGarsaVio.Mensagem, msg);
+                                    logIntegracaoGarsaVio.Mensagem = string.Format("{0} - {1}", logIntegracaoGarsaVio.Mensagem, msg);
                                 }
                             }
 
@@ -101,7 +101,7 @@ namespace Portal.CommercePlus.Services
                                 resultIntegracaoGarsaVio.TotalAtualizados++;
                             }
 
-                            _logIntegracaoCommercePlusRepository.Salvar(cricaoLogIntegracaoGarsaVio);
+                            _logIntegracaoCommercePlusRepository.Salvar(logIntegracaoGarsaVio);
                         }
                     }
                     else

@@ -71,22 +71,22 @@ public partial class PedidoService : IPedidoService
             dynamic quantidadeItem = DynamicUtil.ToDecimal(item.qtd, true);
 
             if (kit){
-                foreach (dynamic qtGrd in itensKit){
-                    int ogoIxvinia = DynamicUtil.ToInt(qtGrd.sku, true);
+                foreach (dynamic itemKit in itensKit){
+                    int codItemKitIxvinia = DynamicUtil.ToInt(itemKit.sku, true);
 
                     // CodigoSku do Commerce plus
-                    string ogoCommercePlus = qtGrd.skucp.ToString();
+                    string codItemKitCommercePlus = itemKit.skucp.ToString();
 
-                    decimal precoUnit = DynamicUtil.ToDecimal(qtGrd.precounit, true);
+                    decimal precoUnit = DynamicUtil.ToDecimal(itemKit.precounit, true);
                     // Each part's quantity is scaled by the kit line quantity: 2 kits with 3 units
                     // of a part give 6.
-                    decimal quantidade = quantidadeItem * DynamicUtil.ToDecimal(qtGrd.qtd, true);
+                    decimal quantidade = quantidadeItem * DynamicUtil.ToDecimal(itemKit.qtd, true);
                     // The part total uses the scaled quantity, so a part at 10.00 in that example
                     // totals 60.00; no rounding is applied.
                     decimal vTotal = precoUnit * quantidade;
 
 
-                    IntegracaoPedidoItem integracaoPedidoItem = CriarIntegracaoItem(ogoIxvinia, ogoCommercePlus, quantidade, precoUnit, vTotal);
+                    IntegracaoPedidoItem integracaoPedidoItem = CriarIntegracaoItem(codItemKitIxvinia, codItemKitCommercePlus, quantidade, precoUnit, vTotal);
                     integracaoPedido.ItensPedido.Add(integracaoPedidoItem);
                 }
                 // The kit line itself is never recorded, only its parts. ItensPedido can therefore
@@ -104,13 +104,13 @@ public partial class PedidoService : IPedidoService
             decimal precoUnitario = DynamicUtil.ToDecimal(item.precounit, true);
 
             ////// Quantidade
-            decimal quantidadd = DynamicUtil.ToDecimal(item.qtd, true);
+            decimal quantidadeProduto = DynamicUtil.ToDecimal(item.qtd, true);
 
             ////// Valor total
-            decimal valorTotal = precoUnitario * quantidadd;
+            decimal valorTotal = precoUnitario * quantidadeProduto;
 
             // Cria o item e coloca na lista de itens dentro do pedido
-            IntegracaoPedidoItem integracaoPedidoItemUnit = CriarIntegracaoItem(codigoIxvinia, codigoCommercePlus, quantidadd, precoUnitario, valorTotal);
+            IntegracaoPedidoItem integracaoPedidoItemUnit = CriarIntegracaoItem(codigoIxvinia, codigoCommercePlus, quantidadeProduto, precoUnitario, valorTotal);
             integracaoPedido.ItensPedido.Add(integracaoPedidoItemUnit);
         }
 

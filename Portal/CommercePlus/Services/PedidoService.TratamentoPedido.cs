@@ -56,8 +56,7 @@ namespace Portal.CommercePlus.Services
                     return 0;
                 }
 
-                var codPedidoGerado = CriarPedidoIxvinia(pedidoSite, jsonPedido);
-                return codPedidoGerado;
+                return CriarPedidoIxvinia(pedidoSite, jsonPedido);
             }
             catch (Exception ex)
             {

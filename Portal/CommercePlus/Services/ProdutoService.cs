@@ -23,11 +23,11 @@ namespace Portal.CommercePlus.Services
         private readonly ILogIntegracaoCommercePlusRepository _logIntegracaoCommercePlusRepository;
         private readonly IUtilService _utilService;
 
-        public ProdutoService(IConfigCommercePlus confiCommercePlus, IProdutoRepository produtoRepository,
+        public ProdutoService(IConfigCommercePlus configCommercePlus, IProdutoRepository produtoRepository,
             ILogIntegracaoCommercePlusRepository logIntegracaoCommercePlusRepository,
             IUtilService utilService)
         {
-            _configCommercePlus = confiCommercePlus;
+            _configCommercePlus = configCommercePlus;
             _produtoRepository = produtoRepository;
             _logIntegracaoCommercePlusRepository = logIntegracaoCommercePlusRepository;
             _utilService = utilService;
@@ -105,11 +105,11 @@ namespace Portal.CommercePlus.Services
                         {
                             result.MensagemRetorno = "Atualização de Preços realizada com sucesso!";
                             //Atualizar flag sincproduto = 0
-                            foreach (var i in listProdutos)
+                            foreach (var itemLote in listProdutos)
                             {
                                 // sku holds Codigo as text, so it is parsed back to find the
                                 // source record to flag.
-                                if (int.TryParse(i.sku.ToString(), out int codigo))
+                                if (int.TryParse(itemLote.sku.ToString(), out int codigo))
                                 {
                                     var produto = produtosIxvinia.Find(x => x.Codigo == codigo);
                                     if (produto != null)
@@ -200,9 +200,9 @@ namespace Portal.CommercePlus.Services
 
                         if (request.Sucesso)
                         {
-                            foreach (var i in listProdutos)
+                            foreach (var itemLote in listProdutos)
                             {
-                                if (int.TryParse(i.sku.ToString(), out int codigo))
+                                if (int.TryParse(itemLote.sku.ToString(), out int codigo))
                                 {
                                     var produto = produtosIxvinia.Find(x => x.Codigo == codigo);
                                     if (produto != null)
@@ -426,7 +426,7 @@ namespace Portal.CommercePlus.Services
             dynamic produto = new ExpandoObject();
             // Negative results are sent as zero, because CalcularEstoque leaves negative stock
             // unchanged.
-            var estoque = CalcularEstoque(Convert.ToInt32(produtoIxvinia.QuantEstoque));
+            var estoque = CalcularEstoque(produtoIxvinia.QuantEstoque);
             if (estoque < 0)
                 estoque = 0;
 
@@ -503,7 +503,7 @@ namespace Portal.CommercePlus.Services
         private ExpandoObject MontarJsonEstoqueProduto(Produto produtoIxvinia)
         {
             dynamic estoqueProduto = new ExpandoObject();
-            var estoque = CalcularEstoque(Convert.ToInt32(produtoIxvinia.QuantEstoque));
+            var estoque = CalcularEstoque(produtoIxvinia.QuantEstoque);
             if (estoque < 0)
                 estoque = 0;
 
