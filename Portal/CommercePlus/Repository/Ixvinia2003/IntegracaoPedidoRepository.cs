@@ -194,9 +194,7 @@ namespace Portal.CommercePlus.Repository.Ixvinia2003
                 {
                     _dbConnection.Open();
                 }
-                var gerado = _dbConnection.Query<int>(queryAux, buffered: true).FirstOrDefault();
-
-                return gerado;
+                return _dbConnection.Query<int>(queryAux, buffered: true).FirstOrDefault();
             }
             catch (Exception)
             {
@@ -217,9 +215,7 @@ namespace Portal.CommercePlus.Repository.Ixvinia2003
                 {
                     _dbConnection.Open();
                 }
-                var gerado = _dbConnection.Query<int>(queryAux, buffered: true).FirstOrDefault();
-
-                return gerado;
+                return _dbConnection.Query<int>(queryAux, buffered: true).FirstOrDefault();
             }
             catch (Exception)
             {

@@ -19,7 +19,7 @@ public partial class PedidoRepository : IPedidoRepository
         var param = new Dictionary<string, object>();
         // Firebird has no WITH(NOLOCK) table hint, so it is only added for SQL Server, where the
         // reads then take no shared locks.
-        var ComLock = _configCommercePlus.TipoBancoDados == IConfigCommercePlus.EnumTipoBancoDados.Firebird ? "" : "with(nolock)";
+        var strNoLock = _configCommercePlus.TipoBancoDados == IConfigCommercePlus.EnumTipoBancoDados.Firebird ? "" : "with(nolock)";
 
         try
         {
@@ -36,10 +36,10 @@ public partial class PedidoRepository : IPedidoRepository
             // Each line adds its unit volume times quantity. For example, 2 units of 10 x 20 x 30
             // give 12000.
             sql.AppendLine("   Sum(MV.QuantAtendida * Pro.Comprimento * Pro.Largura * Pro.Altura) as SomaVolume ");
-            sql.AppendLine($"from MovEstoque MV {ComLock} ");
+            sql.AppendLine($"from MovEstoque MV {strNoLock} ");
             // With the left join, a movement without a product still counts toward the quantity,
             // but it adds nothing to the weight and size sums.
-            sql.AppendLine($"left join Produtos Pro {ComLock} on Pro.Codigo = MV.CodProduto ");
+            sql.AppendLine($"left join Produtos Pro {strNoLock} on Pro.Codigo = MV.CodProduto ");
             sql.AppendLine("where MV.Empresa = @Empresa");
             sql.AppendLine("  and MV.CodPedido = @Pedido");
             sql.AppendLine("  and MV.CodProduto <> 8888888");

@@ -35,11 +35,9 @@ namespace Portal.CommercePlus.Repository.Ixvinia2003
                 _dbConnection.Open();
 
             // Blocks on the async query with .Result.
-            dynamic x = _dbConnection.QueryAsync(s.ToString(), null).Result;
+            dynamic linhas = _dbConnection.QueryAsync(s.ToString(), null).Result;
 
-            var seq = x == null || x?.Count == 0 ? 1 : DynamicUtil.ToInt(x?[0].SEQ);
-
-            return seq;
+            return linhas == null || linhas?.Count == 0 ? 1 : DynamicUtil.ToInt(linhas?[0].SEQ);
         }
 
         /// <summary>
@@ -60,10 +58,10 @@ namespace Portal.CommercePlus.Repository.Ixvinia2003
                 s.AppendLine("from Empresas ");
                 s.AppendLine($"Where Codigo = {_configCommercePlus.IdEmpresa}");
 
-                var x = _dbConnection.QueryAsync(s.ToString(), null).Result.FirstOrDefault();
+                var empresa = _dbConnection.QueryAsync(s.ToString(), null).Result.FirstOrDefault();
 
                 // Falls back to IdEmpresa when the company row is missing.
-                empEstoque = x != null ? DynamicUtil.ToInt(x.EMPRESAESTOQUE) : empEstoque;
+                empEstoque = empresa != null ? DynamicUtil.ToInt(empresa.EMPRESAESTOQUE) : empEstoque;
 
                 s.Clear();
                 s.AppendLine($"Select NumLancamentoGerado as SEQ from IncrementaMovEstoque({empEstoque})");
@@ -79,10 +77,8 @@ namespace Portal.CommercePlus.Repository.Ixvinia2003
                 s.AppendLine("Select @seq SEQ ");
             }
 
-            var id = _dbConnection.QueryAsync(s.ToString(), null).Result.FirstOrDefault();
-            var seq = id != null ? DynamicUtil.ToInt(id.SEQ) : 1;
-
-            return seq;
+            var linha = _dbConnection.QueryAsync(s.ToString(), null).Result.FirstOrDefault();
+            return linha != null ? DynamicUtil.ToInt(linha.SEQ) : 1;
         }
     }
 }

@@ -13,12 +13,12 @@ namespace Portal.CommercePlus.Repository.Ixvinia2003
             var precoVenda = $"PrecoVenda{_configCommercePlus.PrecoVendaSelecionado}";
             // Firebird gets Coalesce, First and no lock hint. Other engines get IsNull, Top and
             // with(nolock).
-            var isNumeric = _configCommercePlus.TipoBancoDados == IntegracaoB2B.Common.Models.PortalCommercePlus.IConfigCommercePlus.EnumTipoBancoDados.Firebird ? "Coalesce" : "IsNull";
+            var fnIsNull = _configCommercePlus.TipoBancoDados == IntegracaoB2B.Common.Models.PortalCommercePlus.IConfigCommercePlus.EnumTipoBancoDados.Firebird ? "Coalesce" : "IsNull";
             var SelectTop = _configCommercePlus.TipoBancoDados == IntegracaoB2B.Common.Models.PortalCommercePlus.IConfigCommercePlus.EnumTipoBancoDados.Firebird ? "First" : "Top";
             var nolock = _configCommercePlus.TipoBancoDados == IntegracaoB2B.Common.Models.PortalCommercePlus.IConfigCommercePlus.EnumTipoBancoDados.Firebird ? "" : "with(nolock)";
             // On Firebird the cleaned text comes from the Retorno column of a select. Elsewhere it
             // comes from the dbo scalar function.
-            var lenRemoveCaracteres = _configCommercePlus.TipoBancoDados == IntegracaoB2B.Common.Models.PortalCommercePlus.IConfigCommercePlus.EnumTipoBancoDados.Firebird ? "(select Retorno from RetiraCaracteresEspeciais(Upper(Prod.Descricao)))" : "Upper(dbo.RetiraCaracteresEspeciais(Prod.Descricao))";
+            var descricaoSemCaracteresEspeciais = _configCommercePlus.TipoBancoDados == IntegracaoB2B.Common.Models.PortalCommercePlus.IConfigCommercePlus.EnumTipoBancoDados.Firebird ? "(select Retorno from RetiraCaracteresEspeciais(Upper(Prod.Descricao)))" : "Upper(dbo.RetiraCaracteresEspeciais(Prod.Descricao))";
             var regexpLen = _configCommercePlus.TipoBancoDados == IntegracaoB2B.Common.Models.PortalCommercePlus.IConfigCommercePlus.EnumTipoBancoDados.Firebird ? "RS_LENGTH" : "LEN";
 
             var listaEmpresaEstoque = string.Empty;
@@ -46,12 +46,12 @@ namespace Portal.CommercePlus.Repository.Ixvinia2003
             var query = new StringBuilder();
 
             query.AppendLine($"Select {SelectTop} 50 Anuncio.CodProduto as Codigo, Anuncio.CodAnuncio, Anuncio.RefProdutoSite,");
-            query.AppendLine($"    Case when Anuncio.Descricao = '' then {lenRemoveCaracteres}");
+            query.AppendLine($"    Case when Anuncio.Descricao = '' then {descricaoSemCaracteresEspeciais}");
             query.AppendLine($"    else Anuncio.Descricao end as Descricao,");
             query.AppendLine("    case when Marca.DescricaoSite = '' then Marca.Nome else Marca.DescricaoSite end as NomeMarca,");
-            query.AppendLine($"    Anuncio.RefComercial as DescricaoDetalhada, {isNumeric}(Prod.PesoLiquido, 0) as Peso,");
-            query.AppendLine($"    {isNumeric}(Prod.Altura, 0) as Altura, {isNumeric}(Prod.Comprimento, 0) as Comprimento,");
-            query.AppendLine($"    {isNumeric}(Prod.Largura, 0) as Largura, ClasFis.NumClassificacao as NCM,");
+            query.AppendLine($"    Anuncio.RefComercial as DescricaoDetalhada, {fnIsNull}(Prod.PesoLiquido, 0) as Peso,");
+            query.AppendLine($"    {fnIsNull}(Prod.Altura, 0) as Altura, {fnIsNull}(Prod.Comprimento, 0) as Comprimento,");
+            query.AppendLine($"    {fnIsNull}(Prod.Largura, 0) as Largura, ClasFis.NumClassificacao as NCM,");
             query.AppendLine($"    Anuncio.IdCategoriaSite, Prod.PrazoGarantia, Coalesce(ListaPreco.{precoVenda}, 0) as PrecoVenda,");
             query.AppendLine($"    Coalesce(ListaPromocao.{precoVenda}, 0) as PrecoPromocao,");
             query.AppendLine("    Coalesce((Select Sum(Estoque.QuantEstoque) ");
@@ -59,14 +59,14 @@ namespace Portal.CommercePlus.Repository.Ixvinia2003
             query.AppendLine("              where Estoque.CodProduto = Prod.Codigo");
             // Stock is summed over the chosen companies. No rows gives 0.
             query.AppendLine($"               and Estoque.Empresa in ({listaEmpresaEstoque})), 0) as QuantEstoque,");
-            query.AppendLine($" {isNumeric}((Select {SelectTop} 1 CodigoBarra from CodigoBarraProdutos ");
+            query.AppendLine($" {fnIsNull}((Select {SelectTop} 1 CodigoBarra from CodigoBarraProdutos ");
             query.AppendLine("          where CodProduto = Prod.Codigo ");
             // Only barcodes of length 13 qualify. With @IgnorarCodBarrasPrincipal = 0 only the
             // main one counts, with 1 any of them. If none matches, CodigoBarras is ''.
             query.AppendLine($"            and {regexpLen}(CodigoBarra) = 13");
             query.AppendLine("            and (@IgnorarCodBarrasPrincipal = 1 ");
             query.AppendLine("             or (@IgnorarCodBarrasPrincipal = 0 and FlagPrincipal = 1))), '') as CodigoBarras,");
-            query.AppendLine($" {isNumeric}(Case when Anuncio.NumFabricante = '' then Prod.NumFabricante ");
+            query.AppendLine($" {fnIsNull}(Case when Anuncio.NumFabricante = '' then Prod.NumFabricante ");
             query.AppendLine("             else Anuncio.NumFabricante end, '') as NumFabricante,");
             query.AppendLine(" Sinc.DataCriacao ");
 

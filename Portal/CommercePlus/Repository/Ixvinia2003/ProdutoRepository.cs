@@ -295,8 +295,7 @@ public partial class ProdutoRepository : IProdutoRepository
                 _dbConnection.Open();
             
             var query =  _dbConnection.QueryAsync<int>(sql.ToString(), dictionary).Result;
-            var result = query.Any();
-            return result;
+            return query.Any();
         }
         catch (Exception)
         {
@@ -341,9 +340,7 @@ public partial class ProdutoRepository : IProdutoRepository
             var query =
                 _dbConnection.QueryAsync<int>(sql.ToString(), dictionary).Result;
             
-            var result = query.Any();
-            
-            return result;
+            return query.Any();
         }
         catch (Exception)
         {
