@@ -45,7 +45,7 @@ namespace Portal.Obdador.Services
                 // A reply body from the portal is turned into readable text by Utils.
                 if (wex.Response != null)
                 {
-                    throw new Exception(Utils.TratarWebExcetion(wex));
+                    throw new Exception(Utils.TratarWebException(wex));
                 }
                 else
                 {
