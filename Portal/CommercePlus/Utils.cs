@@ -61,7 +61,7 @@ namespace Portal.CommercePlus
         /// <summary>
         /// Devolve o conteúdo da resposta de erro da requisição
         /// </summary>
-        public static string TratarWebExcetion(WebException webException)
+        public static string TratarWebException(WebException webException)
         {
             using var reader = new StreamReader(webException.Response.GetResponseStream());
             return reader.ReadToEnd();

@@ -72,7 +72,7 @@ namespace Portal.CommercePlus.Services
             {
                 if (ex.Response != null)
                 {
-                    throw new Exception(Utils.TratarWebExcetion(ex));
+                    throw new Exception(Utils.TratarWebException(ex));
                 }
                 else
                 {
@@ -157,7 +157,7 @@ namespace Portal.CommercePlus.Services
             {
                 if (ex.Response != null)
                 {
-                    throw new Exception(Utils.TratarWebExcetion(ex));
+                    throw new Exception(Utils.TratarWebException(ex));
                 }
                 else
                 {
@@ -228,7 +228,7 @@ namespace Portal.CommercePlus.Services
             {
                 if (ex.Response != null)
                 {
-                    throw new Exception(Utils.TratarWebExcetion(ex));
+                    throw new Exception(Utils.TratarWebException(ex));
                 }
                 else
                 {
@@ -330,7 +330,7 @@ namespace Portal.CommercePlus.Services
             {
                 if (ex.Response != null)
                 {
-                    throw new Exception(Utils.TratarWebExcetion(ex));
+                    throw new Exception(Utils.TratarWebException(ex));
                 }
                 else
                 {
